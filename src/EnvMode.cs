@@ -1,0 +1,7 @@
+/// <summary>
+/// 環境建設モード
+/// </summary>
+public enum EnvMode
+{
+    Default,
+}

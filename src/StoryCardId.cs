@@ -1,0 +1,7 @@
+/// <summary>
+/// ストーリーカードID
+/// </summary>
+public enum StoryCardId
+{
+    Default = 1,
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+namespace UI
+{
+    public class CountDownAnimator : EngineBehaviour
+    {
+        public void PlayCountDown()
+        {
+            Stores.Engine.EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0540_CountDown, false);
+        }
+    }
+}

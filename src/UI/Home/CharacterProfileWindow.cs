@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace UI.Home
+{
+    //! プロフィールダイアログ
+    public class CharacterProfileWindow : PageBase
+    {
+    }
+}

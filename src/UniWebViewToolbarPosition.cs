@@ -1,0 +1,5 @@
+public enum UniWebViewToolbarPosition
+{
+    Top = 0,
+    Bottom = 1,
+}

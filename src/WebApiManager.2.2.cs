@@ -1,0 +1,47 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.Networking;
+
+public partial class WebApiManager
+{
+	[Serializable]
+	public class ApiTutorialSpot : ApiBase
+	{
+		[Serializable]
+		public class Response : ResponseBase
+		{
+			public override WebApiStatus Setup( string json, string url )
+			{
+				if( base.Setup( json, url ) == WebApiStatus.OK ) {
+					this.report();
+				}
+				return this.StatusCode;
+			}
+
+			public override IEnumerator OnError( Action<WebApiReact> react ) {
+				react( WebApiReact.None );
+				yield break;
+			}
+
+			private void report()
+			{
+			}
+		}
+		public Response ResponseData { get { return (Response)this.response; } }
+
+		private string url = "api/tutorial/spot.json";
+
+		public uint tutorial_spot;
+
+		public ApiTutorialSpot()
+		{
+			this.response = new Response();
+		}
+
+		public override void Post()
+		{
+			this.Post( this.url );
+		}
+	}
+}

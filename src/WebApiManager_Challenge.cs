@@ -1,0 +1,6 @@
+using System.Security.Cryptography.X509Certificates;
+using UnityEngine;
+using UnityEngine.Networking;
+public partial class WebApiManager : EngineSingleton<WebApiManager>
+{
+}

@@ -1,0 +1,9 @@
+using System.IO.Compression;
+using System.Security.Cryptography.X509Certificates;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public partial class WebApiManager : EngineSingleton<WebApiManager>
+{
+
+}

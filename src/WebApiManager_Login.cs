@@ -1,0 +1,9 @@
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using UnityEngine;
+using UnityEngine.Networking;
+public partial class WebApiManager : EngineSingleton<WebApiManager>
+{
+	private static string Cookie = null;
+	public static string WebViewCookie = null;
+}
