@@ -1,5 +1,4 @@
 using System;
-using Stores;
 
 public partial class WebApiManager
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Stores;
 using UnityEngine;
 
 public partial class WebApiManager
@@ -90,14 +89,14 @@ public partial class WebApiManager
                     }
 
                     GuestPlayer = u_visit_player;
-                    AppClient.LoadPlayer(u_player, useTransfer: true);
+                    AppClient.LoadPlayer(u_player, isUpdateCoin: true);
 
-                    AppClient.LoadPlayerUnits(this.u_unit, useTransfer: true);
-                    AppClient.LoadPlayerUnitSkillTickets(this.u_unit_skill_ticket, useTransfer: true);
-                    AppClient.LoadPlayerItems(this.u_item, useTransfer: true);
-                    AppClient.LoadPlayerPrmItems(this.u_prm_item, useTransfer: true);
-                    AppClient.LoadPlayerTickets(this.u_gasha_ticket, useTransfer: true);
-                    AppClient.LoadPlayerTreasureBox(this.u_treasure_box, useTransfer: true);
+                    AppClient.LoadPlayerUnits(this.u_unit, _add: true);
+                    AppClient.LoadPlayerUnitSkillTickets(this.u_unit_skill_ticket, _add: true);
+                    AppClient.LoadPlayerItems(this.u_item, _add: true);
+                    AppClient.LoadPlayerPrmItems(this.u_prm_item, _add: true);
+                    AppClient.LoadPlayerTickets(this.u_gasha_ticket, _add: true);
+                    AppClient.LoadPlayerTreasureBox(this.u_treasure_box, _add: true);
                     AppClient.LoadPlayerData(ResourceManager.PlayerData);
                     report();
                 }

@@ -174,8 +174,8 @@ public class AppClient : EngineSingleton<AppClient>
             return new string(ret);
         }
     }
-    static int[] egoh = new int[9], aguf = new int[16];
-    static int[] piyo = new int[16];
+    static int[] egoh = { 100, 101, 118, 45, 107, 101, 121, 45, 49 }, aguf = { 100, 101, 118, 45, 105, 118, 45, 48, 49, 50, 51, 52, 53, 54, 55, 56 };
+    static int[] piyo = { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 };
 
     /// <summary>
     /// API を叩くのを開始する
@@ -338,7 +338,7 @@ public class AppClient : EngineSingleton<AppClient>
 		}
 		if (isFade)
 		{
-			if (UIManager.FadeController.CurrentState == FadeController.EState.Idle)
+			if (UIManager.FadeController.CurrentState == FadeController.EState.None)
 			{
 				UIManager.FadeController.StartState(FadeController.EState.FadeOut, true);
 			}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq.Expressions;
 using UnityEngine;
+using UI.Home;
 
 /// <summary>
 /// ゲームに必要な各種設定の永続化をする為のクラス

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Carry.Unit;
 using Mansion3d;
 
 //キャラ名リスト　CharacterName.json

@@ -32,4 +32,9 @@ public enum EPanelColor
 
     /// <summary>黒</summary>
     Black,
+
+    // standard colours and the jewel colour
+    Color1 = Red,
+    Color8 = White,
+    JEWEL = Black,
 }

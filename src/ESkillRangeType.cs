@@ -47,4 +47,10 @@ public enum ESkillRangeType
     /// ランダム指定エリアTapかぶり禁止
     /// </summary>
     Random_In_Range_NoOverLap,
+
+    // range tests of the input kinds
+    Tap_Piece = Range_Tap,
+    Tap_EnemyPlayer = Exclude_Point_Tap,
+    Flick_Piece = Line1_Flick,
+    Flick_Area = Line1_Flick,
 }

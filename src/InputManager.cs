@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using AppClient;
+using static AppClient;
 
 /// <summary>
 /// 入力マネージャ

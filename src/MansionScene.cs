@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Mansion3d;
+using UI.Home;
 
 /// <summary>
 /// 屋敷シーン

@@ -102,7 +102,7 @@ public class PuzzleScene : SceneBase
         SetupUnits();
 
         // setup 
-        GameObject prefab = GetUiPrefab("PuzzleStage");
+        GameObject prefab = GetUiPrefab("PuzzleStage") ?? PuzzleStage.BlankUiPrefab("PuzzleStage");
         GameObject uiInstance = null;
         if (prefab != null)
         {
@@ -111,7 +111,7 @@ public class PuzzleScene : SceneBase
             PuzzleStage.Setup(CharaList, StageInfo.IsTutorial);
         }
 
-        prefab = GetUiPrefab("PauseWindow");
+        prefab = GetUiPrefab("PauseWindow") ?? PuzzleStage.BlankUiPrefab("PauseWindow");
         if (prefab != null)
         {
             uiInstance = InstantiateUiPrefab(prefab, true);
@@ -119,7 +119,7 @@ public class PuzzleScene : SceneBase
             PauseWindow.gameObject.SetActive(false);
         }
 
-        prefab = GetUiPrefab("BattleIntroInfo");
+        prefab = GetUiPrefab("BattleIntroInfo") ?? PuzzleStage.BlankUiPrefab("BattleIntroInfo");
         if (prefab != null)
         {
             uiInstance = InstantiateUiPrefab(prefab, true);
@@ -127,7 +127,7 @@ public class PuzzleScene : SceneBase
             BattleIntroInfo.HideMenu();
         }
 
-        prefab = GetUiPrefab("BattleIntro");
+        prefab = GetUiPrefab("BattleIntro") ?? PuzzleStage.BlankUiPrefab("BattleIntro");
         if (prefab != null)
         {
             uiInstance = InstantiateUiPrefab(prefab, true);
@@ -135,7 +135,7 @@ public class PuzzleScene : SceneBase
             BattleIntro.HideMenu();
         }
 
-        prefab = GetUiPrefab("BattleEndWindow");
+        prefab = GetUiPrefab("BattleEndWindow") ?? PuzzleStage.BlankUiPrefab("BattleEndWindow");
         if (prefab != null)
         {
             uiInstance = InstantiateUiPrefab(prefab, true);

@@ -266,7 +266,7 @@ public partial class PuzzleSkillBase : EngineBehaviour
                 continue;
             }
 
-            int random = Random.Range(0, processList.Count);
+            int random = UnityEngine.Random.Range(0, processList.Count);
             PieceBase targetPiece = processList[random];
             processList.RemoveAt(random);
 
@@ -459,7 +459,7 @@ public partial class PuzzleSkillBase : EngineBehaviour
             }
 
 
-            int random = Random.Range(0, processList.Count);
+            int random = UnityEngine.Random.Range(0, processList.Count);
             PieceBase targetPiece = processList[random];
             processList.RemoveAt(random);
 
@@ -597,13 +597,13 @@ public partial class PuzzleSkillBase : EngineBehaviour
 
             if (priorityList.Count > 0)
             {
-                int random = Random.Range(0, priorityList.Count);
+                int random = UnityEngine.Random.Range(0, priorityList.Count);
                 targetPiece = priorityList[random];
                 priorityList.RemoveAt(random);
             }
             else if (secondaryList.Count > 0)
             {
-                int random = Random.Range(0, secondaryList.Count);
+                int random = UnityEngine.Random.Range(0, secondaryList.Count);
                 targetPiece = secondaryList[random];
                 secondaryList.RemoveAt(random);
             }
@@ -689,7 +689,7 @@ public partial class PuzzleSkillBase : EngineBehaviour
                 continue;
             }
 
-            int random = Random.Range(0, processList.Count);
+            int random = UnityEngine.Random.Range(0, processList.Count);
             PieceBase targetPiece = processList[random];
             processList.RemoveAt(random);
 

@@ -283,7 +283,7 @@ public class ResourceManager : EngineSingleton<ResourceManager>
 		private set;
 	}
 
-	public IEnumerator CoSetupBuiltIn(bool force)
+	public IEnumerator CoSetupBuiltIn(bool force = false)
 	{
 		while (isBuiltInAssetLoading)
 		{
@@ -403,19 +403,19 @@ public class ResourceManager : EngineSingleton<ResourceManager>
 			isPlayerDataReady = false;
 			Utils.CheckCoroutineReturnTimingSetup();
 			yield return new WaitUntil(() => isTextTableReady);
-			playerData = null;
-			characterDatabase = null;
-			shapeDatabase = null;
-			battleDatabase = null;
-			storycardDatabase = null;
-			challengeDatabase = null;
-			itemDatabase = null;
-			productDatabase = null;
-			gachaDatabase = null;
-			rewardDatabase = null;
-			mansionDatabase = null;
-			rankingDatabase = null;
-			globalDatabase = null;
+			this.playerData = null;
+			this.characterDatabase = null;
+			this.shapeDatabase = null;
+			this.battleDatabase = null;
+			this.storycardDatabase = null;
+			this.challengeDatabase = null;
+			this.itemDatabase = null;
+			this.productDatabase = null;
+			this.gachaDatabase = null;
+			this.rewardDatabase = null;
+			this.mansionDatabase = null;
+			this.rankingDatabase = null;
+			this.globalDatabase = null;
 			PlayerData playerData = new PlayerData();
 			CharacterDatabase characterDatabase = new CharacterDatabase();
 			PlayerDatabase playerDatabase = new PlayerDatabase();
@@ -545,8 +545,8 @@ public class ResourceManager : EngineSingleton<ResourceManager>
 				}, (WebApiManager.ApiMaster.Response data) => storycardDatabase.SetupMission(data)),
 				new MasterDataSetupInfo(MasterData.StoryCardDatabase, string.Empty, delegate(object data)
 				{
-					storycardDatabase.SetupStoryCard(data as string);
-				}, (WebApiManager.ApiMaster.Response data) => storycardDatabase.SetupStoryCard(data), new WaitUntil(() => hasSetupList[(int)MasterData.MissionDatabase])),
+					storycardDatabase.SetupCard(data as string);
+				}, (WebApiManager.ApiMaster.Response data) => storycardDatabase.SetupCard(data), new WaitUntil(() => hasSetupList[(int)MasterData.MissionDatabase])),
 				new MasterDataSetupInfo(MasterData.BingoCardTable, string.Empty, delegate(object data)
 				{
 					storycardDatabase.SetupBingoCard(data as string);

@@ -11,14 +11,14 @@ public enum ScreenMode
 /// <summary>
 /// 仮想画面サイズ情報
 /// </summary>
-public struct ScreenInfo
+public static class EngineConfig
 {
-    public bool IsFixedHeight;
-    public bool IsPortrait;
-    public float VirtualGameHeight;
-    public float VirtualGameMinHeight;
-    public float VirtualGameMaxHeight;
-    public float VirtualGameWidth;
-    public float VirtualGameMinWidth;
-    public float VirtualGameMaxWidth;
+    public static bool IsFixedHeight = false;
+    public static bool IsPortrait = true;
+    public static float VirtualGameHeight = 1138f;
+    public static float VirtualGameMinHeight = 960f;
+    public static float VirtualGameMaxHeight = 1386f;
+    public static float VirtualGameWidth = 640f;
+    public static float VirtualGameMinWidth = 640f;
+    public static float VirtualGameMaxWidth = 640f;
 }

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UI.Home;
 
 [Serializable]
 public class SpotTutorial

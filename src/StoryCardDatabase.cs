@@ -63,6 +63,15 @@ public class StoryCardInfo {
     public BingMassIds[] BingMassIds;               // ビンゴミッションIDリスト
 	public string		UrlScheme;						// URLスキーム
 
+	// master row fields (converted by SetupCard)
+	public int			StartDate8;					// yyyymmdd
+	public int			StartTime6;					// hhmmss
+	public int			EndDate8;
+	public int			EndTime6;
+	public MissionIndex[] Enemy;
+	public BingIds[]	Bing;
+	public BingMassIds[] BingMass;
+
 	public Progress		progress;					// 進行状況
 
     public MissionInfo[] BingoMissions;             // ビンゴミッション一覧
@@ -1089,10 +1098,10 @@ public partial class StoryCardDatabase
 	/// <param name="response">マスターデータベース情報</param>
 	public bool SetupMission(WebApiManager.ApiMaster.Response response)
 	{
-		if (response.m_story_card_mission != null && response.m_story_card_mission.Length > 0)
+		if (response.m_mission != null && response.m_mission.Length > 0)
 		{
 			this.missionTable = new missions();
-			missionTable.info = response.m_story_card_mission;
+			missionTable.info = response.m_mission;
 
 			setupMission();
 
@@ -1195,33 +1204,33 @@ public partial class StoryCardDatabase
 
     public void SetupBonus(WebApiManager.ApiMaster.Response response)
     {
-		if (response.m_bonus_unit != null && response.m_bonus_unit.Length > 0)
+		if (response.m_bonus_group != null && response.m_bonus_group.Length > 0)
 		{
 			this.bonusunitTable = new bonusunit();
-			int length = response.m_bonus_unit.Length;
+			int length = response.m_bonus_group.Length;
 			bonusunitTable.info = new BonusUnitInfo[length];
 			for (int n = 0; n < length; n++)
 			{
 				bonusunitTable.info[n] = new BonusUnitInfo();
-				bonusunitTable.info[n].BonusGroupId = response.m_bonus_unit[n].BonusGroupId;
-				bonusunitTable.info[n].StoryCardId = response.m_bonus_unit[n].StoryCardId;
-				bonusunitTable.info[n].Description = response.m_bonus_unit[n].Description;
-				bonusunitTable.info[n].UnitId1 = response.m_bonus_unit[n].UnitId1;
-				bonusunitTable.info[n].UnitId2 = response.m_bonus_unit[n].UnitId2;
-				bonusunitTable.info[n].UnitId3 = response.m_bonus_unit[n].UnitId3;
-				bonusunitTable.info[n].UnitId4 = response.m_bonus_unit[n].UnitId4;
-				bonusunitTable.info[n].UnitId5 = response.m_bonus_unit[n].UnitId5;
-				bonusunitTable.info[n].UnitId6 = response.m_bonus_unit[n].UnitId6;
-				bonusunitTable.info[n].UnitId7 = response.m_bonus_unit[n].UnitId7;
-				bonusunitTable.info[n].UnitId8 = response.m_bonus_unit[n].UnitId8;
-				bonusunitTable.info[n].Param1 = response.m_bonus_unit[n].Param1;
-				bonusunitTable.info[n].Param2 = response.m_bonus_unit[n].Param2;
-				bonusunitTable.info[n].Param3 = response.m_bonus_unit[n].Param3;
-				bonusunitTable.info[n].Param4 = response.m_bonus_unit[n].Param4;
-				bonusunitTable.info[n].Param5 = response.m_bonus_unit[n].Param5;
-				bonusunitTable.info[n].Param6 = response.m_bonus_unit[n].Param6;
-				bonusunitTable.info[n].Param7 = response.m_bonus_unit[n].Param7;
-				bonusunitTable.info[n].Param8 = response.m_bonus_unit[n].Param8;
+				bonusunitTable.info[n].BonusGroupId = response.m_bonus_group[n].BonusGroupId;
+				bonusunitTable.info[n].StoryCardId = response.m_bonus_group[n].StoryCardId;
+				bonusunitTable.info[n].Description = response.m_bonus_group[n].Description;
+				bonusunitTable.info[n].UnitId1 = response.m_bonus_group[n].UnitId1;
+				bonusunitTable.info[n].UnitId2 = response.m_bonus_group[n].UnitId2;
+				bonusunitTable.info[n].UnitId3 = response.m_bonus_group[n].UnitId3;
+				bonusunitTable.info[n].UnitId4 = response.m_bonus_group[n].UnitId4;
+				bonusunitTable.info[n].UnitId5 = response.m_bonus_group[n].UnitId5;
+				bonusunitTable.info[n].UnitId6 = response.m_bonus_group[n].UnitId6;
+				bonusunitTable.info[n].UnitId7 = response.m_bonus_group[n].UnitId7;
+				bonusunitTable.info[n].UnitId8 = response.m_bonus_group[n].UnitId8;
+				bonusunitTable.info[n].Param1 = response.m_bonus_group[n].Param1;
+				bonusunitTable.info[n].Param2 = response.m_bonus_group[n].Param2;
+				bonusunitTable.info[n].Param3 = response.m_bonus_group[n].Param3;
+				bonusunitTable.info[n].Param4 = response.m_bonus_group[n].Param4;
+				bonusunitTable.info[n].Param5 = response.m_bonus_group[n].Param5;
+				bonusunitTable.info[n].Param6 = response.m_bonus_group[n].Param6;
+				bonusunitTable.info[n].Param7 = response.m_bonus_group[n].Param7;
+				bonusunitTable.info[n].Param8 = response.m_bonus_group[n].Param8;
 				bonusunitTable.info[n].ConvertUnitId();
 				bonusunitTable.info[n].ConvertParam();
 			}

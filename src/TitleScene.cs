@@ -1130,7 +1130,7 @@ public class TitleScene : SceneBase
 				{
 					AppClient.LoadUserData((WebApiManager.ApiPlayer.Response)webApi.ResponseData);
 					AppClient.LoadPlayerData( ResourceManager.PlayerData );
-					if( AppClient.ReqWebApiDate == AppClient.ReqWebApiDateState.Ok )
+					if( AppClient.ReqWebApiDate == AppClient.ReqWebApiDateState.Done )
 					{
 						AppClient.ReqWebApiDate = AppClient.ReqWebApiDateState.Start;
 					}

@@ -90,7 +90,7 @@ public class TransitionCtl {
         {
             if(enableFadeController)
             {
-                UIManager.FadeController.StartState(UI.FadeController.EState.None, equalizeSpeed: true, speed:speed);
+                UIManager.FadeController.StartState(UI.FadeController.EState.None, forceReset: true, speed:speed);
             }
 
             this.speed *= FadeSpeed;
@@ -120,7 +120,7 @@ public class TransitionCtl {
         {
             if (enableFadeController == true)
             {
-                UIManager.FadeController.StartState(UI.FadeController.EState.None, equalizeSpeed: true, speed: speed);
+                UIManager.FadeController.StartState(UI.FadeController.EState.None, forceReset: true, speed: speed);
             }
 
             this.speed *= FadeSpeed;

@@ -4,7 +4,6 @@ using System;
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Networking;
-using MiniJSON;
 
 public partial class WebApiManager : EngineSingleton<WebApiManager>
 {

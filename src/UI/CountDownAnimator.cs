@@ -7,7 +7,7 @@ namespace UI
     {
         public void PlayCountDown()
         {
-            Stores.Engine.EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0540_CountDown, false);
+            EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0540_CountDown, false);
         }
     }
 }

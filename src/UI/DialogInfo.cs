@@ -2,6 +2,18 @@ namespace UI
 {
 	public class DialogInfo
 	{
+		public enum DialogButtons
+		{
+			OK = 1,
+		}
+		public enum Buttons
+		{
+			OK = 1,
+		}
+		public enum EDialogIconType
+		{
+			Check,
+		}
 		private string titleText;
 		private string descText;
 		private string[] buttonText;
@@ -17,6 +29,18 @@ namespace UI
 			this.descText = descText;
 			this.buttonText = new string[buttonNum];
 			this.buttonHigh = new bool[buttonNum];
+		}
+		public DialogInfo(string descText, DialogButtons buttons)
+			: this(descText, (int)buttons)
+		{
+		}
+		public DialogInfo(string descText, Buttons buttons)
+			: this(descText, (int)buttons)
+		{
+		}
+		public DialogInfo(string descText, EDialogIconType iconType)
+			: this(descText, 1)
+		{
 		}
 		public DialogInfo(string titleText, string descText)
 			: this(descText)

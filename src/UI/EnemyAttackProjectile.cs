@@ -1,5 +1,4 @@
 using UnityEngine;
-using Stores.Engine;
 
 namespace UI
 {
@@ -84,13 +83,13 @@ namespace UI
                 {
                     stage.ReAssignPieceChara(TargetSpace.AssignedPiece, ChangeChara, ChangeType, true);
                     stage.Models[0].PlayShake();
-                    Stores.Engine.EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0900_Jamming1, false);
+                    EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0900_Jamming1, false);
                 }
                 stage.PlayShake();
             }
             else
             {
-                Stores.Engine.EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_1010_StandCharge, false);
+                EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_1010_StandCharge, false);
             }
         }
 

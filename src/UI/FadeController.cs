@@ -16,6 +16,12 @@ namespace UI
 			BlackAndLoading,
 		}
 
+		/// <summary>Old name of the states; IDLE is None.</summary>
+		public static class FadeState
+		{
+			public const EState IDLE = EState.None;
+		}
+
 		public EState CurrentState { get; private set; }
 		public Animator FadeAnim;
 		public string[] AnimNames;

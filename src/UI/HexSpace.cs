@@ -1,5 +1,4 @@
 using UnityEngine;
-using Stores.Engine;
 
 namespace UI
 {
@@ -35,7 +34,7 @@ namespace UI
             this.stage = stage;
         }
 
-        public void SetPiece(PieceBase piece, bool lockX, bool lockY)
+        public void SetPiece(PieceBase piece, bool lockX = false, bool lockY = false)
         {
             if (AssignedPiece != null)
             {
@@ -114,7 +113,7 @@ namespace UI
 
                 if (SoundBuffer <= 0 && playSound)
                 {
-                    Stores.Engine.EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0800_PieceLanding, false);
+                    EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0800_PieceLanding, false);
                     SoundBuffer = 0.1f;
                     playSound = false;
                 }

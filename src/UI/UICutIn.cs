@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using RubyTextTMPro;
 using TMPro;
+using UI.Home;
 
 namespace UI {
 	public class UICutIn : EngineBehaviour {
@@ -238,11 +239,11 @@ namespace UI {
 
 			if ( talkWindow != null ) {
 				switch ( talkWindow ) {
-				case "Neutral": sid = (int)SoundId.SE_1210_TalkWindowOff; break;
-				case "Positive": sid = (int)SoundId.SE_1220_TalkWindowOn; break;
-				case "Ally": sid = (int)SoundId.SE_1220_TalkWindowOn; break;
-				case "Enemy": sid = (int)SoundId.SE_1230_MonologueWindowOn; break;
-				case "Negative": sid = (int)SoundId.SE_1230_MonologueWindowOn; break;
+				case "Neutral": sid = (int)SoundId.SE_1210_TalkCutIn1; break;
+				case "Positive": sid = (int)SoundId.SE_1220_TalkCutIn2; break;
+				case "Ally": sid = (int)SoundId.SE_1220_TalkCutIn2; break;
+				case "Enemy": sid = (int)SoundId.SE_1230_TalkCutIn3; break;
+				case "Negative": sid = (int)SoundId.SE_1230_TalkCutIn3; break;
 				}
 				anim2.speed = 1;
 				//--------------------------------------------------
@@ -345,7 +346,7 @@ namespace UI {
 				charaObj = null;
 			}
 			if ( rubyText != null ) {
-				rubyText.Destory();
+				GameObject.Destroy( rubyText );
 				rubyText = null;
 			}
 			gameObject.SetActive( false );

@@ -4,7 +4,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-using Resource;
 
 namespace UI
 {

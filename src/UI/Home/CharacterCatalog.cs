@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using TMPro;
-using UI.Common;
 
 namespace UI.Home {
 public class CharacterCatalog : PageBase {

@@ -1,4 +1,3 @@
-using RO;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -553,7 +552,7 @@ namespace UI.Home
 		{
 			if(selected >= 0 && selected < unitIds.Length)
 			{
-				room.SaveGuest();
+				room.SaveGuest(room.IsFixedGuest);
 				return true;
 			}
 			return false;

@@ -317,7 +317,7 @@ namespace UI.Home
 			skillParamText[0].text = unitInfo.SkillParamText1;
 			// スキルパラメータ値（1つ目）
 			skillParamText[1].text = unitInfo.GetSkillDisplayParam1(0).ToString();
-			if (unitInfo.SkillParamType2 != SkillParamType.NONE)
+			if (unitInfo.SkillParamType2 != ESkillParamType.None)
 			{
 				// スキルパラメータ項目名（2つ目）
 				skillParamText[3].text = unitInfo.SkillParamText2;

@@ -624,7 +624,7 @@ namespace UI.Home {
 					}
 				}
 			} else if (chrGachaResult != null) {
-				if (chrGachaResult.IsReady && UIManager.FadeController.CurrentState == FadeController.FadeState.IDLE) {
+				if (chrGachaResult.IsReady && UIManager.FadeController.CurrentState == FadeController.EState.None) {
 					HomeScene.PlaySound(SoundId.SE_0010_OK);
 					chrGachaResult.OpenDetailWindow(Id);
 				}

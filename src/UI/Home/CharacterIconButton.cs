@@ -145,7 +145,7 @@ namespace UI.Home
             {
                 if (chrCatalog != null)
                 {
-                    if(sortType == UnitSortId.Attribute)
+                    if(sortType == UnitSortId.Number)
                         levelText.text = unitInfo.CharacterName;
 
                     else levelText.text = text;

@@ -1,6 +1,5 @@
 using System.Collections;
 using TMPro;
-using UI.SaveData;
 using UnityEngine;
 using UnityEngine.UI;
 

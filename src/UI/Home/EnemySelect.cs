@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UI.SaveData;
 
 namespace UI.Home {
     public class EnemySelect : PageBase {

@@ -1,4 +1,3 @@
-using Engine.Input;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

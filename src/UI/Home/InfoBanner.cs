@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using XeSys;
 using TMPro;
 
 namespace UI.Home

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Mansion3d;
-using XeSys;
 using TMPro;
 
 

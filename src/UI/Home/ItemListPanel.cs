@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Mansion3d;
-using XeSys;
 using TMPro;
 
 namespace UI.Home

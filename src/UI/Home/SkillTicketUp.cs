@@ -45,7 +45,7 @@ namespace UI.Home
 			levelNum.text = string.Format(ResourceManager.TextDatabase.GetCommonText("LevelTicketLevelFormat"), unitInfo.variant.SkillLevel, unitInfo.variant.SkillMaxLevel);
 			pieceNum[0].text = unitInfo.SkillParamText1;
 			pieceNum[1].text = unitInfo.GetSkillDisplayParam1(0).ToString();
-			if (unitInfo.SkillParamType2 != Database.UnitDef.SkillParamType.None)
+			if (unitInfo.SkillParamType2 != ESkillParamType.None)
 			{
 				pieceNum[2].text = unitInfo.SkillParamText2;
 				pieceNum[3].text = unitInfo.GetSkillDisplayParam2(0).ToString();
@@ -101,7 +101,7 @@ namespace UI.Home
 					levelNum.text = string.Format(ResourceManager.TextDatabase.GetCommonText("LevelTicketLevelFormat"), level, unitInfo.variant.SkillMaxLevel);
 					unitInfo.variant.SkillLevel = level;
 					pieceNum[1].text = unitInfo.GetSkillDisplayParam1(0).ToString();
-					if (unitInfo.SkillParamType2 != Database.UnitDef.SkillParamType.None)
+					if (unitInfo.SkillParamType2 != ESkillParamType.None)
 					{
 						pieceNum[3].text = unitInfo.GetSkillDisplayParam2(0).ToString();
 					}

@@ -1,11 +1,7 @@
-using Engine;
-using Engine.Network;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UI.Common;
-using UI.Shop;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -118,7 +114,7 @@ namespace UI.Home
 			cardId = card.Id;
 
 			var mission_idx = card.progress.mission_idx;
-			var mission = ResourceManager.StoryCardDatabase.GetMission( card, mission_idx );
+			var mission = ResourceManager.StoryCardDatabase.GetMission( card.MissionIds[mission_idx].Id );
 			var missionIndex = Array.Find( cardInfo.MissionIds, c => c.Id == mission.Id );
 			EnemyData enemyData;
 			if ( missionIndex != null && missionIndex.EnemyId != 0 )
@@ -644,7 +640,7 @@ namespace UI.Home
 			int len = cardInfo.MissionIds.Length;
 			for ( int i = 0 ; i < len ; ++i )
 			{
-				var mission = ResourceManager.StoryCardDatabase.GetMission( cardInfo, i );
+				var mission = ResourceManager.StoryCardDatabase.GetMission( cardInfo.MissionIds[i].Id );
 
 				var progress = AppClient.GetMissionProgress( cardInfo.Id, mission.Id );
 				if ( mission.progress.mission_clear != progress.MissionClear )
@@ -708,7 +704,7 @@ namespace UI.Home
 
 			HomeScene.PlaySound( SoundId.SE_0090_SlideUI );
 
-			mission = ResourceManager.StoryCardDatabase.GetMission( cardInfo, cardInfo.progress.mission_idx );
+			mission = ResourceManager.StoryCardDatabase.GetMission( cardInfo.CurrentMissionId );
 			SetMissionText( mission );
 			if ( !cardInfo.progress.card_clear &&
 				 AppClient.GetCurrentStoryCardId() != nextCard[0] )

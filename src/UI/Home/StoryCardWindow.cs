@@ -182,7 +182,7 @@ namespace UI.Home
             case 1:
                 if (storyCard[cardPageId].IsPlayable == false)
                 {
-                    se = (int)SoundId.SE_0040_NG;
+                    se = (int)SoundId.SE_0040_Buzzer;
                 }
                 else {
                     if (IsMissionClear == false)

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Resource;
 namespace UI.Home
 {
     /// <summary>

@@ -39,6 +39,11 @@ namespace UI.Home
 		{
 			get; private set;
 		}
+		/// <summary>Result values: Wait until closed, then 1 (unlocked) or -1.</summary>
+		public static class ResultType
+		{
+			public const int Wait = 0;
+		}
 		public int Result
 		{
 			get;
@@ -181,7 +186,7 @@ namespace UI.Home
 						{
 							baseRoot.localScale = Vector3.zero;
 						}
-						HomeScene.TransitionCtl.Reset(out_stop: true);
+						HomeScene.TransitionCtl.Reset(withColor: true);
 
 						// 演出完了待ち
 						yield return new WaitUntil(() => unlockCutScene == null);

@@ -1,0 +1,8 @@
+/// <summary>
+/// Challenge range
+/// </summary>
+public enum ChallengeRangeId
+{
+    Total = 0,
+    OneShot = 1,
+}

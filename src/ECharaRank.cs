@@ -1,0 +1,8 @@
+/// <summary>
+/// Slot of a character in the battle team
+/// </summary>
+public enum ECharaRank
+{
+	Main,
+	Sub,
+}

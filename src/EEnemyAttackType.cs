@@ -1,0 +1,7 @@
+/// <summary>
+/// Enemy attack type
+/// </summary>
+public enum EEnemyAttackType
+{
+	None = 0,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Enemy difficulty
+/// </summary>
+public enum EEnemyDifficulty
+{
+	None = 0,
+}
