@@ -67,6 +67,8 @@ public partial class PuzzleStage
 				intro.InfoAnim = intro.InfoRoot.AddComponent<Animator>();
 				intro.InfoText = intro.InfoRoot.AddComponent<TMPro.TextMeshProUGUI>();
 				prefab.AddComponent<BlankDefaultState>();
+				// the scene looks for it among active objects only
+				prefab.SetActive(true);
 			}
 			break;
 		}

@@ -275,6 +275,13 @@ public partial class PuzzleStage
 			if (TouchSkill(pos))
 				return;
 			var space = FindSpaceAt(pos);
+			// a tap on a bomb (or another piece with a tap effect) sets it off
+			if (space != null && space.AssignedPiece != null && !IsInComboList(space) && space.AssignedPiece.PieceType.HasTapEffect())
+			{
+				if (!space.AssignedPiece.PieceType.IsPlayingEffect)
+					space.AssignedPiece.PieceType.ProcTapEff();
+				return;
+			}
 			if (!CanMoveSpace(space))
 				return;
 			TouchPiece = space.AssignedPiece;
@@ -315,7 +322,6 @@ public partial class PuzzleStage
 		if (other != null)
 			from.SetPiece(other, false, false);
 		target.SetPiece(piece, true, true);
-		EngineSingleton<CriAudioManager>.Instance.PlaySound(SoundId.SE_0810_Fold1, false);
 	}
 
 	private bool IsNeighbour(HexSpace a, HexSpace b)

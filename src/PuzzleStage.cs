@@ -182,7 +182,15 @@ public partial class PuzzleStage : EngineBehaviour
 		if (BossPortrait == null)
 			BossPortrait = new GameObject("BossPortrait").AddComponent<PuzzleBoss>();
 		if (BossPortrait.Model1 == null)
+		{
 			BossPortrait.Model1 = BlankModel("BossModel1", BossPortrait.transform);
+			BossPortrait.Model1.BaseModel = BossPortrait.Model1.gameObject.AddComponent<CharaController>();
+		}
+		if (BossPortrait.Model2 == null)
+		{
+			BossPortrait.Model2 = BlankModel("BossModel2", BossPortrait.transform);
+			BossPortrait.Model2.BaseModel = BossPortrait.Model2.gameObject.AddComponent<CharaController>();
+		}
 		for (int i = 0; i < Models.Length; i++)
 		{
 			if (Models[i] == null)
@@ -403,7 +411,7 @@ public partial class PuzzleStage : EngineBehaviour
 		return HexList[y * GridWidth + x];
 	}
 
-	public HexSpace GetSpaceAt(int x, int y)
+	private HexSpace GetSpaceAt(int x, int y)
 	{
 		return GetSpaceAt(new Vector2(x, y));
 	}
@@ -1053,7 +1061,7 @@ public partial class PuzzleStage : EngineBehaviour
 		return skill != null && skill.SkillActivateCount > 0 ? skill.SkillActivateCount : 1f;
 	}
 
-	public float GetSkillGaugeRate(ECharaRank rank)
+	private float GetSkillGaugeRate(ECharaRank rank)
 	{
 		return skillGauge[(int)rank] / SkillGaugeMax((int)rank);
 	}
@@ -1390,7 +1398,7 @@ public partial class PuzzleStage : EngineBehaviour
 	private void EnemyAttack()
 	{
 		var type = enemyAttackType;
-		int count = Mathf.Max(1, StageInfo.EnemyData.AttackPower);
+		int count = type == null ? 0 : Mathf.Max(1, StageInfo.EnemyData.AttackPower);
 		var targets = new List<PieceBase>();
 		for (int i = 0; i < HexList.Length; i++)
 		{
@@ -1465,16 +1473,17 @@ public partial class PuzzleStage : EngineBehaviour
 		var pb = b.AssignedPiece;
 		if (pa.PieceType.CanMatchWith(pb.PieceType))
 			return false;
-		int count = 1;
+		var group = new HashSet<HexSpace>();
 		for (int i = 0; i < Adjacent.Length; i++)
 		{
 			var next = GetSpaceAt(b.Position + Adjacent[i]);
-			if (next == null || next == a || next.AssignedPiece == null)
+			if (next == null || next == a || next.AssignedPiece == null || IsInComboList(next))
 				continue;
 			if (pa.PieceType.CanMatchWith(next.AssignedPiece.PieceType))
-				count += GetConnectedSameHexList(next).Count;
+				group.UnionWith(GetConnectedSameHexList(next));
 		}
-		return count >= MinMatchCount;
+		group.Remove(a);
+		return group.Count + 1 >= MinMatchCount;
 	}
 
 	// -------- gauges --------

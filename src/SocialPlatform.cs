@@ -50,7 +50,7 @@ public static class SocialPlatform
   /// </summary>
   public static bool IsAutoSignIn
   {
-    get { return !AppClient.AppOptions.AutoSignIn; }
+    get { return AppClient.AppOptions.AutoSignIn; }
 
     set { AppClient.AppOptions.AutoSignIn = value; }
   }

@@ -684,16 +684,24 @@ namespace GameServer
 			return new JObject { ["challenge_count"] = Full()["challenge_count"] };
 		}
 
-		JArray Ranking()
+		// RankingInfo: the score attack card the player is on, everyone by highest score, and the same among follows.
+		JObject Ranking()
 		{
 			var all = ((JArray)ReadJson("players.json")).Select(p => (JObject)p).ToList();
 			all.Add(new JObject { ["public_id"] = State.PublicId, ["player_name"] = P["player_name"], ["mansion_level"] = P["mansion_level"],
 				["unit_id"] = D["u_unit_set"]["leader_unit_id"], ["highest_score"] = P["highest_score"], ["bene"] = P["bene"] });
-			int rank = 0;
-			return new JArray(all.OrderByDescending(p => (ulong)p["highest_score"]).Select(p => new JObject {
-				["public_id"] = p["public_id"], ["player_name"] = p["player_name"], ["mansion_level"] = p["mansion_level"],
-				["unit_id"] = p["unit_id"], ["leader_unit_id"] = p["unit_id"], ["sub_unit_id"] = 0, ["highest_score"] = p["highest_score"],
-				["ranking"] = ++rank, ["bene"] = p["bene"] }));
+			all = all.OrderByDescending(p => (ulong)p["highest_score"]).ToList();
+			Func<IEnumerable<JObject>, JArray> rows = players =>
+			{
+				int rank = 0;
+				return new JArray(players.Select(p => new JObject {
+					["public_id"] = p["public_id"], ["player_name"] = p["player_name"], ["mansion_level"] = p["mansion_level"],
+					["unit_id"] = p["unit_id"], ["leader_unit_id"] = p["unit_id"], ["sub_unit_id"] = 0, ["highest_score"] = p["highest_score"],
+					["ranking"] = ++rank, ["bene"] = p["bene"], ["entry_flag"] = true }));
+			};
+			return new JObject { ["story_card_id"] = D["u_story_card_set"]["story_card_id"], ["mission_id"] = D["u_story_card_set"]["mission_id"],
+				["ranking_list"] = rows(all),
+				["follow_ranking_list"] = rows(all.Where(p => (long)p["public_id"] == State.PublicId || State.Follows.Contains((long)p["public_id"]))) };
 		}
 
 		// ---- gasha (data/gasha.json) ----

@@ -16,6 +16,7 @@
 //                                             = TextAsset, .png = Texture2D)
 //     ab/html/<file>.html                     legal pages (data/html/)
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -48,6 +49,8 @@ namespace GameServer
 		public const string AssetBundleVersion = "20190329";
 
 		public PlayerState State { get; private set; }
+		/// <summary>The api calls answered since the last Reset ("base/start", ...), in order.</summary>
+		public ConcurrentQueue<string> Calls { get; private set; }
 		public int Port { get; private set; }
 		public string DataDir { get; private set; }
 		public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
@@ -79,6 +82,7 @@ namespace GameServer
 			{
 				State = PlayerState.New(ReadJson("player.json"));
 				MinAppVersion = null;
+				Calls = new ConcurrentQueue<string>();
 			}
 		}
 
@@ -157,6 +161,7 @@ namespace GameServer
 			JObject res;
 			lock (gate)
 			{
+				Calls.Enqueue(call.Path);
 				try
 				{
 					Func<Call, JObject> handler;

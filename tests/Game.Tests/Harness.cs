@@ -42,6 +42,12 @@ public static class Harness
 			File.WriteAllText(Path.Combine(resources, "apiserver.json"), "{\"url\":\"http://127.0.0.1:" + port + "/\"}");
 		}
 		PlayerHost.ResourcesPath = resources;
+		// a fresh install against a fresh server: no player, no session, no date sync from an earlier test
+		server.Reset();
+		WebApiManager.Logout();
+		AppClient.ReqWebApiDate = AppClient.ReqWebApiDateState.None;
+		AppClient.ReqWebApiInterval = 0;
+		WebApiManager.IsInPuzzle = false;
 	}
 
 	/// <summary>Boots the game as the Player does: loads the first scene.</summary>

@@ -94,7 +94,7 @@ namespace UI.Home
 		private PageBase currentPage;
 		private PageId nextPage = PageId.None;
 		private bool reloadPage;
-		private Coroutine coChangePage;
+		private bool changingPage;
 		private OpCutScene opCutScene;
 		private string nextSceneName;
 
@@ -306,21 +306,22 @@ namespace UI.Home
 		//--------------------------------------------------------------------
 		// Entry: first page, tutorial steps, login bonus
 		//--------------------------------------------------------------------
-		private Coroutine coEntry;
-		private Coroutine coLoginBonus;
-		private Coroutine coVisitEvent;
+		private bool entering;
+		private bool showingLoginBonus;
+		private bool visitEventRunning;
 		private WebApiManager.U_VisitPlayer visitedGuest;
 
 		public void Entry_Enter(StateMachine sm)
 		{
-			coEntry = StartCoroutine(entry());
+			entering = true;
+			StartCoroutine(entry());
 		}
 
 		public void Entry_Tick(StateMachine sm)
 		{
-			if (coEntry == null && nextSceneName == null)
+			if (!entering)
 			{
-				sm.ReserveState((int)State.Main);
+				sm.ReserveState((int)(nextSceneName != null ? State.End : State.Main));
 			}
 		}
 
@@ -351,7 +352,7 @@ namespace UI.Home
 					}
 					yield return Tutorial.CoSetStep(UITutorial.StepId.Battle1);
 					GotoTutorialPuzzle();
-					coEntry = null;
+					entering = false;
 					yield break;
 				}
 				if (Tutorial.IsBattle1)
@@ -361,7 +362,7 @@ namespace UI.Home
 						yield return Tutorial.CoSetStep(UITutorial.StepId.Battle2);
 					}
 					GotoTutorialPuzzle();
-					coEntry = null;
+					entering = false;
 					yield break;
 				}
 				if (Tutorial.IsBattle2)
@@ -369,7 +370,7 @@ namespace UI.Home
 					if (!fromBattle)
 					{
 						GotoTutorialPuzzle();
-						coEntry = null;
+						entering = false;
 						yield break;
 					}
 					yield return Tutorial.CoSetStep(UITutorial.StepId.Gacha);
@@ -378,13 +379,13 @@ namespace UI.Home
 				{
 					changePageNow(PageId.CharacterGacha);
 					UIManager.FadeController.StartState(FadeController.EState.FadeIn, true, 1f);
-					coEntry = null;
+					entering = false;
 					yield break;
 				}
 				if (Tutorial.IsBattle3 && !fromBattle)
 				{
 					GotoTutorialPuzzle();
-					coEntry = null;
+					entering = false;
 					yield break;
 				}
 			}
@@ -404,15 +405,12 @@ namespace UI.Home
 
 			if (Tutorial == null)
 			{
-				// banners and visits
-				AppClient.ReqWebApiInterval = 1;
-
 				if (WebApiManager.BeneCount > 0 && uiHeader != null)
 				{
 					uiHeader.ActivateBeneCountTicker(true);
 				}
 			}
-			coEntry = null;
+			entering = false;
 		}
 
 		/// <summary>A login bonus of the day (date API) not shown yet.</summary>
@@ -443,7 +441,7 @@ namespace UI.Home
 				}
 				AppSettings.tempLoginBonus.Remove(state.login_bonus_id);
 			}
-			coLoginBonus = null;
+			showingLoginBonus = false;
 		}
 
 		public IEnumerator CloseLoginBonus()
@@ -471,7 +469,7 @@ namespace UI.Home
 				return;
 			}
 
-			if (coChangePage == null)
+			if (!changingPage)
 			{
 				if (nextPage == PageId.None && currentPage != null && currentPage.IsSelected)
 				{
@@ -483,22 +481,25 @@ namespace UI.Home
 					bool reload = reloadPage;
 					nextPage = PageId.None;
 					reloadPage = false;
-					coChangePage = StartCoroutine(changePage(id, reload));
+					changingPage = true;
+					StartCoroutine(changePage(id, reload));
 				}
 			}
 
-			if (Tutorial == null && coChangePage == null && CurrentId == PageId.Mansion && !IsFriendRoom && !IsSubWindow)
+			if (Tutorial == null && !changingPage && CurrentId == PageId.Mansion && !IsFriendRoom && !IsSubWindow)
 			{
-				if (coLoginBonus == null && hasLoginBonus())
+				if (!showingLoginBonus && hasLoginBonus())
 				{
-					coLoginBonus = StartCoroutine(openLoginBonus());
+					showingLoginBonus = true;
+					StartCoroutine(openLoginBonus());
 				}
 				// a friend visited this mansion (interval API)
 				var guest = WebApiManager.GuestPlayer;
-				if (coVisitEvent == null && guest != null && guest.visit_event_id > 0 && guest != visitedGuest)
+				if (!visitEventRunning && guest != null && guest.visit_event_id > 0 && guest != visitedGuest)
 				{
 					visitedGuest = guest;
-					coVisitEvent = StartCoroutine(StartApiVisitEvent());
+					visitEventRunning = true;
+					StartCoroutine(StartApiVisitEvent());
 				}
 			}
 
@@ -601,7 +602,7 @@ namespace UI.Home
 
 		public void OnClicked(ButtonId id)
 		{
-			if (coChangePage != null || IsTouchedScreeshotButton)
+			if (changingPage || IsTouchedScreeshotButton)
 			{
 				return;
 			}
@@ -666,7 +667,8 @@ namespace UI.Home
 
 		private void changePageNow(PageId id)
 		{
-			coChangePage = StartCoroutine(changePage(id, false));
+			changingPage = true;
+			StartCoroutine(changePage(id, false));
 		}
 
 		private string getPageName(PageId id)
@@ -704,7 +706,7 @@ namespace UI.Home
 			{
 				// the battle is its own scene
 				nextSceneName = "PuzzleScene";
-				coChangePage = null;
+				changingPage = false;
 				yield break;
 			}
 
@@ -798,7 +800,7 @@ namespace UI.Home
 			{
 				TransitionCtl.In();
 			}
-			coChangePage = null;
+			changingPage = false;
 		}
 
 		//====================================================================
@@ -948,7 +950,7 @@ namespace UI.Home
 			{
 				uiFooter.ActivateGuestButton(guest.unit_id);
 			}
-			coVisitEvent = null;
+			visitEventRunning = false;
 		}
 
 		//====================================================================

@@ -1,0 +1,268 @@
+using System;
+using System.Collections;
+using UI;
+using UI.Home;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Home scene jobs (issue 7): from the handler a screen calls, through HomeScene, to the server stand-in and the data.
+/// </summary>
+public class HomeTests
+{
+	/// <summary>A registered player at the given tutorial step (the title's Start), then the home scene with its fade.</summary>
+	static HomeScene EnterHome(int tutorialStep = (int)UITutorial.StepId.Completed, Action<HomeScene> content = null)
+	{
+		WebApiManager.DisableConnectingIcon = true;
+		AppClient.ReqWebApiInterval = 0;
+		AppClient.ReqWebApiDate = AppClient.ReqWebApiDateState.None;
+		Harness.Boot();
+		Harness.RunUntil(() => EngineSingleton<AppClient>.IsInstanced && ResourceManager.TextDatabase != null && AppClient.IsApiStartDone, 30);
+		EngineSingleton<CriAudioManager>.Instance.SetAtomMaster(New<CriAtom>());
+		var fade = New<FadeController>();
+		fade.FadeAnim = fade.gameObject.AddComponent<Animator>();
+		fade.AnimNames = Enum.GetNames(typeof(FadeController.EState));
+		EngineSingleton<UIManager>.Instance.FadePrefab = fade.gameObject;
+		EngineSingleton<UIManager>.Instance.InitializeUIPrefabs();
+		ResourceManager.IsReadyToSetupMaster = true;
+		Harness.RunUntil(() => ResourceManager.IsMasterDataReady, 30);
+		AppClient.SavePlayerName("Tester");
+		AppClient.LoadPlayerData(ResourceManager.PlayerData);
+		Wait(WebApiManager.StartApiRegist());
+		Harness.Server.State.Player["tutorial_progress"] = tutorialStep;
+		ResourceManager.Instance.StartCoroutine(ResourceManager.Instance.CoSetupPlayerData());
+		Harness.RunUntil(() => ResourceManager.IsPlayerDataReady, 30);
+
+		SceneManager.LoadScene("HomeScene");
+		HomeScene home = null;
+		Harness.RunUntil(() => (home = Object.FindObjectOfType<HomeScene>()) != null);
+		home.fade = New<Image>(home.gameObject).transform;
+		home.fade.gameObject.SetActive(false);
+		home.frameAnim = home.gameObject.AddComponent<Animator>();
+		if (content != null)
+		{
+			content(home);
+		}
+		Harness.RunUntil(() => State(home) == HomeScene.State.Main || State(home) == HomeScene.State.End, 30);
+		return home;
+	}
+
+	static HomeScene.State State(HomeScene home)
+	{
+		StateMachine sm = home.GetComponent<StateMachine>();
+		return sm != null ? (HomeScene.State)sm.CurrentStateId : HomeScene.State.Setup;
+	}
+
+	static T New<T>(GameObject parent = null) where T : Component
+	{
+		var go = new GameObject(typeof(T).Name);
+		if (parent != null)
+			go.transform.SetParent(parent.transform, false);
+		return go.AddComponent<T>();
+	}
+
+	static void Wait(WebApiManager.ApiBase api)
+	{
+		Harness.RunUntil(() => api.IsDone, 30);
+		Assert.Equal(WebApiStatus.OK, api.StatusCode);
+	}
+
+	static void Run(MonoBehaviour host, IEnumerator co)
+	{
+		bool done = false;
+		host.StartCoroutine(Then(co, () => done = true));
+		Harness.RunUntil(() => done, 30);
+	}
+
+	static IEnumerator Then(IEnumerator co, Action end)
+	{
+		yield return co;
+		end();
+	}
+
+	static int ServerInt(string key)
+	{
+		return (int)Harness.Server.State.Player[key];
+	}
+
+	[Fact]
+	public void EntryShowsMansionAndTheDaysLoginBonus()	// home entry, J38
+	{
+		HomeScene home = EnterHome();
+
+		Assert.Equal(PageId.Mansion, home.CurrentId);
+		Assert.Equal(HomeScene.State.Main, State(home));
+		// the date API's login bonus is shown once, then taken off the pending list
+		Harness.RunUntil(() => AppClient.ReqWebApiDate == AppClient.ReqWebApiDateState.Done
+			&& !Array.Exists(AppSettings.tempLoginBonus.LoginBonusState, c => c.pop_up_flag), 30);
+	}
+
+	[Fact]
+	public void SelectingBattleLeavesForThePuzzle()	// J26 (home side)
+	{
+		HomeScene home = EnterHome(content: h => New<BattlePrepare>(h.gameObject));
+		home.RegisterNextPage(PageId.BattlePrepare);
+		Harness.RunUntil(() => home.CurrentId == PageId.BattlePrepare, 30);
+		BattlePrepare page = Object.FindObjectOfType<BattlePrepare>();
+
+		page.Selected = PageId.Battle;
+		Harness.RunUntil(() => State(home) == HomeScene.State.End, 30);
+
+		Assert.Equal(FadeController.EState.FadeOut, UIManager.FadeController.CurrentState);
+	}
+
+	[Fact]
+	public void FriendVisitSendsBeneAndCollectsTheVisitEvent()	// J41
+	{
+		HomeScene home = EnterHome();
+		// the interval API reports a friend's visit; the visit event collects it (a bene), once
+		Harness.RunUntil(() => ServerInt("bene") >= 1, 30);
+		int bene = ServerInt("bene");
+
+		home.visitPlayer = new WebApiManager.VisitPlayer { public_id = 200000001 };
+		home.Bene();
+		Harness.RunUntil(() => ServerInt("bene") == bene + 1, 30);
+	}
+
+	[Fact]
+	public void DiamondPurchaseStaysUnpaid()	// J44
+	{
+		HomeScene home = EnterHome();
+		int paid = ResourceManager.PlayerData.PaidDiamonds;
+
+		Run(home, home.OpenPurchaseWindow(0));
+		Assert.True(home.IsOpenPurchaseWindow);
+		Assert.NotEmpty(home.PurchaseProducts);
+		Harness.RunUntil(() => PurchasingManager.IsInitialized, 30);
+		Run(home, home.Purchase(home.PurchaseProducts[0].product_id));
+
+		Assert.True(PurchasingManager.IsError);
+		Assert.Equal(UnityEngine.Purchasing.PurchaseFailureReason.UserCancelled, PurchasingManager.FailureReason);
+		Assert.Equal(0, Harness.Server.State.ThisMonthCharge);
+		Assert.Equal(paid, ResourceManager.PlayerData.PaidDiamonds);
+		home.ClosePurchaseWindow();
+		Assert.False(home.IsOpenPurchaseWindow);
+	}
+
+	[Fact]
+	public void TutorialStartGoesToTheFirstTutorialBattle()	// J54
+	{
+		HomeScene home = EnterHome((int)UITutorial.StepId.Start, h => New<UITutorial>(h.gameObject));
+
+		Harness.RunUntil(() => State(home) == HomeScene.State.End, 30);
+		Assert.Equal((int)UITutorial.StepId.Battle1, ServerInt("tutorial_progress"));
+		Assert.Equal(ResourceManager.GlobalDatabase.GetGlobalSettings().TutorialEnemy1Id, ResourceManager.PlayerData.EnemyID);
+	}
+
+	[Fact]
+	public void SetupSavesTheChangedTeam()	// J16
+	{
+		HomeScene home = EnterHome(content: h => {
+			h.uiFooter = New<UIFooter>(h.gameObject);
+			h.uiFooter.charachangeButton = new GameObject("CharaChange");
+			h.uiFooter.favoriteButton = new GameObject("Favorite");
+			h.uiFooter.beneObject = New<Animator>(h.uiFooter.gameObject).gameObject;
+			New<Button>(h.uiFooter.beneObject);
+			var select = New<CharacterSelect>(h.gameObject);
+			select.chrSimple = new[] { New<CharacterSimple>(select.gameObject), New<CharacterSimple>(select.gameObject) };
+		});
+		var player = ResourceManager.PlayerData;
+		ulong leader = player.LeaderCharaID, sub = player.SubCharaID;
+		home.RegisterNextPage(PageId.CharacterSelect);
+		Harness.RunUntil(() => home.CurrentId == PageId.CharacterSelect && !HomeScene.TransitionCtl.IsFadeActive, 30);
+		PlayerHost.RunFrames(2);
+		var page = Object.FindObjectOfType<CharacterSelect>();
+		// leader and sub swapped on the page
+		page.StartCoroutine(page.Leader.Setup(page, sub));
+		page.StartCoroutine(page.Sub.Setup(page, leader));
+
+		home.OnClicked(HomeScene.ButtonId.Setup);
+
+		Harness.RunUntil(() => (ulong)Harness.Server.State.Data["u_unit_set"]["leader_unit_id"] == sub, 30);
+		Assert.Equal(leader, (ulong)Harness.Server.State.Data["u_unit_set"]["sub_unit_id"]);
+		Assert.Equal(sub, player.LeaderCharaID);
+		Harness.RunUntil(() => home.CurrentId == PageId.Mansion, 30);
+	}
+
+	[Fact]
+	public void TransferCodeIsPublished()	// J48
+	{
+		EnterHome();
+		var window = New<TransferCodeWindow>();
+		var w = new GameObject("Window");
+		w.transform.SetParent(new GameObject("Root").transform, false);
+		w.transform.parent.SetParent(window.transform, false);
+		var issue = new GameObject("Issue");
+		issue.transform.SetParent(w.transform, false);
+		var publish = New<Button>(issue);
+		New<Button>(issue);
+		var codes = new GameObject("IDPassword");
+		codes.transform.SetParent(w.transform, false);
+		New<TMPro.TMP_InputField>(New<Image>(codes).gameObject).transform.parent.name = "ID";
+		var password = New<TMPro.TMP_InputField>(New<Image>(codes).gameObject);
+		password.transform.parent.name = "Password";
+		PlayerHost.Step();
+
+		publish.onClick.Invoke();
+
+		Harness.RunUntil(() => !string.IsNullOrEmpty(password.text), 30);
+		Assert.Equal(Harness.Server.State.TransferCode, WebApiManager.TransferCode);
+		Assert.Equal(WebApiManager.TransferCode, password.text);
+	}
+
+	[Fact]
+	public void BattleEndReturnsToTheResultPage()	// J29 (home side)
+	{
+		HomeScene home = EnterHome();
+		home.LoadLevel("PuzzleScene");
+		PuzzleScene puzzle = null;
+		Harness.RunUntil(() => (puzzle = Object.FindObjectOfType<PuzzleScene>()) != null);
+
+		puzzle.LoadLevel("HomeScene");
+		ResourceManager.PlayerData.SetBattleResult(new BattleResultData { IsVictory = true, Score = 1000 });
+		Harness.RunUntil(() => (home = Object.FindObjectOfType<HomeScene>()) != null);
+		home.fade = New<Image>(home.gameObject).transform;
+		home.frameAnim = home.gameObject.AddComponent<Animator>();
+		Harness.RunUntil(() => State(home) == HomeScene.State.Main, 30);
+
+		Assert.Equal(PageId.BattleResult, home.CurrentId);
+	}
+
+	[Fact]
+	public void LevelTicketRaisesTheUnit()	// J18
+	{
+		EnterHome();
+		UnitInfo unit = ResourceManager.CharacterDatabase.GetUnitData(ResourceManager.PlayerData.LeaderCharaID);
+		ulong exp = unit.variant.Exp;
+		var up = New<LevelTicketUp>();
+		up.levelNum = New<TMPro.TextMeshProUGUI>(up.gameObject);
+		up.powerNum = New<TMPro.TextMeshProUGUI>(up.gameObject);
+		up.expGauge = new GameObject("Gauge", typeof(RectTransform)).AddComponent<CommonGauge>();
+		up.anim = up.gameObject.AddComponent<Animator>();
+		up.levelupAnim = New<Animator>(up.gameObject);
+		up.maxupRoot = new GameObject("MaxUp");
+		up.maxupText = New<TMPro.TextMeshProUGUI>(up.maxupRoot);
+		PlayerHost.Step();
+
+		up.Open(unit, 1);
+
+		Harness.RunUntil(() => up == null, 30);
+		Assert.Equal(0, ServerInt("level_ticket"));
+		Assert.True(ResourceManager.CharacterDatabase.GetUnitData(unit.Id).variant.Exp > exp);
+	}
+
+	[Fact]
+	public void PremiumRoomFurnitureIsSaved()	// J13 (decorate)
+	{
+		EnterHome();
+		var change = New<FurnitureChange>();
+
+		change.SavePremiumFurnitures(1, new[] { 200001 });
+
+		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
+		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
+	}
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Puzzle battle (issue 6): PuzzleScene's states with the board of PuzzleStage, the battle APIs, then the board's rules.
+/// </summary>
+public class PuzzleTests
+{
+	/// <summary>A registered player, then PuzzleScene started on its own (as from the battle) up to its Main state.</summary>
+	static PuzzleScene EnterBattle(StoryCardType cardType = StoryCardType.Permanent)
+	{
+		WebApiManager.DisableConnectingIcon = true;
+		Harness.Boot();
+		Harness.RunUntil(() => AppClient.IsApiStartDone, 30);
+		BlankAudio();
+		var fade = new GameObject("Fade").AddComponent<FadeController>();
+		fade.FadeAnim = fade.gameObject.AddComponent<Animator>();
+		fade.AnimNames = Enum.GetNames(typeof(FadeController.EState));
+		EngineSingleton<UIManager>.Instance.FadePrefab = fade.gameObject;
+		var loading = new GameObject("Loading");
+		loading.SetActive(false);
+		loading.AddComponent<LoadingWindow>();
+		EngineSingleton<UIManager>.Instance.loadingPrefab = loading;
+		EngineSingleton<UIManager>.Instance.InitializeUIPrefabs();
+		ResourceManager.IsReadyToSetupMaster = true;
+		Harness.RunUntil(() => ResourceManager.IsMasterDataReady, 30);
+		AppClient.SavePlayerName("Tester");
+		AppClient.LoadPlayerData(ResourceManager.PlayerData);
+		var regist = WebApiManager.StartApiRegist();
+		Harness.RunUntil(() => regist.IsDone, 30);
+		ResourceManager.Instance.StartCoroutine(ResourceManager.Instance.CoSetupPlayerData());
+		Harness.RunUntil(() => ResourceManager.IsPlayerDataReady, 30);
+
+		AppClient.AppOptions.EnemyOverrideID = 10350000;
+		AppClient.AppOptions.EnemyOverrideLevel = 1;
+		AppClient.AppOptions.TapEfx = 2;	// no tap particle (its prefab is art)
+		ResourceManager.StoryCardDatabase.GetCurrentCard().CardType = cardType;
+		SceneManager.LoadScene("PuzzleScene");
+		PuzzleScene scene = null;
+		Harness.RunUntil(() => (scene = Object.FindObjectOfType<PuzzleScene>()) != null && State(scene) == PuzzleScene.State.Main, 30);
+		return scene;
+	}
+
+	/// <summary>The audio manager with sources, as its prefab has them.</summary>
+	static void BlankAudio()
+	{
+		var audio = EngineSingleton<CriAudioManager>.Instance;
+		audio.SetAtomMaster(new GameObject("Atom").AddComponent<CriAtom>());
+		Func<string, GameObject> root = name =>
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(audio.transform, false);
+			for (int i = 0; i < 4; i++)
+				new GameObject("Source").AddComponent<CriAtomSource>().transform.SetParent(go.transform, false);
+			return go;
+		};
+		audio.SERoot = root("SE");
+		audio.SELoopRoot = root("SELoop");
+		audio.VoiceRoot = root("Voice");
+		audio.VoiceLoopRoot = root("VoiceLoop");
+		audio.BGMSource = root("BGM").GetComponentInChildren<CriAtomSource>();
+		typeof(CriAudioManager).GetMethod("Awake", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(audio, null);
+	}
+
+	static PuzzleScene.State State(PuzzleScene scene)
+	{
+		var sm = scene.GetComponent<StateMachine>();
+		return sm == null ? PuzzleScene.State.Ready : (PuzzleScene.State)sm.CurrentStateId;
+	}
+
+	/// <summary>Stops spawning and paints the board so that no two neighbours match.</summary>
+	static PuzzleStage Quiet(PuzzleStage stage)
+	{
+		stage.SetStopSpawnTimer(1000);
+		Harness.RunUntil(() => stage.AllPiecesStable() && stage.GetAllActiveCombos().Count == 0, 30);
+		stage.SetBlockMatching(true);
+		for (int y = 0; y < stage.GridHeight; y++)
+			for (int x = 0; x < stage.GridWidth; x++)
+				Paint(stage, x, y, (x + 2 * y) % stage.CharaList.Length);
+		stage.SetBlockMatching(false);
+		return stage;
+	}
+
+	static void Paint(PuzzleStage stage, int x, int y, int chara)
+	{
+		stage.ReAssignPieceChara(stage.GetSpaceAt(new Vector2(x, y)).AssignedPiece, stage.CharaList[chara], null, true);
+	}
+
+	static void Touch(TouchPhase phase, Vector3 pos)
+	{
+		Input.FeedTouches(new Touch { phase = phase, position = pos, tapCount = 1 });
+		PlayerHost.RunFrames(2);
+	}
+
+	[Fact]
+	public void FlickMakesAComboThatHurtsTheEnemy()	// J27
+	{
+		var scene = EnterBattle();
+		var stage = Quiet(scene.PuzzleStage);
+		Assert.NotNull(Harness.Server.State.Battle);	// the start API opened the battle
+		ulong life = stage.BossPortrait.Life;
+		// three of chara 0 in a row; the fourth is dragged up from two spaces below
+		Paint(stage, 1, 2, 0); Paint(stage, 2, 2, 0); Paint(stage, 3, 2, 0); Paint(stage, 2, 5, 0);
+
+		Touch(TouchPhase.Began, stage.GetSpaceAt(new Vector2(2, 5)).transform.position);
+		Touch(TouchPhase.Moved, stage.GetSpaceAt(new Vector2(2, 4)).transform.position);
+		Touch(TouchPhase.Moved, stage.GetSpaceAt(new Vector2(2, 3)).transform.position);
+		Touch(TouchPhase.Ended, stage.GetSpaceAt(new Vector2(2, 3)).transform.position);
+		Input.FeedTouches();
+
+		Assert.NotNull(stage.GetAssignedCombo(stage.GetSpaceAt(new Vector2(2, 3))));
+		Harness.RunUntil(() => stage.ComboCount == 1);
+		Assert.True(stage.BossPortrait.Life < life);
+		Assert.Equal(4, stage.BattleResult.TotalPopCount);
+		Assert.True(stage.BattleResult.Score > 0);
+	}
+
+	[Fact]
+	public void RetireSendsTheRetireApi()	// J28
+	{
+		var scene = EnterBattle();
+
+		scene.PauseWindow.SetRequestQuit();
+		Harness.RunUntil(() => State(scene) == PuzzleScene.State.End, 30);
+
+		Assert.Null(Harness.Server.State.Battle);
+		Assert.True(ResourceManager.PlayerData.LastBattleResult.IsRetire);
+	}
+
+	[Fact]
+	public void WinGivesTheRewardsAndSendsTheResult()	// J29
+	{
+		var scene = EnterBattle();
+		var stage = Quiet(scene.PuzzleStage);
+		int coins = (int)Harness.Server.State.Player["coin"];
+		stage.BossPortrait.SetLife(1);
+		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0); Paint(stage, 3, 0, 0);
+
+		Harness.RunUntil(() => State(scene) == PuzzleScene.State.EndResult, 30);
+		var result = stage.BattleResult;
+		Assert.True(result.IsVictory && result.EnteredRush);
+		Harness.RunUntil(() => Harness.Server.State.Battle == null, 30);
+
+		var global = ResourceManager.GlobalDatabase.GetGlobalSettings();
+		var card = ResourceManager.StoryCardDatabase.GetCurrentCard();
+		int enemyCoin = ResourceManager.StoryCardDatabase.GetMissionIndex(card, card.progress.mission_idx).EnemyCoin;
+		Assert.Equal((int)(global.BasePoints * global.fPointBonus), result.PointGain);
+		Assert.True(result.CoinGain >= enemyCoin + result.RushCoin);
+		Assert.Equal(coins + result.CoinGain, (int)Harness.Server.State.Player["coin"]);
+		Assert.Equal(1, Harness.Server.State.BattleWins);
+		Assert.Same(result, ResourceManager.PlayerData.LastBattleResult);
+	}
+
+	[Theory]
+	[InlineData(StoryCardType.ScoreAttack)]	// J31
+	[InlineData(StoryCardType.Bingo)]	// J33
+	public void EventCardsSendTheirOwnResultApi(StoryCardType type)
+	{
+		var scene = EnterBattle(type);
+
+		scene.PuzzleStage.SetBattleTime(0);
+		Harness.RunUntil(() => Harness.Server.State.Battle == null, 30);
+
+		Assert.False(scene.PuzzleStage.BattleResult.IsVictory);
+		if (type == StoryCardType.ScoreAttack)
+			Assert.NotNull(WebApiManager.GetPuzzleResultScoreAttackResponse());
+		else
+			Assert.NotNull(WebApiManager.GetPuzzleResultBingoResponse());
+	}
+
+	[Fact]
+	public void FourConnectedMatchButThreeDoNot()
+	{
+		var stage = Quiet(EnterBattle().PuzzleStage);
+		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0);
+		PlayerHost.RunFrames(3);
+		Assert.Empty(stage.GetAllActiveCombos());
+
+		Paint(stage, 0, 1, 0);	// an L of four
+		PlayerHost.RunFrames(3);
+		var combo = stage.GetAssignedCombo(stage.GetSpaceAt(new Vector2(0, 0)));
+		Assert.Equal(4, combo.BlockList.Count);
+		Assert.True(combo.IsPulsing);
+	}
+
+	[Fact]
+	public void ShapeListFollowsTheShapeAndTheBoardsEdge()
+	{
+		var stage = Quiet(EnterBattle().PuzzleStage);
+		var square = ResourceManager.ShapeDatabase.GetShape(1);	// 3x3 around the centre
+
+		Assert.Equal(9, stage.GetBestShapeList(stage.GetSpaceAt(new Vector2(3, 3)), square, true).Count);
+		Assert.Equal(4, stage.GetBestShapeList(stage.GetSpaceAt(new Vector2(0, 0)), square, true).Count);
+		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 0, 1, 0); Paint(stage, 1, 1, 0);
+		var spaces = new List<HexSpace>(stage.GetConnectedSameHexList(stage.GetSpaceAt(new Vector2(0, 0))));
+		Assert.Equal(4, spaces.Count);
+		Assert.False(stage.FitsComboShape(square, spaces, false, false));
+	}
+
+	[Fact]
+	public void CombosInARowChainTheComboCount()
+	{
+		var stage = Quiet(EnterBattle().PuzzleStage);
+		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0); Paint(stage, 3, 0, 0);
+		Harness.RunUntil(() => stage.ComboCount == 1);
+		Paint(stage, 0, 6, 1); Paint(stage, 1, 6, 1); Paint(stage, 2, 6, 1); Paint(stage, 3, 6, 1);
+		Harness.RunUntil(() => stage.ComboCount == 2);
+
+		Harness.RunUntil(() => stage.ComboCount == 0);	// the chain ends after the combo time
+		Assert.Equal(2, stage.BattleResult.MaxCombo);
+		Assert.Contains(stage.BattleResult.ChainInfo, c => c.num == 2 && c.count == 1);
+	}
+
+	[Fact]
+	public void SkillTargetsAndErasesItsShape()
+	{
+		var stage = Quiet(EnterBattle().PuzzleStage);
+		var skill = stage.MainCharaInfo.Skill;
+		var mine = skill.GetTargetList(ESkillTargetType.Piece_Me, null);
+		Assert.Equal(stage.GetCharaPieceCount(stage.MainCharaInfo), mine.Count);
+		Assert.All(mine, p => Assert.Same(stage.MainCharaInfo, p.CharaInfo));
+		ulong life = stage.BossPortrait.Life;
+		skill.SkillData.ParamA = 100;	// one erase (params are hundredths)
+		skill.SkillData.ParamB = 100;	// at full damage
+
+		// a full gauge and a tap on the leader's model fire the erase skill on the 3x3 around the centre
+		stage.AddSkillGauge(ECharaRank.Main, 100);
+		Touch(TouchPhase.Began, stage.Models[0].transform.position);
+		Input.FeedTouches();
+		Assert.Equal(1, stage.BattleResult.MainSkillCount);
+		Harness.RunUntil(() => skill.IsSkillDone && stage.GetAllActiveCombos().Count == 0, 30);
+
+		Assert.Equal(9, stage.BattleResult.TotalPopCount);
+		Assert.True(stage.BossPortrait.Life < life);
+	}
+
+	[Fact]
+	public void TimeOutLosesTheBattle()
+	{
+		var scene = EnterBattle();
+		var stage = scene.PuzzleStage;
+
+		stage.SetBattleTime(0.1f);
+		Harness.RunUntil(() => State(scene) == PuzzleScene.State.EndResult, 30);
+
+		Assert.Equal(PuzzleStage.EClearState.LostWait, stage.ClearState);
+		Assert.False(stage.BattleResult.IsVictory);
+		Assert.Equal(0, stage.BattleResult.CoinGain);
+		Assert.True(stage.BattleResult.RemainingEnemyHPRate == 0f);
+	}
+}
