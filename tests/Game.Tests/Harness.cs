@@ -48,6 +48,7 @@ public static class Harness
 		AppClient.ReqWebApiDate = AppClient.ReqWebApiDateState.None;
 		AppClient.ReqWebApiInterval = 0;
 		WebApiManager.IsInPuzzle = false;
+		typeof(SceneBase).GetProperty("PrevSceneName").SetValue(null, null);
 	}
 
 	/// <summary>Boots the game as the Player does: loads the first scene.</summary>
