@@ -849,9 +849,11 @@ namespace GameServer
 			}
 			for (int i = 1; i <= 4; i++)
 			{
-				if ((int)(c.Req["boost_type_" + i] ?? 0) > 0)
+				int type = (int)(c.Req["boost_type_" + i] ?? 0);
+				if (type > 0)
 				{
 					if (Get("boost_ticket_" + i) > 0) Add("boost_ticket_" + i, -1);
+					else if (type == 3) PayDia((int)Global("Boost" + i + "PriceDia"), 453);
 					else Pay("coin", (int)Global("Boost" + i + "Price"), 453);
 				}
 			}
@@ -888,51 +890,167 @@ namespace GameServer
 			if (win)
 			{
 				State.BattleWins++;
-				var enemy = Row("m_enemy", "EnemyId", (long)battle["enemy_id"], 453);
-				int cardId = (int)(battle["story_card_id"] ?? 0), missionId = (int)(battle["mission_id"] ?? 0);
-				var card = ((JArray)MasterData["m_story_card"]).FirstOrDefault(r => (int)r["StoryCardId"] == cardId);
-				var missions = card == null ? new List<JToken>() : card["MissionIds"].ToList();
-				var mission = missions.FirstOrDefault(m => (int)m["MissionId"] == missionId);
-				long exp = mission != null ? (long)mission["EnemyExp"] : 10 * (int)enemy["LevelMin"];
-				foreach (var id in (JArray)battle["unit_id_list"] ?? new JArray())
+			}
+			var team = (JArray)battle["unit_id_list"] ?? new JArray();
+			int cardId = (int)(battle["story_card_id"] ?? 0), missionId = (int)(battle["mission_id"] ?? 0);
+			var card = ((JArray)MasterData["m_story_card"]).FirstOrDefault(r => (int)r["StoryCardId"] == cardId);
+			var missions = card == null ? new List<JToken>() : card["MissionIds"].ToList();
+			int index = missions.FindIndex(m => (int)m["MissionId"] == missionId);
+			// each unit's share of the mission's exp, as PuzzleScene.EndResult_Enter works it out
+			string[] multipliers = { "LeaderCharaExpMultiplier", "SubCharaExpMultiplier", "OtherCharaExpMultiplier" };
+			for (int i = 0; i < team.Count; i++)
+			{
+				var unit = (JObject)A("u_unit").FirstOrDefault(u => (ulong)u["unit_id"] == (ulong)team[i]);
+				if (unit == null || index < 0 || (int)unit["unit_level"] >= (int)unit["max_release_level"])
 				{
-					var unit = (JObject)A("u_unit").FirstOrDefault(u => (ulong)u["unit_id"] == (ulong)id);
-					if (unit != null)
-					{
-						GainUnitExp(unit, exp);
-					}
+					continue;
 				}
-				if (mission != null)
+				float exp = (int)missions[index]["EnemyExp"];
+				exp *= (int)Global(multipliers[Math.Min(i, 2)]) / 100f;
+				if (!win)
 				{
-					var row = A("u_story_card").FirstOrDefault(s => (int)s["story_card_id"] == cardId && (int)s["mission_id"] == missionId);
-					if (row == null)
+					exp = exp * ((int)c.Req["reduce_hp"] / 100f) * ((int)Global("LoseExpCoefficient") / 100f);
+				}
+				GainUnitExp(unit, (long)Math.Ceiling(exp));
+			}
+			if (mode == null && index >= 0)
+			{
+				var row = A("u_story_card").FirstOrDefault(s => (int)s["story_card_id"] == cardId && (int)s["mission_id"] == missionId);
+				if (row == null)
+				{
+					A("u_story_card").Add(row = new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["mission_clear_flag"] = false, ["progress"] = 0, ["clear_flag"] = false });
+				}
+				var mission = Row("m_mission", "MissionId", missionId);
+				if (MissionProgress(row, mission, c.Req, team, win))
+				{
+					GrantRewards(mission, 3);
+				}
+				// clear_flag: the mission's enemy is beaten; the first win opens the next mission (the next card's after the last)
+				if (win && !(bool)row["clear_flag"])
+				{
+					row["clear_flag"] = true;
+					var next = index + 1 < missions.Count ? card : ((JArray)MasterData["m_story_card"]).FirstOrDefault(r => (int)r["PrevId"] == cardId);
+					if (next != card)
 					{
-						A("u_story_card").Add(row = new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["progress"] = 0, ["clear_flag"] = false });
+						GrantRewards(card, 3);
 					}
-					row["progress"] = (int)row["progress"] + 1;
-					row["mission_clear_flag"] = true;
-					bool cardClear = missions.All(m => A("u_story_card").Any(s => (int)s["story_card_id"] == cardId && (int)s["mission_id"] == (int)m["MissionId"] && (bool)s["mission_clear_flag"]));
-					foreach (var s in A("u_story_card").Where(s => (int)s["story_card_id"] == cardId))
-					{
-						s["clear_flag"] = cardClear;
-					}
+					D["u_story_card_set"] = new JObject { ["story_card_id"] = next == null ? 0 : (int)next["StoryCardId"],
+						["mission_id"] = next == null ? 0 : (int)next["MissionIds"][next == card ? index + 1 : 0]["MissionId"] };
 				}
 			}
 			if (mode == "scoreattack")
 			{
-				var best = A("u_story_card_highest_score").FirstOrDefault(s => (int)s["story_card_id"] == (int)battle["story_card_id"] && (int)s["mission_id"] == (int)battle["mission_id"]);
+				var best = A("u_story_card_highest_score").FirstOrDefault(s => (int)s["story_card_id"] == cardId && (int)s["mission_id"] == missionId);
 				if (best == null)
 				{
-					A("u_story_card_highest_score").Add(best = new JObject { ["story_card_id"] = battle["story_card_id"], ["mission_id"] = battle["mission_id"], ["highest_score"] = 0 });
+					A("u_story_card_highest_score").Add(best = new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["highest_score"] = 0 });
 				}
-				best["highest_score"] = Math.Max((ulong)best["highest_score"], score);
-				extra["is_over"] = false;
+				ulong prev = (ulong)best["highest_score"];
+				best["highest_score"] = Math.Max(prev, score);
+				// the thresholds this score passes for the first time give their rewards
+				var passed = ((JArray)MasterData["m_score_attack"]).Where(r => (int)r["MissionId"] == missionId && (ulong)r["Param1"] > prev && (ulong)r["Param1"] <= score).ToList();
+				passed.ForEach(r => GrantRewards(r, 3));
+				extra["is_over"] = passed.Count > 0;
 			}
 			else if (mode == "bing")
 			{
-				extra["u_bingcard_clear"] = new JObject { ["bingcard_id"] = battle["bingcard_id"], ["achieve_bing_count"] = win ? "1" : "0" };
+				int bingId = (int)battle["bingcard_id"];
+				var bing = Row("m_bingcard", "BingCardId", bingId, 467);
+				var mass = bing["BingMass"].ToList();
+				var squares = mass.Select(m =>
+				{
+					var row = A("u_bingcard").FirstOrDefault(b => (int)b["bingcard_id"] == bingId && (int)b["bing_mass_id"] == (int)m["BingMassId"]);
+					if (row == null)
+					{
+						A("u_bingcard").Add(row = new JObject { ["bingcard_id"] = bingId, ["bing_mass_id"] = m["BingMassId"], ["mission_clear_flag"] = false, ["progress"] = 0 });
+					}
+					return (JToken)row;
+				}).ToList();
+				bool[] before = BingoLines(squares);
+				for (int i = 0; i < mass.Count; i++)
+				{
+					MissionProgress(squares[i], Row("m_mission", "MissionId", (int)mass[i]["MissionId"]), c.Req, team, win);
+				}
+				bool[] lines = BingoLines(squares);
+				for (int i = 0; i < lines.Length; i++)
+				{
+					if (lines[i] && !before[i])
+					{
+						GrantReward("m_reward", "RewardId", (int)(bing["RewardId" + (i + 1)] ?? 0));
+					}
+				}
+				var clear = A("u_bingcard_clear").FirstOrDefault(b => (int)b["bingcard_id"] == bingId);
+				if (clear == null)
+				{
+					A("u_bingcard_clear").Add(clear = new JObject { ["bingcard_id"] = bingId });
+				}
+				clear["achieve_bing_count"] = lines.Count(l => l).ToString();
+				extra["u_bingcard_clear"] = clear.DeepClone();
 			}
 			return Full(extra);
+		}
+
+		void GrantRewards(JToken row, int count)
+		{
+			for (int i = 1; i <= count; i++)
+			{
+				GrantReward("m_reward", "RewardId", (int)row["RewardId" + i]);
+			}
+		}
+
+		// One battle's progress on a mission, as StoryCardDatabase.UpdateCurrentMission and CheckCurrentMission count it;
+		// true when the mission clears now.
+		bool MissionProgress(JToken row, JToken mission, JObject req, JArray team, bool win)
+		{
+			if ((bool)row["mission_clear_flag"])
+			{
+				return false;
+			}
+			long value = MissionValue(mission, req, team), progress = (long)row["progress"], need = (long)mission["Param1"];
+			progress = Math.Min((int)mission["MissionRange"] == 1 ? Math.Max(progress, value) : progress + value, need);
+			row["progress"] = progress;
+			row["mission_clear_flag"] = progress >= need && ((long)mission["Param2"] == 0 || win);
+			return (bool)row["mission_clear_flag"];
+		}
+
+		// What one battle adds to a mission of its type (StoryCardDatabase.getMissionValue), from the result's numbers.
+		long MissionValue(JToken mission, JObject req, JArray team)
+		{
+			Func<string, long> n = f => (long)(req[f] ?? 0);
+			long param3 = (long)mission["Param3"];
+			bool leadChara = team.Take(2).Any(u => (long)u / 10000 == param3);
+			switch ((int)mission["MissionType"])
+			{
+				case 1: return 1;
+				case 2: return leadChara ? 1 : 0;
+				case 4: return n("score");
+				case 5: return leadChara ? n("score") : 0;
+				case 7: case 19: return n("delete_block");
+				case 10: return n("delete_bomb");
+				case 11: return n("leader_skill_count") + n("sub_skill_count");
+				case 12: return n("fever_mode_count");
+				case 14: return n("rush_time");
+				case 15: return n("combo");
+				case 20: return team.Any(u => (long)u / 10000 == param3) ? 1 : 0;
+				case 21: return team.Any(u => (long)u == param3) ? 1 : 0;
+				case 23: return n("delete_piece_leader") + n("delete_piece_sub") + n("delete_piece_other");
+			}
+			return 0;
+		}
+
+		// The bingo lines (5 rows, 5 columns, 2 diagonals) of the cleared squares, as StoryCardInfo.UpdateBingoProgress counts them.
+		static bool[] BingoLines(List<JToken> squares)
+		{
+			Func<int, bool> on = i => i < squares.Count && (bool)squares[i]["mission_clear_flag"];
+			var lines = new bool[12];
+			for (int k = 0; k < 5; k++)
+			{
+				lines[k] = Enumerable.Range(0, 5).All(x => on(k * 5 + x));
+				lines[5 + k] = Enumerable.Range(0, 5).All(y => on(y * 5 + k));
+			}
+			lines[10] = Enumerable.Range(0, 5).All(i => on(i * 6));
+			lines[11] = Enumerable.Range(0, 5).All(i => on(i * 4 + 4));
+			return lines;
 		}
 	}
 }

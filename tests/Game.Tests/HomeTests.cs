@@ -155,6 +155,12 @@ public class HomeTests
 		Harness.RunUntil(() => State(home) == HomeScene.State.End, 30);
 		Assert.Equal((int)UITutorial.StepId.Battle1, ServerInt("tutorial_progress"));
 		Assert.Equal(ResourceManager.GlobalDatabase.GetGlobalSettings().TutorialEnemy1Id, ResourceManager.PlayerData.EnemyID);
+		// the tutorial battles have enemies of their own: story card 2's battles are not tutorial battles
+		var stage = new StageInfo();
+		stage.Setup(ResourceManager.CharacterDatabase.GetEnemyData(ResourceManager.PlayerData.EnemyID), 1);
+		Assert.True(stage.IsTutorial);
+		stage.Setup(ResourceManager.CharacterDatabase.GetEnemyData(ResourceManager.StoryCardDatabase.GetCardById(2).MissionIds[0].EnemyId), 3);
+		Assert.False(stage.IsTutorial);
 	}
 
 	[Fact]
@@ -264,5 +270,48 @@ public class HomeTests
 
 		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
 		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
+	}
+
+	[Fact]
+	public void BattlePrepareOpensAndChargesDiamondBoostsInDiamonds()	// J26
+	{
+		BattlePrepare page = null;
+		HomeScene home = EnterHome(content: h => {
+			// the page's inspector fields that Start and the start button use
+			page = New<BattlePrepare>(h.gameObject);
+			page.itemRoot = new GameObject("Items").transform;
+			page.itemRoot.SetParent(page.transform, false);
+			for (int i = 0; i < 4; i++)
+			{
+				var item = New<BattlePrepareItem>(page.itemRoot.gameObject);
+				item.text = New<Text>(item.gameObject);
+				item.icon = New<Image>(item.gameObject);
+				item.anim = item.gameObject.AddComponent<Animator>();
+			}
+			page.iconTicket = new Sprite[4];
+			page.textAtkPower = New<TMPro.TextMeshProUGUI>(page.gameObject);
+			page.mansionBuff = New<TMPro.TextMeshProUGUI>(page.gameObject);
+			page.itemDesc = New<TMPro.TextMeshProUGUI>(page.gameObject);
+			page.coindiaText = New<TMPro.TextMeshProUGUI>(page.gameObject);
+			page.levelText = new[] { New<Text>(page.gameObject), New<Text>(page.gameObject), New<Text>(page.gameObject) };
+			page.bossTag = new GameObject("Boss");
+			page.helpButton = New<Button>(page.gameObject);
+			page.startAnim = New<Animator>(page.gameObject);
+		});
+		home.RegisterNextPage(PageId.BattlePrepare);
+		Harness.RunUntil(() => home.CurrentId == PageId.BattlePrepare && page.IsReady, 30);
+		Assert.False(string.IsNullOrEmpty(page.textAtkPower.text));	// the attack power with the card's bonus units
+		if (!page.IsCoinDia)
+			page.onClickedCoinDia();
+		var player = ResourceManager.PlayerData;
+		int diamonds = player.TotalDiamonds;
+
+		page.itemRoot.GetComponentsInChildren<BattlePrepareItem>()[1].OnClicked(false);	// no ticket: paid in diamonds
+		page.OnClicked(HomeScene.ButtonId.BattleStart);
+
+		Harness.RunUntil(() => Harness.Server.State.Battle != null && WebApiManager.CreateApiPuzzleStart().IsDone, 30);
+		Assert.Equal(diamonds - ResourceManager.GlobalDatabase.GetGlobalSettings().Boost2PriceDia, player.TotalDiamonds);
+		Assert.Equal(player.TotalDiamonds, ServerInt("free_dia") + ServerInt("dia"));
+		Assert.Equal(player.Coins, ServerInt("coin"));
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,8 +12,9 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class PuzzleTests
 {
-	/// <summary>A registered player, then PuzzleScene started on its own (as from the battle) up to its Main state.</summary>
-	static PuzzleScene EnterBattle(StoryCardType cardType = StoryCardType.Permanent)
+	/// <summary>A registered player, then PuzzleScene started on its own (as from the battle) up to its Main state,
+	/// on the given card and mission (else the player's current one); a bingo card's battle is started as the battle page does.</summary>
+	static PuzzleScene EnterBattle(int cardId = 0, int missionId = 0)
 	{
 		WebApiManager.DisableConnectingIcon = true;
 		Harness.Boot();
@@ -39,7 +41,26 @@ public class PuzzleTests
 		AppClient.AppOptions.EnemyOverrideID = 10350000;
 		AppClient.AppOptions.EnemyOverrideLevel = 1;
 		AppClient.AppOptions.TapEfx = 2;	// no tap particle (its prefab is art)
-		ResourceManager.StoryCardDatabase.GetCurrentCard().CardType = cardType;
+		if (cardId > 0)
+		{
+			AppClient.SetCurrentStoryCard(cardId, missionId);
+			ResourceManager.StoryCardDatabase.SetupMissions();
+		}
+		if (ResourceManager.StoryCardDatabase.GetCurrentCard().IsBingoCard)
+		{
+			// what BattlePrepare.startBingoBattle sends before HomeScene goes to the battle
+			var player = ResourceManager.PlayerData;
+			player.SetEnemyID(10350000);
+			player.SetEnemyLevel(1);
+			player.PopulateOtherCharas();
+			var start = WebApiManager.CreateApiPuzzleStartBingo();
+			start.enemy_id = player.EnemyID;
+			start.bingcard_id = cardId;
+			start.unit_id_list = (ulong[])player.UseCharaIDs.Clone();
+			start.Post();
+			Harness.RunUntil(() => start.IsDone, 30);
+			typeof(SceneBase).GetProperty("PrevSceneName").SetValue(null, "HomeScene");
+		}
 		SceneManager.LoadScene("PuzzleScene");
 		PuzzleScene scene = null;
 		Harness.RunUntil(() => (scene = Object.FindObjectOfType<PuzzleScene>()) != null && State(scene) == PuzzleScene.State.Main, 30);
@@ -144,33 +165,72 @@ public class PuzzleTests
 		Harness.RunUntil(() => State(scene) == PuzzleScene.State.EndResult, 30);
 		var result = stage.BattleResult;
 		Assert.True(result.IsVictory && result.EnteredRush);
-		Harness.RunUntil(() => Harness.Server.State.Battle == null, 30);
+		WaitResult(WebApiManager.CreateApiPuzzleResult());
 
 		var global = ResourceManager.GlobalDatabase.GetGlobalSettings();
 		var card = ResourceManager.StoryCardDatabase.GetCurrentCard();
 		int enemyCoin = ResourceManager.StoryCardDatabase.GetMissionIndex(card, card.progress.mission_idx).EnemyCoin;
+		int missionCoin = ResourceManager.RewardDatabase.GetReward(ResourceManager.StoryCardDatabase.GetCurrentMission().RewardId[0]).Num;
 		Assert.Equal((int)(global.BasePoints * global.fPointBonus), result.PointGain);
 		Assert.True(result.CoinGain >= enemyCoin + result.RushCoin);
-		Assert.Equal(coins + result.CoinGain, (int)Harness.Server.State.Player["coin"]);
+		Assert.Equal(coins + result.CoinGain + missionCoin, (int)Harness.Server.State.Player["coin"]);
+		AssertUnitExp(result);
 		Assert.Equal(1, Harness.Server.State.BattleWins);
 		Assert.Same(result, ResourceManager.PlayerData.LastBattleResult);
 	}
 
-	[Theory]
-	[InlineData(StoryCardType.ScoreAttack)]	// J31
-	[InlineData(StoryCardType.Bingo)]	// J33
-	public void EventCardsSendTheirOwnResultApi(StoryCardType type)
+	/// <summary>Waits until the server has answered the result API.</summary>
+	static void WaitResult(WebApiManager.ApiBase api)
 	{
-		var scene = EnterBattle(type);
+		Harness.RunUntil(() => Harness.Server.State.Battle == null && api.IsDone, 30);
+		Assert.Equal(WebApiStatus.OK, api.StatusCode);
+	}
 
-		scene.PuzzleStage.SetBattleTime(0);
-		Harness.RunUntil(() => Harness.Server.State.Battle == null, 30);
+	/// <summary>Each owned unit's exp as the result screen showed it is what the server keeps.</summary>
+	static void AssertUnitExp(BattleResultData result)
+	{
+		for (int i = 0; i < result.CharaIds.Length; i++)
+		{
+			var unit = Harness.Server.State.Data["u_unit"].FirstOrDefault(u => (ulong)u["unit_id"] == result.CharaIds[i]);
+			if (unit != null && Array.LastIndexOf(result.CharaIds, result.CharaIds[i]) == i)	// a unit twice in the team: after its last share
+				Assert.Equal(result.CharaExpPrev[i] + result.CharaExpGain[i], (ulong)unit["unit_exp"]);
+		}
+	}
 
-		Assert.False(scene.PuzzleStage.BattleResult.IsVictory);
-		if (type == StoryCardType.ScoreAttack)
-			Assert.NotNull(WebApiManager.GetPuzzleResultScoreAttackResponse());
+	[Theory]
+	[InlineData(3)]	// J31: the score attack card
+	[InlineData(101)]	// J33: the bingo card
+	public void EventCardsSendTheirOwnResultApi(int cardId)
+	{
+		var scene = EnterBattle(cardId, cardId == 3 ? 3001 : 5001);
+		var stage = Quiet(scene.PuzzleStage);
+		int coins = (int)Harness.Server.State.Player["coin"];
+		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0); Paint(stage, 3, 0, 0);
+		Harness.RunUntil(() => stage.ComboCount == 1);
+
+		stage.SetBattleTime(0);
+		var card = ResourceManager.StoryCardDatabase.GetCurrentCard();
+		Assert.False(stage.BattleResult.IsVictory);
+		if (card.IsScoreAttack)
+		{
+			WaitResult(WebApiManager.CreateApiPuzzleResultScoreAttack());
+			// the thresholds BattleResult.updateMissions finds passed, and their rewards
+			var score = AppClient.GetStoryCardScoreInfo(card);
+			var passed = Array.FindAll(ResourceManager.StoryCardDatabase.GetScoreAttackAll(3001), a => a.Param1 > (long)score.prev_score && a.Param1 <= (long)score.highest_score);
+			Assert.NotEmpty(passed);
+			Assert.True(WebApiManager.GetPuzzleResultScoreAttackResponse().is_over);
+			Assert.Equal(coins + passed.Sum(a => ResourceManager.RewardDatabase.GetReward(a.RewardId[0]).Num), (int)Harness.Server.State.Player["coin"]);
+		}
 		else
-			Assert.NotNull(WebApiManager.GetPuzzleResultBingoResponse());
+		{
+			WaitResult(WebApiManager.CreateApiPuzzleResultBingo());
+			// BattleResult.updateMissions loads the squares; the card counts its lines from them
+			var response = WebApiManager.GetPuzzleResultBingoResponse();
+			AppClient.LoadMissionProgress(response.u_bingcard);
+			ResourceManager.StoryCardDatabase.SetupMissions();
+			Assert.Equal(1, card.BingoProgress);	// the first row: one play with Jonathan and Speedwagon
+			Assert.Equal(card.BingoProgress.ToString(), response.u_bingcard_clear.achieve_bing_count);
+		}
 	}
 
 	[Fact]
@@ -245,12 +305,42 @@ public class PuzzleTests
 		var scene = EnterBattle();
 		var stage = scene.PuzzleStage;
 
+		stage.BossPortrait.SetLife(stage.BossPortrait.MaxLife / 2);
 		stage.SetBattleTime(0.1f);
 		Harness.RunUntil(() => State(scene) == PuzzleScene.State.EndResult, 30);
 
 		Assert.Equal(PuzzleStage.EClearState.LostWait, stage.ClearState);
 		Assert.False(stage.BattleResult.IsVictory);
 		Assert.Equal(0, stage.BattleResult.CoinGain);
-		Assert.True(stage.BattleResult.RemainingEnemyHPRate == 0f);
+		Assert.True(stage.BattleResult.RemainingEnemyHPRate == 0.5f);
+		WaitResult(WebApiManager.CreateApiPuzzleResult());
+		AssertUnitExp(stage.BattleResult);	// a loss gives a share of the exp by the damage done
+	}
+
+	[Theory]	// J30
+	[InlineData(1001, true, 1002)]	// beat Dio: cleared, with its reward
+	[InlineData(1002, false, 1003)]	// beat him with a score of 10000: not with this score, but the next mission opens
+	public void MissionClearsOnItsConditionAndTheWinOpensTheNext(int missionId, bool cleared, int nextMission)
+	{
+		var stage = Quiet(EnterBattle(1, missionId).PuzzleStage);
+		int coins = (int)Harness.Server.State.Player["coin"];
+		stage.BossPortrait.SetLife(1);
+		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0); Paint(stage, 3, 0, 0);
+		WaitResult(WebApiManager.CreateApiPuzzleResult());
+
+		// what BattleResult.updateMissions and missionResult make of it
+		var db = ResourceManager.StoryCardDatabase;
+		var card = db.GetCurrentCard();
+		var mission = db.GetCurrentMission(card);
+		db.UpdateCurrentMission(card);
+		Assert.Equal(cleared, db.CheckCurrentMission(card) == 1);
+		var row = Harness.Server.State.Data["u_story_card"].First(r => (int)r["mission_id"] == missionId);
+		Assert.Equal(cleared, (bool)row["mission_clear_flag"]);
+		Assert.Equal(mission.progress.param[0], (long)row["progress"]);
+		int reward = cleared ? ResourceManager.RewardDatabase.GetReward(mission.RewardId[0]).Num : 0;
+		Assert.Equal(coins + stage.BattleResult.CoinGain + reward, (int)Harness.Server.State.Player["coin"]);
+		var next = WebApiManager.GetPuzzleResultResponse().u_story_card_set;
+		Assert.Equal(new[] { 1, nextMission }, new[] { next.story_card_id, next.mission_id });
+		Assert.Equal(nextMission, (int)Harness.Server.State.Data["u_story_card_set"]["mission_id"]);
 	}
 }
