@@ -9,7 +9,8 @@ namespace GameServer
 	public partial class Server
 	{
 		// Calls that need no session (ssid cookie).
-		static readonly HashSet<string> Open = new HashSet<string> { "base/start", "base/master", "base/auth", "base/regist" };
+		static readonly HashSet<string> Open = new HashSet<string> { "base/start", "base/master", "base/auth", "base/regist",
+			"transfer/confirm", "transfer/execute" };
 
 		// The full player state, sent on every call that changes it (the client replaces its lists with these).
 		static readonly string[] PlayerFields = { "u_player", "u_unit_set", "u_unit_favorite", "u_story_card_set", "u_unit",
@@ -33,7 +34,7 @@ namespace GameServer
 				["base/master"] = c => MasterResponse(),
 				["base/auth"] = Auth,
 				["base/regist"] = Regist,
-				["base/player"] = c => Full(new JObject { ["transfer_code"] = State.TransferCode ?? "", ["this_month_charge"] = State.ThisMonthCharge }),
+				["base/player"] = c => { TickStamina(); return Full(new JObject { ["transfer_code"] = State.TransferCode ?? "", ["this_month_charge"] = State.ThisMonthCharge }); },
 				["base/date"] = Date,
 				["base/interval"] = Interval,
 				["bonds/event"] = c => Bonds(c, "u_room", "room_no", "TalkExp", "TalkCoin"),
@@ -253,6 +254,16 @@ namespace GameServer
 			{
 				State.LoginDay = Today;
 				State.LoginCount++;
+				// a day's bonds event in each room with an owner: another of the player's units visits
+				foreach (var room in A("u_room").Where(r => (bool)r["is_release"] && (ulong)r["unit_id"] > 0))
+				{
+					var guest = A("u_unit").FirstOrDefault(u => (ulong)u["unit_id"] != (ulong)room["unit_id"]);
+					if (guest != null)
+					{
+						room["visit_unit_id"] = guest["unit_id"];
+						room["bonds_event_id"] = 1;
+					}
+				}
 			}
 			foreach (JObject bonus in bonuses)
 			{
@@ -281,9 +292,10 @@ namespace GameServer
 			{
 				b["banner_url"] = BaseUrl + (string)b["banner_url"];
 			}
-			var guest = ((JArray)ReadJson("players.json")).First;
+			var guest = State.PendingVisit == 0 ? null : OtherPlayer(State.PendingVisit);
 			var res = Full(new JObject { ["m_banner"] = banners, ["score_attack_ranking_info"] = new JArray(),
-				["u_visit_player"] = new JObject { ["visit_public_id"] = guest["public_id"], ["visit_event_id"] = 1, ["unit_id"] = guest["unit_id"] } });
+				["u_visit_player"] = new JObject { ["visit_public_id"] = State.PendingVisit, ["visit_event_id"] = guest == null ? 0 : 1,
+					["unit_id"] = guest == null ? 0 : guest["unit_id"] } });
 			return res;
 		}
 
@@ -323,6 +335,10 @@ namespace GameServer
 				{
 					room["is_release"] = true;
 				}
+				foreach (var room in A("u_prm_room").Where(r => (int)r["prm_room_no"] == (int)next["PRMRoomNo"]))
+				{
+					room["is_release"] = true;
+				}
 			}
 		}
 
@@ -343,6 +359,14 @@ namespace GameServer
 			{
 				throw new ApiError(list == "u_room" ? 457 : 466, 1, "The room is closed.");
 			}
+			if (list == "u_room")
+			{
+				if ((int)room["bonds_event_id"] == 0)
+				{
+					throw new ApiError(457, 2, "No bonds event in this room.");
+				}
+				room["visit_unit_id"] = 0;
+			}
 			var level = Row("m_mansion_level", "MansionLevel", Get("mansion_level"));
 			long exp = (long)level[expField], coin = (long)level[coinField];
 			GainMansionExp(exp);
@@ -353,7 +377,12 @@ namespace GameServer
 
 		JObject Visit(Call c)
 		{
-			var guest = ((JArray)ReadJson("players.json")).First;
+			if (State.PendingVisit == 0)
+			{
+				throw new ApiError(461, 1, "No visit to collect.");
+			}
+			var guest = OtherPlayer(State.PendingVisit);
+			State.PendingVisit = 0;
 			Add("bene", 1);
 			return Full(new JObject { ["reward_management_id"] = 0, ["visit_player"] = VisitPlayer(guest), ["visit_player_room"] = guest["room"],
 				["u_visit_player"] = new JObject { ["visit_public_id"] = 0, ["visit_event_id"] = 0, ["unit_id"] = 0 } });
@@ -424,8 +453,10 @@ namespace GameServer
 			return new JObject { ["u_prm_room"] = A("u_prm_room") };
 		}
 
+		// Paid as FurnitureShop.buy prices the list: gold tickets (Price3) if any, else silver tickets (Price2), else points (Price1).
 		JObject Purchase(Call c, string listField, string table, string key, string owned, string ownedKey)
 		{
+			long gold = 0, silver = 0, point = 0, exp = 0;
 			foreach (var id in (JArray)c.Req[listField])
 			{
 				var item = Row(table, key, (long)id, 455);
@@ -433,11 +464,18 @@ namespace GameServer
 				{
 					throw new ApiError(table == "m_item" ? 455 : 464, 1, "Already owned.");
 				}
-				Pay("coin", (long)item["Price1"], table == "m_item" ? 455 : 464);
-				A(owned).Add(new JObject { [ownedKey] = id });
-				GainMansionExp((long)item["MansionExp"]);
+				gold += (long)item["Price3"];
+				silver += (long)item["Price2"];
+				point += (long)item["Price1"];
+				exp += (long)item["MansionExp"];
 			}
-			return Full(new JObject { ["mansion_exp"] = P["mansion_exp"] });
+			Pay(gold > 0 ? "gold_ticket" : silver > 0 ? "silver_ticket" : "shopping_point", gold > 0 ? gold : silver > 0 ? silver : point, table == "m_item" ? 455 : 464);
+			foreach (var id in (JArray)c.Req[listField])
+			{
+				A(owned).Add(new JObject { [ownedKey] = id });
+			}
+			GainMansionExp(exp);
+			return Full(new JObject { ["mansion_exp"] = exp });
 		}
 
 		// ---- units ----

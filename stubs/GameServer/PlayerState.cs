@@ -24,6 +24,8 @@ namespace GameServer
 		/// <summary>The battle that puzzle/*start.json opened (its request), until result/retire.</summary>
 		public JObject Battle;
 		public ulong TutorialGashaUnit;
+		/// <summary>The public id of a friend whose visit to this mansion waits to be reported and collected (0: none).</summary>
+		public long PendingVisit;
 
 		public JObject Player { get { return (JObject)Data["u_player"]; } }
 		public string Name { get { return (string)Player["player_name"]; } }

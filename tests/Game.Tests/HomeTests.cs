@@ -118,8 +118,18 @@ public class HomeTests
 	public void FriendVisitSendsBeneAndCollectsTheVisitEvent()	// J41
 	{
 		HomeScene home = EnterHome();
-		// the interval API reports a friend's visit; the visit event collects it (a bene), once
-		Harness.RunUntil(() => ServerInt("bene") >= 1, 30);
+		// no friend has visited: the interval API reports none and nothing is collected
+		Harness.RunUntil(() => Array.Exists(Harness.Server.Calls.ToArray(), c => c == "base/interval") && AppClient.ReqWebApiInterval == 0, 30);
+		PlayerHost.RunFrames(30);
+		Assert.Equal(0, ServerInt("bene"));
+		// a friend's visit is pending: the next interval reports it and the home collects it (a bene), once
+		Harness.Server.State.PendingVisit = 200000001;
+		AppClient.ReqWebApiInterval = 1;
+		Harness.RunUntil(() => ServerInt("bene") == 1 && Harness.Server.State.PendingVisit == 0, 30);
+		AppClient.ReqWebApiInterval = 1;
+		Harness.RunUntil(() => AppClient.ReqWebApiInterval == 0, 30);
+		PlayerHost.RunFrames(30);
+		Assert.Single(Harness.Server.Calls, c => c == "visit/event");
 		int bene = ServerInt("bene");
 
 		home.visitPlayer = new WebApiManager.VisitPlayer { public_id = 200000001 };
@@ -264,5 +274,64 @@ public class HomeTests
 
 		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
 		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
+	}
+
+	[Fact]
+	public void BondsEventOfTheDayIsCollectedOnce()	// J9
+	{
+		EnterHome();
+		// the day's first date call has another unit visit the leader's room; the interval brings it to the client's rooms,
+		// from which the mansion sets the room's event state and Mansion.playAnimIn sends the bonds event
+		CharacterRoom room = null;
+		Harness.RunUntil(() => (room = AppClient.GetCharacterRoom(101)) != null && room.Event > 0, 30);
+		Assert.Equal(ResourceManager.PlayerData.SubCharaID, room.Guest);
+
+		var api = WebApiManager.StartApiBondsEvent(room.Room);
+		Wait(api);
+		MansionExp level = ResourceManager.MansionDatabase.GetMansionExpDataByLevel(1);
+		Assert.Equal((int)level.TalkExp, api.ResponseData.mansion_exp);
+		Assert.Equal(level.TalkCoin, api.ResponseData.coin);
+		Assert.Equal(0, (int)Harness.Server.State.Data["u_room"][0]["bonds_event_id"]);
+		// collected: the room has no event to collect again
+		api = WebApiManager.StartApiBondsEvent(room.Room);
+		Harness.RunUntil(() => api.IsDone, 30);
+		Assert.Equal(WebApiStatus.BondsException, api.StatusCode);
+	}
+
+	[Fact]
+	public void FurnitureIsPaidAsTheShopPricesItAndGivesItsExp()	// J43
+	{
+		EnterHome();
+		Harness.Server.State.Player["shopping_point"] = 2000;
+		int coin = ServerInt("coin");
+
+		// what FurnitureShop.saveItemPurchase sends, one item at a time; the reply's exp is the gain the shop shows and adds
+		foreach (int id in new[] { 1001, 2001 })
+		{
+			var api = WebApiManager.StartApiItemPurchase(new[] { id });
+			Wait(api);
+			Assert.Equal(ResourceManager.ItemDatabase.GetInfo(id).MansionExp, api.ResponseData.mansion_exp);
+		}
+		int price = ResourceManager.ItemDatabase.GetInfo(1001).Price[0] + ResourceManager.ItemDatabase.GetInfo(2001).Price[0];
+		Assert.Equal(2000 - price, ServerInt("shopping_point"));
+		Assert.Equal(ServerInt("shopping_point"), ResourceManager.PlayerData.ShoppingPoint);
+		Assert.Equal(coin, ServerInt("coin"));
+	}
+
+	[Fact]
+	public void MansionLevelUpReleasesThePremiumRoom()	// J13 (release)
+	{
+		EnterHome();
+		Assert.False(AppClient.GetPremiumRoom(1).is_release);
+		// a purchase short of level 5, whose level row names premium room 1
+		Harness.Server.State.Player["mansion_level"] = 4;
+		Harness.Server.State.Player["mansion_exp"] = 3190;
+		Harness.Server.State.Player["shopping_point"] = 500;
+
+		Wait(WebApiManager.StartApiItemPurchase(new[] { 1001 }));
+
+		Assert.Equal(5, ServerInt("mansion_level"));
+		Assert.True((bool)Harness.Server.State.Data["u_prm_room"][0]["is_release"]);
+		Assert.True(AppClient.GetPremiumRoom(1).is_release);
 	}
 }

@@ -159,4 +159,22 @@ public class ServerFlowTests
 		Harness.RunUntil(() => AppClient.IsRestart);
 		Assert.False(WebApiManager.IsAuthorized);
 	}
+
+	[Fact]
+	public void J15_PlayerLoadBringsStaminaUpToDate()
+	{
+		BootToMaster(true);
+		// 2 stamina stored 2000 s ago, the next point then 1800 s away: one point has come since, the next in 1600 s
+		Harness.Server.State.Player["stamina"] = 2;
+		Harness.Server.State.Player["stamina_recovery_date"] = DateTime.Now.AddSeconds(-2000).ToString("yyyy-MM-dd HH:mm:ss");
+		Harness.Server.State.Player["stamina_next_recovery_time"] = 1800;
+
+		SetupPlayer();
+		Assert.Equal(3, ResourceManager.PlayerData.Stamina);
+		Assert.Equal(3, (int)Harness.Server.State.Player["stamina"]);
+
+		// leaving the game schedules the stamina-full notice: the next point, then one more
+		Application.Quit();
+		Assert.InRange(LocalNotification.Scheduled[(int)AppClient.LocalNotifyId.StaminaMax].Seconds, 3390, 3400);
+	}
 }

@@ -166,7 +166,16 @@ public class WindowTests
 		SignIn();
 		Wait(WebApiManager.StartApiTransferPublish());
 		long publicId = WebApiManager.PublicId;
+		// the title of another device: no player there, no session
+		WebApiManager.Logout();
 		AppClient.AppOptions.Uuid = "another-device";
+		var dialog = New<CommonDialog>();
+		dialog.gameObject.AddComponent<Canvas>();
+		dialog.descText = New<TextMeshProUGUI>(dialog.gameObject);
+		dialog.buttonRoot = new[] { Child(dialog.gameObject).transform, Child(dialog.gameObject).transform };
+		dialog.button = Enumerable.Range(0, 6).Select(i => New<Button>(Child(dialog.gameObject))).ToArray();
+		dialog.gameObject.SetActive(false);
+		EngineSingleton<UIManager>.Instance.commonDialogPrefab = dialog.gameObject;
 
 		var w = New<TakeOverDataWindow>();
 		w.Anim = w.gameObject.AddComponent<Animator>();
@@ -186,6 +195,16 @@ public class WindowTests
 		PlayerHost.RunFrames(30);
 		Assert.False(w.ConfirmPage.activeSelf);
 		Assert.Null(Harness.Server.State.TransferToken);
+
+		w.CodeInput.text = "WRONG";
+		w.ButtonClicked(ok);	// a wrong code: the server's error in a dialog, the input page stays
+		Harness.RunUntil(() => EngineSingleton<AppClient>.Instance.IsDialogActive);
+		var shown = Object.FindObjectOfType<CommonDialog>();
+		Assert.Equal("The ID or the transfer code is wrong.", shown.descText.text);
+		shown.button[2].onClick.Invoke();
+		Harness.RunUntil(() => !EngineSingleton<AppClient>.Instance.IsDialogActive);
+		PlayerHost.RunFrames(2);
+		Assert.False(w.ConfirmPage.activeSelf);
 
 		w.CodeInput.text = WebApiManager.TransferCode;
 		w.ButtonClicked(ok);
