@@ -172,6 +172,7 @@ public class PuzzleTests
 		int enemyCoin = ResourceManager.StoryCardDatabase.GetMissionIndex(card, card.progress.mission_idx).EnemyCoin;
 		int missionCoin = ResourceManager.RewardDatabase.GetReward(ResourceManager.StoryCardDatabase.GetCurrentMission().RewardId[0]).Num;
 		Assert.Equal((int)(global.BasePoints * global.fPointBonus), result.PointGain);
+		Assert.Equal(result.PointPrev + result.PointGain, (int)Harness.Server.State.Player["shopping_point"]);
 		Assert.True(result.CoinGain >= enemyCoin + result.RushCoin);
 		Assert.Equal(coins + result.CoinGain + missionCoin, (int)Harness.Server.State.Player["coin"]);
 		AssertUnitExp(result);
