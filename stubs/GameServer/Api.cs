@@ -458,7 +458,9 @@ namespace GameServer
 				throw new ApiError(452, 2, "The level cap is already at its highest.");
 			}
 			Pay("coin", (long)Row("m_unit_level", "UnitLevel", max)["Coin"], 452);
-			unit["max_release_level"] = Math.Min(max + 10, (int)Global("UnitLvMax"));
+			// the next m_unit_level row with a price (CharacterDatabase.GetCharacterNextMaxLevel)
+			unit["max_release_level"] = ((JArray)MasterData["m_unit_level"]).Where(r => (int)r["UnitLevel"] > max && (ulong)r["Coin"] != 0)
+				.Select(r => (int)r["UnitLevel"]).DefaultIfEmpty(max).Min();
 			return Full();
 		}
 
@@ -493,9 +495,19 @@ namespace GameServer
 			else
 			{
 				unit["skill_exp"] = (int)unit["skill_exp"] + exp;
-				unit["skill_level"] = 1 + (int)unit["skill_exp"] / Math.Max(1, (int)Global("SkillExp"));
+				SkillLevel(unit);
 			}
 			return Full();
+		}
+
+		// Sets the skill level from skill_exp along the unit's m_skill_level row (CharacterDatabase.GetSkillLevel); true at its top.
+		bool SkillLevel(JObject unit)
+		{
+			var row = Row("m_skill_level", "SkillLevelId", (long)Row("m_unit", "UnitId", (long)unit["unit_id"])["SkillLevelId"]);
+			var next = (JArray)row["ExpForNextLevel"];
+			int passed = next.Count(e => (int)unit["skill_exp"] >= (int)e);
+			unit["skill_level"] = passed == next.Count ? (int)row["MaxLevel"] : passed + 1;
+			return (int)unit["skill_level"] >= (int)row["MaxLevel"];
 		}
 
 		// Adds a unit (a duplicate raises its skill instead), and tells what changed as a UnitGetInfo.
@@ -516,11 +528,10 @@ namespace GameServer
 			{
 				unit["overlap_num"] = (int)unit["overlap_num"] + 1;
 				unit["skill_exp"] = (int)unit["skill_exp"] + (int)Global("SkillExp");
-				unit["skill_level"] = 1 + (int)unit["skill_exp"] / Math.Max(1, (int)Global("SkillExp"));
 			}
+			info["is_level_max"] = SkillLevel(unit);
 			info["after_skill_level"] = unit["skill_level"];
 			info["after_skill_exp"] = unit["skill_exp"];
-			info["is_level_max"] = false;
 			return info;
 		}
 
@@ -713,21 +724,36 @@ namespace GameServer
 				g["banner_url"] = BaseUrl + (string)g["banner_url"];
 			}
 			res["m_gasha"] = new JArray(res["m_gasha"].Where(g => (int)g["gasha_type"] != 4));
+			foreach (var g in res["m_gasha"].Where(g => (int)g["gasha_type"] == 5))
+			{
+				UserGasha(g);
+			}
 			res["u_gasha"] = A("u_gasha");
 			res["u_gasha_box"] = A("u_gasha_box");
 			return res;
 		}
 
-		ulong Draw(JObject data, int gashaId)
+		// The player's u_gasha row of a gasha (a step-up one starts at step 1).
+		JToken UserGasha(JToken g)
 		{
-			var categories = data["m_gasha_category"].Where(x => (int)x["gasha_id"] == gashaId).ToList();
+			var ug = A("u_gasha").FirstOrDefault(x => (int)x["gasha_id"] == (int)g["gasha_id"]);
+			if (ug == null)
+			{
+				A("u_gasha").Add(ug = new JObject { ["gasha_id"] = g["gasha_id"], ["count"] = 0, ["step"] = 1, ["remaining_loop_count"] = g["loop_count"] });
+			}
+			return ug;
+		}
+
+		// A category by weight, then one of its units (key: the category id field).
+		ulong Draw(List<JToken> categories, JToken lottery, string key)
+		{
 			int roll = random.Next(Math.Max(1, categories.Sum(x => (int)x["weight"])));
 			foreach (var cat in categories)
 			{
 				roll -= (int)cat["weight"];
 				if (roll < 0)
 				{
-					var units = data["m_gasha_lottery"].Where(x => (int)x["gasha_category_id"] == (int)cat["gasha_category_id"]).ToList();
+					var units = lottery.Where(x => (int)x[key] == (int)cat[key]).ToList();
 					return (ulong)units[random.Next(units.Count)]["unit_id"];
 				}
 			}
@@ -743,13 +769,26 @@ namespace GameServer
 			{
 				throw new ApiError(451, 1, "No such gasha.");
 			}
+			var ug = UserGasha(g);
+			int type = (int)g["gasha_type"];
+			// a step-up gasha is priced and drawn by its current step's rows
+			var step = data["m_gasha_step"].FirstOrDefault(x => (int)x["gasha_id"] == id && (int)x["step"] == (int)ug["step"]);
+			var price = type == 5 ? step : g;
+			// a box gasha draws from what is left in it
+			var left = data["m_gasha_box"].Where(b => (int)b["gasha_id"] == id).SelectMany(b => Enumerable.Repeat(b, (int)b["unit_count"]
+				- A("u_gasha_box").Where(u => (int)u["gasha_box_id"] == (int)b["gasha_box_id"]).Sum(u => (int)u["unit_count"]))).ToList();
+			if (type == 3 && left.Count < times)
+			{
+				throw new ApiError(451, 3, "The box is empty.");
+			}
 			string multi = times > 1 ? "_multi" : "";
-			if (kind == "coin") Pay("coin", (int)g["consume_coin" + multi], 451);
-			else if (kind == "dia") PayDia((int)g["consume_dia" + multi], 451);
+			if (kind == "coin") Pay("coin", (int)price["consume_coin" + multi], 451);
+			else if (kind == "dia") PayDia((int)price["consume_dia" + multi], 451);
 			else
 			{
 				var t = A("u_gasha_ticket").FirstOrDefault(x => (int)x["gasha_ticket_id"] == (int)c.Req["gasha_ticket_id"]);
-				int cost = (int)g["consume_ticket" + multi];
+				string specific = (int)c.Req["gasha_ticket_id"] == (int)price["gasha_ticket_id_specific"] ? "_specific" : "";
+				int cost = (int)price["consume_ticket" + multi + specific];
 				if (t == null || (int)t["gasha_ticket_num"] < cost)
 				{
 					throw new ApiError(451, 2, "Not enough tickets.");
@@ -757,17 +796,39 @@ namespace GameServer
 				t["gasha_ticket_num"] = (int)t["gasha_ticket_num"] - cost;
 			}
 			var infos = new JArray();
+			var boxDrawn = new JArray();	// u_gasha_box rows of this draw: the client takes one off per row (GachaDatabase.UpdatePrize)
 			for (int i = 0; i < times; i++)
 			{
-				infos.Add(AddUnit(Draw(data, id)));
-			}
-			var ug = A("u_gasha").FirstOrDefault(x => (int)x["gasha_id"] == id);
-			if (ug == null)
-			{
-				A("u_gasha").Add(ug = new JObject { ["gasha_id"] = id, ["count"] = 0, ["step"] = 1, ["remaining_loop_count"] = g["loop_count"] });
+				if (type == 3)
+				{
+					var b = left[random.Next(left.Count)];
+					left.Remove(b);
+					var taken = A("u_gasha_box").FirstOrDefault(u => (int)u["gasha_box_id"] == (int)b["gasha_box_id"]);
+					if (taken == null)
+					{
+						A("u_gasha_box").Add(taken = new JObject { ["gasha_id"] = id, ["gasha_box_id"] = b["gasha_box_id"], ["unit_count"] = 0 });
+					}
+					taken["unit_count"] = (int)taken["unit_count"] + 1;
+					boxDrawn.Add(new JObject { ["gasha_id"] = id, ["gasha_box_id"] = b["gasha_box_id"], ["unit_count"] = 1 });
+					infos.Add(AddUnit((ulong)b["unit_id"]));
+				}
+				else if (type == 5)
+				{
+					infos.Add(AddUnit(Draw(data["m_gasha_step_category"].Where(x => (int)x["gasha_step_id"] == (int)step["gasha_step_id"]
+						&& (bool)x["fixed_flag"] == i < (int)step["fixed_num"]).ToList(), data["m_gasha_step_lottery"], "gasha_step_category_id")));
+				}
+				else
+				{
+					infos.Add(AddUnit(Draw(data["m_gasha_category"].Where(x => (int)x["gasha_id"] == id).ToList(), data["m_gasha_lottery"], "gasha_category_id")));
+				}
 			}
 			ug["count"] = (int)ug["count"] + 1;
-			return Full(new JObject { ["unit_get_info"] = infos, ["u_gasha"] = A("u_gasha"), ["u_gasha_box"] = A("u_gasha_box") });
+			if (type == 5)
+			{
+				// the next step, after the last one the first again
+				ug["step"] = data["m_gasha_step"].Any(x => (int)x["gasha_id"] == id && (int)x["step"] == (int)ug["step"] + 1) ? (int)ug["step"] + 1 : 1;
+			}
+			return Full(new JObject { ["unit_get_info"] = infos, ["u_gasha"] = A("u_gasha"), ["u_gasha_box"] = boxDrawn });
 		}
 
 		JObject TutorialGashaList(Call c)
@@ -800,6 +861,7 @@ namespace GameServer
 				throw new ApiError(459, 2, "Nothing to decide.");
 			}
 			AddUnit(State.TutorialGashaUnit);
+			D["u_unit_favorite"] = new JObject { ["unit_id"] = State.TutorialGashaUnit };	// the client makes it the favourite
 			P["tutorial_gashadecide_flag"] = true;
 			return null;
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using UI;
 using UI.Home;
 using UnityEngine;
@@ -264,5 +265,165 @@ public class HomeTests
 
 		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
 		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
+	}
+
+	[Fact]
+	public void SkillTicketLevelFollowsTheSkillTable()	// J19
+	{
+		EnterHome();
+		Harness.Server.State.Player["skill_ticket"] = 3;
+		UnitInfo unit = ResourceManager.CharacterDatabase.GetUnitData(ResourceManager.PlayerData.LeaderCharaID);
+		var window = new GameObject("SkillTicketWindow");
+		window.SetActive(false);
+		window.AddComponent<SkillTicketWindow>().skillIcons = new CharacterSkillIcon[0];
+		var up = New<SkillTicketUp>();
+		up.levelNum = New<TMPro.TextMeshProUGUI>(up.gameObject);
+		up.pieceNum = new[] { 0, 1, 2, 3 }.Select(i => New<TMPro.TextMeshProUGUI>(up.gameObject)).ToArray();
+		up.expGauge = new GameObject("Gauge", typeof(RectTransform)).AddComponent<CommonGauge>();
+		up.anim = up.gameObject.AddComponent<Animator>();
+		up.levelupAnim = New<Animator>(up.gameObject);
+		PlayerHost.Step();
+
+		// 300 exp: level 3 of m_skill_level (100, 200, 400, 800)
+		up.Open(window.GetComponent<SkillTicketWindow>(), unit, 3);
+
+		Harness.RunUntil(() => up == null, 30);
+		var served = Harness.Server.State.Data["u_unit"].First(u => (ulong)u["unit_id"] == unit.Id);
+		Assert.Equal(300, (int)served["skill_exp"]);
+		Assert.Equal(3, ResourceManager.CharacterDatabase.GetUnitData(unit.Id).variant.SkillLevel);
+		Assert.Equal(3, (int)served["skill_level"]);
+	}
+
+	[Fact]
+	public void UnlockRaisesTheCapToTheNextLevelRow()	// J20
+	{
+		HomeScene home = EnterHome();
+		UnitInfo unit = ResourceManager.CharacterDatabase.GetUnitData(ResourceManager.PlayerData.LeaderCharaID);
+		int coins = ResourceManager.PlayerData.Coins;
+		var w = New<UnlockWindow>();
+		w.levelText = new[] { New<TMPro.TextMeshProUGUI>(w.gameObject), New<TMPro.TextMeshProUGUI>(w.gameObject) };
+		w.coinText = New<Text>(w.gameObject);
+		w.anim = w.gameObject.AddComponent<Animator>();
+		New<Button>(w.gameObject).name = "OKButton";
+		PlayerHost.Step();
+		w.Setup(unit.Id, home.transform);
+		Harness.RunUntil(() => w.anim.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1, 30);	// opened
+		Assert.Equal("11", w.levelText[1].text);
+
+		w.GetComponentInChildren<Button>().onClick.Invoke();
+
+		Harness.RunUntil(() => ResourceManager.PlayerData.Coins < coins, 30);
+		var served = Harness.Server.State.Data["u_unit"].First(u => (ulong)u["unit_id"] == unit.Id);
+		Assert.Equal(11, (int)served["max_release_level"]);
+		Assert.Equal(coins - int.Parse(w.coinText.text), ServerInt("coin"));
+		Assert.Equal(11, unit.variant.MaxLevel);
+	}
+
+	/// <summary>The gacha page, placed in the scene (inactive until shown), with a banner template per gacha type, each with one draw button.</summary>
+	static void GachaPage(HomeScene home)
+	{
+		var go = new GameObject("CharacterGacha");
+		go.SetActive(false);
+		go.transform.SetParent(home.transform, false);
+		var page = go.AddComponent<CharacterGacha>();
+		page.gachaBanner = Enumerable.Range(1, 5).Select(type => {
+			var banner = New<UIGachaBanner>(page.gameObject);
+			banner.name = "Banner" + type;
+			banner.bannerImage = New<RawImage>(banner.gameObject);
+			banner.btnBuy = new[] { New<UIGachaButton>(banner.gameObject) };
+			banner.btnBuy[0].priceText = New<TMPro.TextMeshProUGUI>(banner.btnBuy[0].gameObject);
+			return banner;
+		}).ToArray();
+	}
+
+	static CharacterGacha OpenGachaPage(HomeScene home)
+	{
+		home.RegisterNextPage(PageId.CharacterGacha);
+		CharacterGacha page = null;
+		Harness.RunUntil(() => (page = Object.FindObjectOfType<CharacterGacha>()) != null && page.IsReady, 30);
+		return page;
+	}
+
+	static WebApiManager.ApiGasha.Response Draw(GachaInfo info, GachaKind kind, int num)
+	{
+		var api = WebApiManager.StartApiGasha(info, new GachaKindInfo(kind, num));
+		Wait(api);
+		// what the page does with the reply (CharacterGacha.procGacha)
+		ResourceManager.GachaDatabase.UpdateGacha(api.ResponseData.u_gasha);
+		if (info.Type == GachaType.Box)
+			ResourceManager.GachaDatabase.UpdatePrize(api.ResponseData.u_gasha_box);
+		return api.ResponseData;
+	}
+
+	[Fact]
+	public void GachaListOffersBoxAndStepUp()	// J22
+	{
+		CharacterGacha page = OpenGachaPage(EnterHome(content: GachaPage));
+
+		var shown = page.GetComponentsInChildren<UIGachaBanner>().Where(b => b.gameObject.activeSelf).ToArray();
+		Assert.Contains(shown, b => b.name.StartsWith("Banner3"));
+		var step = shown.Single(b => b.name.StartsWith("Banner5"));
+		Assert.Equal("10", step.btnBuy[0].priceText.text);	// the price of step 1
+		Assert.Equal(1, ResourceManager.GachaDatabase.GetGacha(5).u_gasha.step);
+		Assert.Equal(2, ResourceManager.GachaDatabase.GetPrizeAll(3).Sum(p => p.Remain));
+	}
+
+	[Fact]
+	public void BoxEmptiesAndStepUpAdvances()	// J23
+	{
+		CharacterGacha page = OpenGachaPage(EnterHome(content: GachaPage));
+		var gachas = ResourceManager.GachaDatabase;
+		GachaInfo box = gachas.GetGacha(3), step = gachas.GetGacha(5);
+
+		Draw(box, GachaKind.Coin, box.Coin);
+		Draw(box, GachaKind.Coin, box.Coin);
+		Assert.Equal(0, gachas.GetPrizeAll(3).Sum(p => p.Remain));
+		int coins = ServerInt("coin");
+		var refused = WebApiManager.StartApiGasha(box, new GachaKindInfo(GachaKind.Coin, box.Coin));
+		Harness.RunUntil(() => refused.IsDone, 30);
+		Assert.Equal(WebApiStatus.GashaException, refused.StatusCode);
+		Assert.Equal(coins, ServerInt("coin"));
+
+		var first = Draw(step, GachaKind.Dia10, step.Dia10);
+		page.GetComponentsInChildren<UIGachaBanner>().Single(b => b.name.StartsWith("Banner5") && b.gameObject.activeSelf).Reset();
+		Assert.Equal(2, step.u_gasha.step);
+		Assert.Equal(30, step.Dia10);
+		var second = Draw(step, GachaKind.Dia10, step.Dia10);
+		Assert.Equal(1, step.u_gasha.step);
+		Assert.Equal(50 - 10 - 30, ServerInt("free_dia"));
+		Assert.Contains(second.unit_get_info, u => u.unit_id == 30010000);	// step 2's sure prize
+		// 19 draws of two units: duplicates take one to the top of m_skill_level, and no further
+		var got = first.unit_get_info.Concat(second.unit_get_info).ToArray();
+		Assert.All(got, u => Assert.InRange(u.after_skill_level, 1, 5));
+		Assert.Contains(got, u => u.is_level_max && u.after_skill_level == 5);
+	}
+
+	[Fact]
+	public void TutorialGachaUnitStaysTheFavourite()	// J24
+	{
+		OpenGachaPage(EnterHome((int)UITutorial.StepId.Gacha, h => {
+			New<UITutorial>(h.gameObject);
+			GachaPage(h);
+			h.uiFooter = New<UIFooter>(h.gameObject);	// the tutorial locks its buttons
+			h.uiFooter.charachangeButton = new GameObject("CharaChange");
+			h.uiFooter.favoriteButton = new GameObject("Favorite");
+			h.uiFooter.beneObject = new GameObject("Bene");
+		}));
+		GachaInfo info = ResourceManager.GachaDatabase.GetActiveGachaByType(GachaType.Tutorial)[0];
+		Assert.Equal("1", Object.FindObjectOfType<UIGachaButton>().priceText.text);	// a draw for one ticket
+		// the calls of CharacterGacha.procGacha and GachaCutScene.dispGetInfo (their prefabs are not here)
+		var draw = WebApiManager.StartApiTutorialGashaBoxTicket(info.Id, info.Ticket1.Id);
+		Wait(draw);
+		ulong unit = draw.ResponseData.unit_id;
+		Wait(WebApiManager.StartApiTutorialGashaDecide());
+		AppClient.LoadPlayerUnitFavorite(unit);
+		AppClient.LoadPlayerData(ResourceManager.PlayerData);
+
+		// the next player load
+		var player = WebApiManager.StartApiPlayer();
+		Wait(player);
+		AppClient.LoadUserData(player.ResponseData);
+		AppClient.LoadPlayerData(ResourceManager.PlayerData);
+		Assert.Equal(unit, ResourceManager.PlayerData.FavoriteCharaID);
 	}
 }
