@@ -91,11 +91,18 @@ public class HomeTests
 	[Fact]
 	public void EntryShowsMansionAndTheDaysLoginBonus()	// home entry, J38
 	{
-		HomeScene home = EnterHome();
+		HomeScene home = EnterHome(content: h => LoginBonusPrefab(h));
 
 		Assert.Equal(PageId.Mansion, home.CurrentId);
 		Assert.Equal(HomeScene.State.Main, State(home));
-		// the date API's login bonus is shown once, then taken off the pending list
+		// the date API's login bonus is shown once with the dates of the server's table, then taken off the pending list
+		LoginBonusWindow window = null;
+		Harness.RunUntil(() => (window = Object.FindObjectOfType<LoginBonusWindow>()) != null, 30);
+		Harness.RunUntil(() => window.dateRange.text != "", 30);
+		Assert.Equal("1月1日 0:00～12月31日 23:59", window.dateRange.text);	// op_date 2019-01-01 00:00:00, ed_date 2099-12-31 23:59:59
+		Input.FeedTouches(new Touch { phase = TouchPhase.Ended });	// a tap closes it
+		Harness.RunUntil(() => window == null, 30);
+		Input.FeedTouches();
 		Harness.RunUntil(() => AppClient.ReqWebApiDate == AppClient.ReqWebApiDateState.Done
 			&& !Array.Exists(AppSettings.tempLoginBonus.LoginBonusState, c => c.pop_up_flag), 30);
 	}
@@ -155,6 +162,14 @@ public class HomeTests
 		Harness.RunUntil(() => State(home) == HomeScene.State.End, 30);
 		Assert.Equal((int)UITutorial.StepId.Battle1, ServerInt("tutorial_progress"));
 		Assert.Equal(ResourceManager.GlobalDatabase.GetGlobalSettings().TutorialEnemy1Id, ResourceManager.PlayerData.EnemyID);
+		// the battle sets up the whole team: the server's leader and sub, then the other charas
+		UIManager.FadeController.FadeAnim.Play("Black");	// the fade out's animation has ended
+		PuzzleScene puzzle = null;
+		Harness.RunUntil(() => (puzzle = Object.FindObjectOfType<PuzzleScene>()) != null && puzzle.PuzzleStage != null, 30);
+		ulong[] team = Array.ConvertAll(puzzle.PuzzleStage.CharaList, c => c.Chara.Id);
+		Assert.Equal((ulong)Harness.Server.State.Data["u_unit_set"]["leader_unit_id"], team[0]);
+		Assert.Equal((ulong)Harness.Server.State.Data["u_unit_set"]["sub_unit_id"], team[1]);
+		Assert.DoesNotContain(0ul, team);
 	}
 
 	[Fact]
@@ -264,5 +279,141 @@ public class HomeTests
 
 		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
 		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
+	}
+
+	/// <summary>A UI prefab of the scene's list (as the editor fills it), kept under an inactive holder as an asset is.</summary>
+	static T UiPrefab<T>(SceneBase scene) where T : Component
+	{
+		var holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		T prefab = New<T>(holder);
+		var map = (System.Collections.Generic.Dictionary<string, SceneBase.ScenePrefab>)typeof(SceneBase)
+			.GetField("uiPrefabMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(scene);
+		map[prefab.name] = new SceneBase.ScenePrefab(prefab.gameObject, false);
+		return prefab;
+	}
+
+	/// <summary>The login bonus window of the scene's UI prefabs, with the parts its layout holds.</summary>
+	static LoginBonusWindow LoginBonusPrefab(HomeScene home)
+	{
+		home.gachaTicketSprites = new Sprite[0];
+		var w = UiPrefab<LoginBonusWindow>(home);
+		w.anim = w.gameObject.AddComponent<Animator>();
+		w.buttons = new Button[0];
+		w.modelRoot = new Transform[0];
+		Func<int, Transform[]> roots = n => {
+			var row = New<Image>(w.gameObject);
+			return Array.ConvertAll(new int[n], i => New<Image>(row.gameObject).transform);
+		};
+		w.iconRoot1 = roots(1); w.iconRoot4 = roots(4); w.iconRoot7 = roots(7); w.iconRoot12 = roots(12);
+		w.dateRange = New<TMPro.TextMeshProUGUI>(w.gameObject);
+		w.dateRange.text = "";
+		var icon = New<LoginBonusIcon>(w.transform.parent.gameObject);
+		icon.itemIcon = New<Image>(icon.gameObject);
+		icon.itemNum = New<TMPro.TextMeshProUGUI>(icon.gameObject);
+		icon.dayText = New<TMPro.TextMeshProUGUI>(icon.gameObject);
+		icon.getTag = New<Image>(icon.gameObject).gameObject;
+		icon.anim = icon.gameObject.AddComponent<Animator>();
+		w.iconObj = icon.gameObject;
+		return w;
+	}
+
+	static Button[] Buttons(GameObject parent, int n)
+	{
+		var buttons = new Button[n];
+		for (int i = 0; i < n; i++)
+			buttons[i] = New<Button>(New<Image>(parent).gameObject);
+		return buttons;
+	}
+
+	[Fact]
+	public void BattleButtonOpensMissionSelectAndDecideGoesToPrepare()	// J25
+	{
+		HomeScene home = EnterHome(content: h => New<BattlePrepare>(h.gameObject));
+		var w = UiPrefab<StoryCardWindow>(home);
+		w.cardRoot = New<Image>(w.gameObject).transform;
+		var card = New<StoryCardCard>(w.transform.parent.gameObject);
+		card.anim = card.gameObject.AddComponent<Animator>();
+		card.bgImage = New<Image>(card.gameObject);
+		card.lockedText = New<TMPro.TextMeshProUGUI>(card.gameObject);
+		card.lockedTextObj = card.lockedText.gameObject;
+		w.cardObj = card.gameObject;
+		w.button = Buttons(w.gameObject, 4);
+		w.arrowButton = new[] { New<ButtonEx>(w.gameObject), New<ButtonEx>(w.gameObject) };
+		w.rootAnim = w.gameObject.AddComponent<Animator>();
+		w.challengeButtonSprite = new Sprite[2];
+		w.challengeButtonImage = New<Image>(w.gameObject);
+
+		home.OnClickedButton((int)HomeScene.ButtonId.Battle);
+
+		Assert.True(home.IsOpenStoryCardWindow);
+		StoryCardWindow window = Object.FindObjectsOfType<StoryCardWindow>()[0];
+		Harness.RunUntil(() => window.IsReady && window.IsOpened, 30);
+		window.button[1].onClick.Invoke();	// decide
+		Harness.RunUntil(() => home.CurrentId == PageId.BattlePrepare, 30);
+		Assert.False(home.IsOpenStoryCardWindow);
+	}
+
+	[Fact]
+	public void FavouriteButtonMakesTheRoomOwnerFavourite()	// J21
+	{
+		HomeScene home = EnterHome();
+		var mansion = New<Mansion>();
+		var room = New<Mansion3d.MansionRoom>();
+		room.OwnerId = ResourceManager.PlayerData.SubCharaID;
+		typeof(Mansion).GetProperty("Current").SetValue(mansion, room);	// zoomed into the room
+		typeof(HomeScene).GetProperty("MansionUI").SetValue(home, mansion);
+
+		home.OnClickedButton((int)HomeScene.ButtonId.Favorite);
+
+		Harness.RunUntil(() => ResourceManager.PlayerData.FavoriteCharaID == room.OwnerId, 30);
+		Assert.Equal(room.OwnerId, (ulong)Harness.Server.State.Data["u_unit_favorite"]["unit_id"]);
+	}
+
+	[Fact]
+	public void HeaderButtonsOpenPresentBoxAndTreasureBox()	// J34, J35
+	{
+		HomeScene home = EnterHome();
+		var present = UiPrefab<PresentBoxWindow>(home);
+		present.anim = present.gameObject.AddComponent<Animator>();
+		present.bannerRoot = New<Image>(present.gameObject).transform;
+		present.bannerPrefab = New<Image>(present.transform.parent.gameObject).gameObject;
+		present.bannerPrefab.AddComponent<ItemListBanner>();
+		present.textCenter = New<TMPro.TextMeshProUGUI>(present.gameObject);
+		present.buttons = Buttons(present.gameObject, 3);
+		var box = UiPrefab<TreasureBoxOpenWindow>(home);
+		box.anim = box.gameObject.AddComponent<Animator>();
+		box.buttons = Buttons(box.gameObject, 1);
+		var held = Array.Find(AppClient.GetPlayerTreasureBoxAll(), c => c.treasure_box_num > 0);
+
+		home.OnClickedButton((int)HomeScene.ButtonId.Present);
+		Harness.RunUntil(() => PresentBoxWindow.Instance != null && AppClient.PresentBox.Count == WebApiManager.PresentBoxCount, 30);
+		Assert.True(home.IsSubWindow);
+		PresentBoxWindow.Instance.buttons[0].onClick.Invoke();	// close
+		Harness.RunUntil(() => PresentBoxWindow.Instance == null, 30);
+
+		home.OnClickedButton((int)HomeScene.ButtonId.TreasureBox);
+		Harness.RunUntil(() => AppClient.GetPlayerTreasureBox((TreasureBoxId)held.treasure_box_id).treasure_box_num == 0, 30);
+		Assert.Equal(0, (int)((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_treasure_box"])[0]["treasure_box_num"]);
+	}
+
+	[Fact]
+	public void PageSwitchOpensItsSpotTutorialInTheCommonDialog()	// J52
+	{
+		HomeScene home = EnterHome(content: h => New<FriendList>(h.gameObject));
+		var dialog = New<CommonDialog>(UiPrefab<Canvas>(home).gameObject);
+		dialog.gameObject.AddComponent<Canvas>();
+		dialog.titleText = New<TMPro.TextMeshProUGUI>(dialog.gameObject);
+		dialog.descText = New<TMPro.TextMeshProUGUI>(dialog.gameObject);
+		dialog.buttonRoot = new[] { New<Image>(dialog.gameObject).transform, New<Image>(dialog.gameObject).transform };
+		dialog.button = Buttons(dialog.gameObject, 6);
+		EngineSingleton<UIManager>.Instance.commonDialogPrefab = dialog.gameObject;
+
+		home.RegisterNextPage(PageId.FriendList);
+
+		Harness.RunUntil(() => home.IsActiveHelp, 30);
+		Assert.Equal(ResourceManager.TextDatabase.GetCommonText("SpotTutorialFollowList"),
+			Object.FindObjectOfType<FriendList>().GetComponentInChildren<CommonDialog>().descText.text);
+		Harness.RunUntil(() => (uint)Harness.Server.State.Player["tutorial_spot"] == 1U << (int)SpotTutorial.Id.FollowList, 30);
 	}
 }

@@ -49,6 +49,9 @@ namespace UI.Home
 			SearchTab,
 			Buy,
 			EnterReservation,
+			Favorite,
+			Present,
+			TreasureBox,
 		}
 
 		/// <summary>Frame animation of the mansion page.</summary>
@@ -136,6 +139,8 @@ namespace UI.Home
 		private CharacterChange characterChange;
 		private FurnitureChange furnitureChange;
 		private CommonDialog helpDialog;
+		private PresentBoxWindow presentBoxWindow;
+		private TreasureBoxOpenWindow treasureBoxWindow;
 		private Dictionary<string, GameObject> iconObjs = new Dictionary<string, GameObject>();
 
 		public bool IsOpenWebView { get { return webViewWindow != null; } }
@@ -151,7 +156,8 @@ namespace UI.Home
 			get
 			{
 				return loginBonusWindow != null || infoWindow != null || menuWindow != null || webViewWindow != null
-					|| IsOpenRankingWindow || IsOpenPurchaseWindow || characterChange != null || furnitureChange != null || IsActiveHelp;
+					|| IsOpenRankingWindow || IsOpenPurchaseWindow || characterChange != null || furnitureChange != null || IsActiveHelp
+					|| presentBoxWindow != null || treasureBoxWindow != null;
 			}
 		}
 
@@ -578,6 +584,7 @@ namespace UI.Home
 			var playerData = ResourceManager.PlayerData;
 			playerData.SetEnemyID(enemyId);
 			playerData.SetEnemyLevel(1);
+			playerData.PopulateOtherCharas();
 			nextSceneName = "PuzzleScene";
 			if (stateMachine != null && stateMachine.CurrentStateId == (int)State.Main)
 			{
@@ -637,6 +644,22 @@ namespace UI.Home
 					{
 						StartCoroutine(openCharacterChange(null, prmRoom));
 					}
+					break;
+				case ButtonId.Battle:
+					OpenStoryCard();
+					break;
+				case ButtonId.Favorite:
+					if (CurrentRoom != null && CurrentRoom.OwnerId != 0)
+					{
+						PlaySound(SoundId.SE_0010_OK);
+						WebApiManager.StartApiUnitFavorite(CurrentRoom.OwnerId);
+					}
+					break;
+				case ButtonId.Present:
+					OpenPresentBoxWindow();
+					break;
+				case ButtonId.TreasureBox:
+					OpenTreasureBoxWindow();
 					break;
 				case ButtonId.Makeover:
 					if (furnitureChange == null)
@@ -801,6 +824,10 @@ namespace UI.Home
 				TransitionCtl.In();
 			}
 			changingPage = false;
+			if (page != null)
+			{
+				page.OpenSpotTutorial();
+			}
 		}
 
 		//====================================================================
@@ -1121,6 +1148,36 @@ namespace UI.Home
 			}
 		}
 
+		/// <summary>Present box (header button).</summary>
+		public void OpenPresentBoxWindow()
+		{
+			if (IsSubWindow)
+			{
+				return;
+			}
+			GameObject obj = openWindow("PresentBoxWindow");
+			if (obj != null)
+			{
+				presentBoxWindow = obj.GetComponent<PresentBoxWindow>();
+			}
+		}
+
+		/// <summary>Opens the treasure boxes of the first kind the player holds (header button).</summary>
+		public void OpenTreasureBoxWindow()
+		{
+			var box = Array.Find(AppClient.GetPlayerTreasureBoxAll(), c => c.treasure_box_num > 0);
+			if (box == null || IsSubWindow)
+			{
+				return;
+			}
+			GameObject obj = openWindow("TreasureBoxOpenWindow");
+			if (obj != null)
+			{
+				treasureBoxWindow = obj.GetComponent<TreasureBoxOpenWindow>();
+				treasureBoxWindow.Open((TreasureBoxId)box.treasure_box_id, box.treasure_box_num);
+			}
+		}
+
 		private WebViewWindow createWebViewWindow()
 		{
 			if (webViewWindow != null)
@@ -1199,9 +1256,7 @@ namespace UI.Home
 			yield return new WaitUntil(() => !IsActiveHelp);
 			if (helpDialog == null)
 			{
-				var res = ResourceManager.LoadAssetAsync<GameObject>("CommonDialog", false);
-				yield return new WaitUntil(() => res.IsDone);
-				GameObject prefab = res.GetAsset<GameObject>();
+				GameObject prefab = EngineSingleton<UIManager>.Instance.commonDialogPrefab;
 				if (prefab == null)
 				{
 					yield break;
@@ -1239,14 +1294,14 @@ namespace UI.Home
 			{
 				return;
 			}
-			StartCoroutine(closeStoryCard(toPrepare && StoryCardWindow.Result == 1));
+			StartCoroutine(closeStoryCard(toPrepare));
 		}
 
 		private IEnumerator closeStoryCard(bool toPrepare)
 		{
 			yield return storyCardWindow.Close();
 			storyCardWindow = null;
-			if (toPrepare)
+			if (toPrepare && StoryCardWindow.Result == 1)
 			{
 				RegisterNextPage(PageId.BattlePrepare);
 			}
