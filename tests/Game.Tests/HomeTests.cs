@@ -476,6 +476,7 @@ public class HomeTests
 			var banner = New<UIGachaBanner>(page.gameObject);
 			banner.name = "Banner" + type;
 			banner.bannerImage = New<RawImage>(banner.gameObject);
+			banner.dateText = New<TMPro.TextMeshProUGUI>(banner.gameObject);
 			banner.btnBuy = new[] { New<UIGachaButton>(banner.gameObject) };
 			banner.btnBuy[0].priceText = New<TMPro.TextMeshProUGUI>(banner.btnBuy[0].gameObject);
 			return banner;
@@ -510,6 +511,7 @@ public class HomeTests
 		Assert.Contains(shown, b => b.name.StartsWith("Banner3"));
 		var step = shown.Single(b => b.name.StartsWith("Banner5"));
 		Assert.Equal("10", step.btnBuy[0].priceText.text);	// the price of step 1
+		Assert.Equal("12月31日 23:59まで", step.dateText.text);	// its end date, 2099-12-31 23:59:59
 		Assert.Equal(1, ResourceManager.GachaDatabase.GetGacha(5).u_gasha.step);
 		Assert.Equal(2, ResourceManager.GachaDatabase.GetPrizeAll(3).Sum(p => p.Remain));
 	}
