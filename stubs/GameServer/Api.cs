@@ -336,9 +336,11 @@ namespace GameServer
 				}
 				Add("mansion_level", 1);
 				Add("coin", (int)next["Coin"]);
-				foreach (var room in A("u_room").Where(r => (int)r["room_no"] == (int)next["RoomNo"]))
+				// the level's room is unlocked: the player releases it (room/release)
+				if (!A("u_room").Any(r => (int)r["room_no"] == (int)next["RoomNo"]))
 				{
-					room["is_release"] = true;
+					A("u_room").Add(new JObject { ["room_no"] = next["RoomNo"], ["unit_id"] = 0, ["roommate_unit_id"] = 0, ["bonds_event_id"] = 0,
+						["visit_unit_id"] = 0, ["is_release"] = false });
 				}
 				foreach (var room in A("u_prm_room").Where(r => (int)r["prm_room_no"] == (int)next["PRMRoomNo"]))
 				{

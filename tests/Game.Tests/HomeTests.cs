@@ -384,6 +384,25 @@ public class HomeTests
 	}
 
 	[Fact]
+	public void LevelUpUnlocksTheLevelsRoomForThePlayerToRelease()	// J10
+	{
+		EnterHome();
+		Harness.Server.State.Player["mansion_exp"] = 190;
+		Harness.Server.State.Player["shopping_point"] = 500;
+		Wait(WebApiManager.StartApiItemPurchase(new[] { 1001 }));	// level 2, whose row names room 102
+		// a present's reply loads the rooms as the server keeps them
+		Wait(WebApiManager.StartApiBoxGet(new[] { 1UL }));
+		Assert.True(AppClient.MansionStatus.IsUnlocked(102));
+		Assert.True(AppClient.MansionStatus.IsLocked(103));
+
+		var refused = WebApiManager.StartApiRoomRelease(103);
+		Harness.RunUntil(() => refused.IsDone, 30);
+		Assert.Equal(WebApiStatus.RoomException, refused.StatusCode);
+		Wait(WebApiManager.StartApiRoomRelease(102));	// what Mansion.releaseRoom sends
+		Assert.True((bool)Harness.Server.State.Data["u_room"].Single(r => (int)r["room_no"] == 102)["is_release"]);
+	}
+
+	[Fact]
 	public void MansionLevelUpReleasesThePremiumRoomAndItsBondsEvent()	// J13
 	{
 		EnterHome();
