@@ -826,6 +826,7 @@ namespace UI.Home
 			changingPage = false;
 			if (page != null)
 			{
+				yield return null;	// a new page's Start has run
 				page.OpenSpotTutorial();
 			}
 		}
