@@ -727,9 +727,15 @@ public partial class PuzzleStage : EngineBehaviour
 	// the spaces connected to this one (4 ways) whose pieces match it
 	public List<HexSpace> GetConnectedSameHexList(HexSpace start)
 	{
-		var list = new List<HexSpace>();
 		if (start == null || start.AssignedPiece == null)
-			return list;
+			return new List<HexSpace>();
+		return Flood(start, next => true);
+	}
+
+	// the spaces reached from start through neighbours whose pieces match, that accept takes
+	private List<HexSpace> Flood(HexSpace start, System.Func<HexSpace, bool> accept)
+	{
+		var list = new List<HexSpace>();
 		var open = new Queue<HexSpace>();
 		list.Add(start);
 		open.Enqueue(start);
@@ -741,7 +747,7 @@ public partial class PuzzleStage : EngineBehaviour
 				var next = GetSpaceAt(space.Position + Adjacent[i]);
 				if (next == null || list.Contains(next) || next.AssignedPiece == null)
 					continue;
-				if (!space.AssignedPiece.PieceType.CanMatchWith(next.AssignedPiece.PieceType))
+				if (!space.AssignedPiece.PieceType.CanMatchWith(next.AssignedPiece.PieceType) || !accept(next))
 					continue;
 				list.Add(next);
 				open.Enqueue(next);
@@ -768,36 +774,19 @@ public partial class PuzzleStage : EngineBehaviour
 			if (done.Contains(start) || !IsMatchable(start) || IsInComboList(start))
 				continue;
 
-			var group = new List<HexSpace>();
-			var open = new Queue<HexSpace>();
 			ComboData touching = null;
-			group.Add(start);
-			open.Enqueue(start);
 			done.Add(start);
-			while (open.Count > 0)
+			var group = Flood(start, next =>
 			{
-				var space = open.Dequeue();
-				for (int a = 0; a < Adjacent.Length; a++)
+				var combo = GetAssignedCombo(next);
+				if (combo != null)
 				{
-					var next = GetSpaceAt(space.Position + Adjacent[a]);
-					if (next == null || next.AssignedPiece == null)
-						continue;
-					if (!space.AssignedPiece.PieceType.CanMatchWith(next.AssignedPiece.PieceType))
-						continue;
-					var combo = GetAssignedCombo(next);
-					if (combo != null)
-					{
-						if (touching == null && combo.IsPulsing && !combo.IsSkillCombo && combo.PulseTimer > 0)
-							touching = combo;
-						continue;
-					}
-					if (done.Contains(next) || !IsMatchable(next))
-						continue;
-					done.Add(next);
-					group.Add(next);
-					open.Enqueue(next);
+					if (touching == null && combo.IsPulsing && !combo.IsSkillCombo && combo.PulseTimer > 0)
+						touching = combo;
+					return false;
 				}
-			}
+				return !done.Contains(next) && IsMatchable(next) && done.Add(next);
+			});
 
 			if (touching != null)
 				AddToCombo(touching, group);
