@@ -600,17 +600,21 @@ namespace GameServer
 			return new JObject { ["reward_type"] = type, ["misc_id"] = misc, ["num"] = num, ["is_box"] = false };
 		}
 
-		void AddCount(string list, string key, string count, ulong id, int num)
+		// The row of a list whose keys hold fresh's values; fresh, added to the list, when there is none.
+		JToken Keep(string list, JObject fresh, params string[] keys)
 		{
-			var row = A(list).FirstOrDefault(r => (ulong)r[key] == id);
+			var row = A(list).FirstOrDefault(r => keys.All(k => JToken.DeepEquals(r[k], fresh[k])));
 			if (row == null)
 			{
-				A(list).Add(new JObject { [key] = id, [count] = num });
+				A(list).Add(row = fresh);
 			}
-			else
-			{
-				row[count] = (int)row[count] + num;
-			}
+			return row;
+		}
+
+		void AddCount(string list, string key, string count, ulong id, int num)
+		{
+			var row = Keep(list, new JObject { [key] = id, [count] = 0 }, key);
+			row[count] = (int)row[count] + num;
 		}
 
 		JObject GrantReward(string table, string key, int id)
@@ -781,12 +785,7 @@ namespace GameServer
 		// The player's u_gasha row of a gasha (a step-up one starts at step 1).
 		JToken UserGasha(JToken g)
 		{
-			var ug = A("u_gasha").FirstOrDefault(x => (int)x["gasha_id"] == (int)g["gasha_id"]);
-			if (ug == null)
-			{
-				A("u_gasha").Add(ug = new JObject { ["gasha_id"] = g["gasha_id"], ["count"] = 0, ["step"] = 1, ["remaining_loop_count"] = g["loop_count"] });
-			}
-			return ug;
+			return Keep("u_gasha", new JObject { ["gasha_id"] = g["gasha_id"], ["count"] = 0, ["step"] = 1, ["remaining_loop_count"] = g["loop_count"] }, "gasha_id");
 		}
 
 		// A category by weight, then one of its units (key: the category id field).
@@ -848,11 +847,7 @@ namespace GameServer
 				{
 					var b = left[random.Next(left.Count)];
 					left.Remove(b);
-					var taken = A("u_gasha_box").FirstOrDefault(u => (int)u["gasha_box_id"] == (int)b["gasha_box_id"]);
-					if (taken == null)
-					{
-						A("u_gasha_box").Add(taken = new JObject { ["gasha_id"] = id, ["gasha_box_id"] = b["gasha_box_id"], ["unit_count"] = 0 });
-					}
+					var taken = Keep("u_gasha_box", new JObject { ["gasha_id"] = id, ["gasha_box_id"] = b["gasha_box_id"], ["unit_count"] = 0 }, "gasha_box_id");
 					taken["unit_count"] = (int)taken["unit_count"] + 1;
 					boxDrawn.Add(new JObject { ["gasha_id"] = id, ["gasha_box_id"] = b["gasha_box_id"], ["unit_count"] = 1 });
 					infos.Add(AddUnit((ulong)b["unit_id"]));
@@ -1024,11 +1019,8 @@ namespace GameServer
 			}
 			if (mode == null && index >= 0)
 			{
-				var row = A("u_story_card").FirstOrDefault(s => (int)s["story_card_id"] == cardId && (int)s["mission_id"] == missionId);
-				if (row == null)
-				{
-					A("u_story_card").Add(row = new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["mission_clear_flag"] = false, ["progress"] = 0, ["clear_flag"] = false });
-				}
+				var row = Keep("u_story_card", new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["mission_clear_flag"] = false, ["progress"] = 0,
+					["clear_flag"] = false }, "story_card_id", "mission_id");
 				var mission = Row("m_mission", "MissionId", missionId);
 				if (MissionProgress(row, mission, c.Req, team, win))
 				{
@@ -1049,11 +1041,8 @@ namespace GameServer
 			}
 			if (mode == "scoreattack")
 			{
-				var best = A("u_story_card_highest_score").FirstOrDefault(s => (int)s["story_card_id"] == cardId && (int)s["mission_id"] == missionId);
-				if (best == null)
-				{
-					A("u_story_card_highest_score").Add(best = new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["highest_score"] = 0 });
-				}
+				var best = Keep("u_story_card_highest_score", new JObject { ["story_card_id"] = cardId, ["mission_id"] = missionId, ["highest_score"] = 0 },
+					"story_card_id", "mission_id");
 				ulong prev = (ulong)best["highest_score"];
 				best["highest_score"] = Math.Max(prev, score);
 				// the thresholds this score passes for the first time give their rewards
@@ -1066,15 +1055,8 @@ namespace GameServer
 				int bingId = (int)battle["bingcard_id"];
 				var bing = Row("m_bingcard", "BingCardId", bingId, 467);
 				var mass = bing["BingMass"].ToList();
-				var squares = mass.Select(m =>
-				{
-					var row = A("u_bingcard").FirstOrDefault(b => (int)b["bingcard_id"] == bingId && (int)b["bing_mass_id"] == (int)m["BingMassId"]);
-					if (row == null)
-					{
-						A("u_bingcard").Add(row = new JObject { ["bingcard_id"] = bingId, ["bing_mass_id"] = m["BingMassId"], ["mission_clear_flag"] = false, ["progress"] = 0 });
-					}
-					return (JToken)row;
-				}).ToList();
+				var squares = mass.Select(m => Keep("u_bingcard", new JObject { ["bingcard_id"] = bingId, ["bing_mass_id"] = m["BingMassId"], ["mission_clear_flag"] = false,
+					["progress"] = 0 }, "bingcard_id", "bing_mass_id")).ToList();
 				bool[] before = BingoLines(squares);
 				for (int i = 0; i < mass.Count; i++)
 				{
@@ -1088,11 +1070,7 @@ namespace GameServer
 						GrantReward("m_reward", "RewardId", (int)(bing["RewardId" + (i + 1)] ?? 0));
 					}
 				}
-				var clear = A("u_bingcard_clear").FirstOrDefault(b => (int)b["bingcard_id"] == bingId);
-				if (clear == null)
-				{
-					A("u_bingcard_clear").Add(clear = new JObject { ["bingcard_id"] = bingId });
-				}
+				var clear = Keep("u_bingcard_clear", new JObject { ["bingcard_id"] = bingId }, "bingcard_id");
 				clear["achieve_bing_count"] = lines.Count(l => l).ToString();
 				extra["u_bingcard_clear"] = clear.DeepClone();
 			}
