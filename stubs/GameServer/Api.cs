@@ -37,8 +37,8 @@ namespace GameServer
 				["base/player"] = c => { TickStamina(); return Full(new JObject { ["transfer_code"] = State.TransferCode ?? "", ["this_month_charge"] = State.ThisMonthCharge }); },
 				["base/date"] = Date,
 				["base/interval"] = Interval,
-				["bonds/event"] = c => Bonds(c, "u_room", "room_no", "TalkExp", "TalkCoin"),
-				["prmbonds/event"] = c => Bonds(c, "u_prm_room", "prm_room_no", "PRMTalkExp", "PRMTalkCoin"),
+				["bonds/event"] = c => Bonds(c, "u_room", "room_no", "bonds_event_id", "TalkExp", "TalkCoin"),
+				["prmbonds/event"] = c => Bonds(c, "u_prm_room", "prm_room_no", "prm_bonds_event_id", "PRMTalkExp", "PRMTalkCoin"),
 				["visit/event"] = Visit,
 				["box/list"] = c => new JObject { ["u_box"] = A("u_box") },
 				["box/get"] = BoxGet,
@@ -359,14 +359,14 @@ namespace GameServer
 			return room;
 		}
 
-		JObject Bonds(Call c, string list, string key, string expField, string coinField)
+		JObject Bonds(Call c, string list, string key, string eventField, string expField, string coinField)
 		{
 			var room = Room(c, list, key);
 			if (!(bool)room["is_release"])
 			{
 				throw new ApiError(list == "u_room" ? 457 : 466, 1, "The room is closed.");
 			}
-			if ((int)room[list == "u_room" ? "bonds_event_id" : "prm_bonds_event_id"] == 0)
+			if ((int)room[eventField] == 0)
 			{
 				throw new ApiError(list == "u_room" ? 457 : 466, 2, "No bonds event in this room.");
 			}
@@ -378,7 +378,7 @@ namespace GameServer
 			long exp = (long)level[expField], coin = (long)level[coinField];
 			GainMansionExp(exp);
 			Add("coin", coin);
-			room[list == "u_room" ? "bonds_event_id" : "prm_bonds_event_id"] = 0;
+			room[eventField] = 0;
 			return Full(new JObject { ["mansion_exp"] = exp, ["coin"] = coin });
 		}
 
