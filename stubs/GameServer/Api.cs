@@ -212,6 +212,7 @@ namespace GameServer
 		{
 			var res = (JObject)MasterData.DeepClone();
 			res["base_url_assetbundle"] = BaseUrl + "ab/";
+			res["url_support"] = BaseUrl + "webview/support.html";
 			res["asset_bundle_version"] = AssetBundleVersion;
 			return res;
 		}

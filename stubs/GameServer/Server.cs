@@ -4,7 +4,7 @@
 //   POST api/<group>/<name>.json     body and reply are Base64(AES-128-CBC(JSON)) with the client's key ("dev-key-1",
 //                                    IV "dev-iv-012345678"); every error is HTTP 200 with status_code/error_code inside.
 //   GET|POST webview/<path>.html     plain HTML from data/webview/<path>.html (news/list, news/detail/<id>, help/...,
-//                                    twitter/login|del|transfer).
+//                                    twitter/login|del|transfer, support = master.json url_support).
 //   GET banner/<file>                banner images (data/banner/), the banner_url of m_banner (interval.json) and
 //                                    of m_gasha (gasha/list.json).
 //   GET ab/                          asset host = master.json base_url_assetbundle ("<base>ab/"); the client appends
@@ -14,7 +14,7 @@
 //     ab/AssetBundles/<ver>/Android/<name>    a bundle: a zip archive built from data/assetbundles/<name>/; each entry
 //                                             is one asset, named by its file name without extension (.json/.txt/.bytes
 //                                             = TextAsset, .png = Texture2D)
-//     ab/html/<file>.html                     legal pages (data/html/)
+//     ab/html/<file>_aos.html                 legal pages (data/html/)
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

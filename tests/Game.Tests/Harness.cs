@@ -69,4 +69,13 @@ public static class Harness
 			Thread.Sleep(1);
 		}
 	}
+
+	/// <summary>The HTTP status of a page, as a browser or web view would fetch it.</summary>
+	public static int Status(string url)
+	{
+		using (var http = new System.Net.Http.HttpClient())
+		{
+			return (int)http.GetAsync(url).Result.StatusCode;
+		}
+	}
 }

@@ -246,6 +246,33 @@ public class HomeTests
 	}
 
 	[Fact]
+	public void PaymentLawPagesOpenInTheWebView()	// J45
+	{
+		HomeScene home = EnterHome();
+		var web = UiPrefab<WebViewWindow>(home);
+		web.titleText = New<TMPro.TextMeshProUGUI>(web.gameObject);
+		web.anim = web.gameObject.AddComponent<Animator>();
+		web.button = new Button[0];
+		New<WebView>(web.gameObject);
+		var other = New<Other>();
+		other.labels = new TMPro.TextMeshProUGUI[0];
+		var row = new GameObject("FundSettlement");
+		row.transform.SetParent(other.transform, false);
+		var button = New<Button>(row);
+		button.name = "Button";
+		New<TMPro.TextMeshProUGUI>(button.gameObject);
+		PlayerHost.Step();
+
+		button.onClick.Invoke();
+
+		WebView view = null;
+		Harness.RunUntil(() => (view = Object.FindObjectOfType<WebView>()) != null && view.IsOpen);
+		Assert.Equal(Other.PaymentServicesActURL, view.Url);
+		Assert.Equal(200, Harness.Status(view.Url));
+		Assert.Equal(200, Harness.Status(Other.SpecifiedCommercialTransactionsActURL));
+	}
+
+	[Fact]
 	public void BattleEndReturnsToTheResultPage()	// J29 (home side)
 	{
 		HomeScene home = EnterHome();

@@ -141,6 +141,14 @@ public class ServerFlowTests
 		// the talk tables came with the text bundle
 		Assert.NotNull(ResourceManager.CharacterDatabase.GetCharacterBattleTalk(30350000, EBattleTalkType.EnemyStart));
 		Assert.NotNull(ResourceManager.CharacterDatabase.GetCharacterBondsTalkById(Jonathan));
+		// every page of the download screen shows its character
+		var units = (ulong[])typeof(UI.DownloadWindow).GetField("units", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.GetValue(new GameObject().AddComponent<UI.DownloadWindow>());
+		Assert.All(units, u =>
+		{
+			Assert.NotEmpty(ResourceManager.CharacterDatabase.GetCharacterRubyName(u));
+			Assert.NotEmpty(ResourceManager.CharacterDatabase.GetCharacterDesc(u));
+		});
 	}
 
 	[Fact]

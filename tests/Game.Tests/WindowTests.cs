@@ -147,6 +147,14 @@ public class WindowTests
 		contact.ShowWindow();
 		contact.ButtonClicked(Press(EButtonID.Title_CopyID));
 		Assert.Equal(Harness.Server.State.PublicId.ToString("000000000000"), UniClipboard.GetText());
+		// OK opens the support page
+		var log = new System.IO.StringWriter();
+		var console = System.Console.Out;
+		System.Console.SetOut(log);
+		try { contact.ButtonClicked(Press(EButtonID.Common_Window_Ok)); }
+		finally { System.Console.SetOut(console); }
+		string opened = log.ToString().Split('\n').Single(l => l.StartsWith("OpenURL: ")).Substring(9).Trim();
+		Assert.Equal(200, Harness.Status(opened));
 
 		var web = New<TitleWebViewWindow>();
 		web.Anim = web.gameObject.AddComponent<Animator>();
