@@ -141,6 +141,10 @@ namespace UI
 				yield break;
 
 			IsTransferred = true;
+			// the title's SetupMaster and SetupPlayer steps, for the restored player
+			ResourceManager.IsReadyToSetupMaster = true;
+			yield return new WaitUntil(() => ResourceManager.IsMasterDataReady);
+			yield return ResourceManager.Instance.CoSetupPlayerData();
 			HideWindow();
 		}
 	}

@@ -430,9 +430,48 @@ public class HomeTests
 	}
 
 	[Fact]
+	public void RoomOwnerChangeReachesTheServer()	// J11
+	{
+		HomeScene home = EnterHome();
+		var mansion = New<Mansion>();
+		var room = New<Mansion3d.MansionRoom>();
+		room.Id = 101;
+		room.OwnerId = ResourceManager.PlayerData.LeaderCharaID;
+		typeof(Mansion).GetProperty("Current").SetValue(mansion, room);	// zoomed into the room
+		typeof(HomeScene).GetProperty("MansionUI").SetValue(home, mansion);
+		OpenCharacterChange(home, HomeScene.ButtonId.CharaChange);
+		// what picking the sub leaves, beside the room's models
+		ulong sub = ResourceManager.PlayerData.SubCharaID;
+		room.OwnerId = sub;
+		AppClient.SaveCharacterRoom(room.Id, sub);
+
+		home.OnClicked(HomeScene.ButtonId.Back);
+
+		Harness.RunUntil(() => Object.FindObjectOfType<CharacterChange>() == null, 30);
+		Assert.Equal(sub, (ulong)Harness.Server.State.Data["u_room"].Single(r => (int)r["room_no"] == 101)["unit_id"]);
+		Assert.Equal(sub, AppClient.GetCharacterRoom(101).Id);
+	}
+
+	/// <summary>The character window of the scene's UI prefabs, opened by its footer button and set up.</summary>
+	static CharacterChange OpenCharacterChange(HomeScene home, HomeScene.ButtonId button)
+	{
+		home.headerCharaName = New<TMPro.TextMeshProUGUI>(home.gameObject);
+		var w = UiPrefab<CharacterChange>(home);
+		w.listRoot = New<Image>(w.gameObject).transform;
+		w.listAreaPrefab = New<CharacterListPanel>(w.transform.parent.gameObject).gameObject;
+		w.arrowButton = new[] { New<ButtonEx>(w.gameObject), New<ButtonEx>(w.gameObject) };
+		w.premiunFurnitureImage = new Image[0];
+		w.enterReservationText = New<TMPro.TextMeshProUGUI>(w.gameObject);
+		home.OnClicked(button);
+		CharacterChange window = null;
+		Harness.RunUntil(() => (window = Object.FindObjectOfType<CharacterChange>()) != null && window.flickCtl != null && (button != HomeScene.ButtonId.EnterReservation || window.reserved != null), 30);
+		return window;
+	}
+
+	[Fact]
 	public void MansionLevelUpReleasesThePremiumRoomAndItsBondsEvent()	// J13
 	{
-		EnterHome();
+		HomeScene home = EnterHome();
 		Assert.False(AppClient.GetPremiumRoom(1).is_release);
 		// a purchase short of level 5, whose level row names premium room 1
 		Harness.Server.State.Player["mansion_level"] = 4;
@@ -445,9 +484,19 @@ public class HomeTests
 		Assert.True((bool)Harness.Server.State.Data["u_prm_room"][0]["is_release"]);
 		Assert.True(AppClient.GetPremiumRoom(1).is_release);
 
-		// a unit reserved in it: the next day's date call gives it a bonds event, which PremiumRoom.setMansionExp collects once
-		Harness.Server.State.LoginDay = "2000-01-01";
-		Wait(WebApiManager.StartApiPrmRoomUnitReserve(1, new[] { ResourceManager.PlayerData.LeaderCharaID, 0UL, 0UL, 0UL, 0UL, 0UL }));
+		// the leader reserved in it on the room's character window (its page current, then EnterReservation, pick, Back)
+		var page = new GameObject("PremiumRoom");
+		page.SetActive(false);
+		var room = page.AddComponent<PremiumRoom>();
+		typeof(PremiumRoom).GetProperty("prm_room_info").SetValue(room, AppClient.GetPremiumRoom(1));
+		typeof(HomeScene).GetField("currentPage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(home, room);
+		CharacterChange window = OpenCharacterChange(home, HomeScene.ButtonId.EnterReservation);
+		window.reserved[0] = ResourceManager.PlayerData.LeaderCharaID;	// what the pick leaves, beside the model it loads
+		Harness.Server.State.LoginDay = "2000-01-01";	// the next day
+		home.OnClicked(HomeScene.ButtonId.Back);
+		Harness.RunUntil(() => window == null, 30);
+		Assert.Equal(ResourceManager.PlayerData.LeaderCharaID, (ulong)Harness.Server.State.Data["u_prm_room"][0]["unit_id1"]);
+		// the day's date call gives it a bonds event, which PremiumRoom.setMansionExp collects once
 		Harness.RunUntil(() => Harness.Server.State.LoginDay != "2000-01-01", 30);
 		AppClient.ReqWebApiInterval = 1;	// the interval timer's next call
 		Harness.RunUntil(() => AppClient.GetPremiumRoom(1).prm_bonds_event_id > 0, 30);

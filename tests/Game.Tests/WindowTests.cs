@@ -171,12 +171,14 @@ public class WindowTests
 	[Fact]
 	public void TakeOverRestoresAccountWithTransferCode()	// J50
 	{
-		SignIn();
-		Wait(WebApiManager.StartApiTransferPublish());
-		long publicId = WebApiManager.PublicId;
-		// the title of another device: no player there, no session
-		WebApiManager.Logout();
-		AppClient.AppOptions.Uuid = "another-device";
+		// a fresh install's title; the server holds another device's player with a published code
+		Boot();
+		GameServer.PlayerState state = Harness.Server.State;
+		state.Registered = true;
+		state.Uuid = "old-device";
+		long publicId = state.PublicId = 123456789;
+		state.TransferCode = "CODE1234";
+		state.Player["player_name"] = "Restored";
 		var dialog = New<CommonDialog>();
 		dialog.gameObject.AddComponent<Canvas>();
 		dialog.descText = New<TextMeshProUGUI>(dialog.gameObject);
@@ -214,15 +216,18 @@ public class WindowTests
 		PlayerHost.RunFrames(2);
 		Assert.False(w.ConfirmPage.activeSelf);
 
-		w.CodeInput.text = WebApiManager.TransferCode;
+		w.CodeInput.text = "CODE1234";
 		w.ButtonClicked(ok);
 		Harness.RunUntil(() => w.ConfirmPage.activeSelf);
-		Assert.Equal("Tester", w.NameText.text);
+		Assert.Equal("Restored", w.NameText.text);
 		w.ButtonClicked(ok);
-		Harness.RunUntil(() => !w.gameObject.activeSelf);
+		Harness.RunUntil(() => !w.gameObject.activeSelf, 30);
 		Assert.True(w.IsTransferred);
-		Assert.Equal("another-device", Harness.Server.State.Uuid);
+		Assert.Equal(AppClient.AppOptions.Uuid, state.Uuid);
 		Assert.Equal(publicId, AppClient.AppOptions.PublicId);
+		// the restored player is set up for the download and the home
+		Assert.True(ResourceManager.IsMasterDataReady && ResourceManager.IsPlayerDataReady && WebApiManager.IsAuthorized);
+		Assert.Equal("Restored", ResourceManager.PlayerData.Name);
 	}
 
 	[Fact]

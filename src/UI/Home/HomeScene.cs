@@ -1383,19 +1383,28 @@ namespace UI.Home
 		{
 			IsClosingCharacterList = true;
 			PlaySound(SoundId.SE_0030_Cancel);
-			if (characterChange.IsReservationChanged)
+			// the change goes to the server; its reply loads the rooms
+			WebApiManager.ApiBase api = null;
+			var prmRoom = currentPage as PremiumRoom;
+			if (prmRoom != null)
 			{
-				characterChange.ChangeReservation();
+				if (characterChange.IsReservationChanged && characterChange.ChangeReservation())
+				{
+					api = WebApiManager.StartApiPrmRoomUnitReserve(prmRoom.prm_room_info.prm_room_no, prmRoom.prm_room_info.reserved);
+				}
 			}
 			else if (characterChange.IsGuestChange)
 			{
-				characterChange.ChangeGuest();
+				if (characterChange.ChangeGuest())
+				{
+					api = WebApiManager.StartApiRoomRoommate(CurrentRoom.Id, CurrentRoom.GuestId);
+				}
 			}
-			else
+			else if (characterChange.ChangeOwner())
 			{
-				characterChange.ChangeOwner();
+				api = WebApiManager.StartApiRoomUnit(AppClient.GetCharacterRooms());
 			}
-			yield return new WaitUntil(() => !characterChange.IsLoading);
+			yield return new WaitUntil(() => (api == null || api.IsDone) && !characterChange.IsLoading);
 			Destroy(characterChange.gameObject);
 			characterChange = null;
 			IsClosingCharacterList = false;
