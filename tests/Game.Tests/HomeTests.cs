@@ -433,12 +433,7 @@ public class HomeTests
 	public void RoomOwnerChangeReachesTheServer()	// J11
 	{
 		HomeScene home = EnterHome();
-		var mansion = New<Mansion>();
-		var room = New<Mansion3d.MansionRoom>();
-		room.Id = 101;
-		room.OwnerId = ResourceManager.PlayerData.LeaderCharaID;
-		typeof(Mansion).GetProperty("Current").SetValue(mansion, room);	// zoomed into the room
-		typeof(HomeScene).GetProperty("MansionUI").SetValue(home, mansion);
+		var room = ZoomIntoRoom101(home);
 		OpenCharacterChange(home, HomeScene.ButtonId.CharaChange);
 		// what picking the sub leaves, beside the room's models
 		ulong sub = ResourceManager.PlayerData.SubCharaID;
@@ -450,6 +445,53 @@ public class HomeTests
 		Harness.RunUntil(() => Object.FindObjectOfType<CharacterChange>() == null, 30);
 		Assert.Equal(sub, (ulong)Harness.Server.State.Data["u_room"].Single(r => (int)r["room_no"] == 101)["unit_id"]);
 		Assert.Equal(sub, AppClient.GetCharacterRoom(101).Id);
+	}
+
+	[Fact]
+	public void LivingTogetherSendsTheRoomsGuest()	// J11, the guest
+	{
+		HomeScene home = EnterHome();
+		var room = ZoomIntoRoom101(home);
+		var button = home.livingTogetherButton = New<UILivingTogetherButton>(home.gameObject);
+		button.anim = button.gameObject.AddComponent<Animator>();
+		button.button = New<Button>(button.gameObject);
+		UnitInfo owner = ResourceManager.CharacterDatabase.GetUnitData(room.OwnerId);
+		owner.variant.SkillLevel = 5;
+		room.UpdateLivingTogetherButton();
+		CharacterChange window = OpenCharacterChange(home, HomeScene.ButtonId.LivingTogether);
+		Assert.True(window.IsGuestChange);
+		// what picking the sub leaves: the room's guest, fixed
+		ulong sub = ResourceManager.PlayerData.SubCharaID;
+		room.GuestId = sub;
+		room.IsFixedGuest = true;
+		typeof(CharacterChange).GetField("selected", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(window, Array.IndexOf(AppClient.GetPlayerUnitAll(), sub));
+
+		home.OnClicked(HomeScene.ButtonId.Back);
+
+		Harness.RunUntil(() => window == null, 30);
+		Assert.Equal(sub, (ulong)Harness.Server.State.Data["u_room"].Single(r => (int)r["room_no"] == 101)["roommate_unit_id"]);
+		Run(home, ResourceManager.Instance.CoSetupPlayerData());	// the next player load
+		Assert.Equal(sub, Array.Find(AppClient.GetCharacterRooms(), c => c.Room == 101).Guest);
+		// an owner below skill level 5: the tap opens nothing and sends nothing
+		owner.variant.SkillLevel = 4;
+		room.UpdateLivingTogetherButton();
+		home.OnClicked(HomeScene.ButtonId.LivingTogether);
+		PlayerHost.RunFrames(5);
+		Assert.Null(Object.FindObjectOfType<CharacterChange>());
+		Assert.Single(Harness.Server.Calls, c => c == "room/roommate");
+	}
+
+	/// <summary>The mansion page zoomed into room 101, whose owner is the leader.</summary>
+	static Mansion3d.MansionRoom ZoomIntoRoom101(HomeScene home)
+	{
+		var mansion = New<Mansion>();
+		var room = New<Mansion3d.MansionRoom>();
+		room.Id = 101;
+		room.OwnerId = ResourceManager.PlayerData.LeaderCharaID;
+		typeof(Mansion).GetProperty("Current").SetValue(mansion, room);
+		typeof(HomeScene).GetProperty("MansionUI").SetValue(home, mansion);
+		return room;
 	}
 
 	/// <summary>The character window of the scene's UI prefabs, opened by its footer button and set up.</summary>

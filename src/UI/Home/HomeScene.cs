@@ -52,6 +52,7 @@ namespace UI.Home
 			Favorite,
 			Present,
 			TreasureBox,
+			LivingTogether,
 		}
 
 		/// <summary>Frame animation of the mansion page.</summary>
@@ -636,6 +637,19 @@ namespace UI.Home
 					if (characterChange == null && CurrentRoom != null)
 					{
 						StartCoroutine(openCharacterChange(CurrentRoom, null));
+					}
+					break;
+				case ButtonId.LivingTogether:
+					if (characterChange == null && CurrentRoom != null)
+					{
+						if (livingTogetherButton.IsEnable)
+						{
+							StartCoroutine(openCharacterChange(CurrentRoom, null, true));
+						}
+						else
+						{
+							PlaySound(SoundId.SE_0040_Buzzer);
+						}
 					}
 					break;
 				case ButtonId.EnterReservation:
@@ -1359,7 +1373,7 @@ namespace UI.Home
 			PlayAnimIn("CharacterDetail");
 		}
 
-		private IEnumerator openCharacterChange(MansionRoom room, PremiumRoom prmRoom)
+		private IEnumerator openCharacterChange(MansionRoom room, PremiumRoom prmRoom, bool is_guest_change = false)
 		{
 			GameObject obj = openWindow("CharacterChange");
 			if (obj == null)
@@ -1375,7 +1389,7 @@ namespace UI.Home
 			}
 			else
 			{
-				yield return characterChange.Setup(room, units);
+				yield return characterChange.Setup(room, units, is_guest_change);
 			}
 		}
 
