@@ -343,9 +343,16 @@ namespace GameServer
 					A("u_room").Add(new JObject { ["room_no"] = next["RoomNo"], ["unit_id"] = 0, ["roommate_unit_id"] = 0, ["bonds_event_id"] = 0,
 						["visit_unit_id"] = 0, ["is_release"] = false });
 				}
-				foreach (var room in A("u_prm_room").Where(r => (int)r["prm_room_no"] == (int)next["PRMRoomNo"]))
+				// and its premium room likewise (prmroom/release)
+				if ((int)next["PRMRoomNo"] > 0 && !A("u_prm_room").Any(r => (int)r["prm_room_no"] == (int)next["PRMRoomNo"]))
 				{
-					room["is_release"] = true;
+					var prm = new JObject { ["prm_room_no"] = next["PRMRoomNo"], ["prm_bonds_event_id"] = 0, ["is_release"] = false };
+					for (int i = 1; i <= 6; i++)
+					{
+						prm["unit_id" + i] = 0;
+						prm["selected_unit_flag" + i] = false;
+					}
+					A("u_prm_room").Add(prm);
 				}
 			}
 		}

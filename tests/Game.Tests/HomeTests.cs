@@ -314,18 +314,6 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void PremiumRoomFurnitureIsSaved()	// J13 (decorate)
-	{
-		EnterHome();
-		var change = New<FurnitureChange>();
-
-		change.SavePremiumFurnitures(1, new[] { 200001 });
-
-		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
-		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
-	}
-
-	[Fact]
 	public void BattlePrepareOpensAndChargesDiamondBoostsInDiamonds()	// J26
 	{
 		BattlePrepare page = null;
@@ -494,6 +482,80 @@ public class HomeTests
 		return room;
 	}
 
+	[Fact]
+	public void PremiumRoomListOpensTheFurnitureShops()	// J43
+	{
+		HomeScene home = EnterHome(content: h => {
+			var page = UiPrefab<PremiumRoom>(h);
+			page.root = New<Image>(page.gameObject).transform;
+			page.shopPrefab = FurnitureShopParts(New<FurnitureShop>(page.transform.parent.gameObject)).gameObject;
+			FurnitureShopParts(UiPrefab<FurnitureShop>(h));
+		});
+		PremiumRoomListPrefab(home);
+		var room = ZoomIntoRoom101(home);
+		Func<FurnitureShop, int[]> listed = w => w.listRoot.GetComponentsInChildren<ItemListPanel>(true).SelectMany(p => p.GetItems()).Where(id => id > 0).ToArray();
+
+		// the furniture shop, for the room the player is in, in shop mode
+		PremiumRoomList list = OpenPremiumRoomList(home);
+		list.buttons[2].onClick.Invoke();
+		FurnitureShop shop = null;
+		Harness.RunUntil(() => (shop = Object.FindObjectOfType<FurnitureShop>()) != null && listed(shop).Length > 0 && list == null, 30);
+		Assert.Same(room, shop.Room);
+		Assert.True(home.IsShop);
+		Assert.All(listed(shop), id => Assert.Contains(ResourceManager.ItemDatabase.GetItemAll(), i => i.Id == id));
+		// a tap on an item the player can pay for goes on to the purchase's confirm window
+		AppClient.AppSettings.player.ShoppingPoint = 5000;
+		AppClient.LoadPlayerData(ResourceManager.PlayerData);
+		shop.SetSelected(listed(shop)[0]);
+		Assert.True(shop.IsOpenDialog);
+		home.OnClicked(HomeScene.ButtonId.Back);
+		PlayerHost.Step();
+		Assert.True(shop == null);
+		Assert.False(home.IsShop);
+
+		// the premium furniture shop is its page
+		list = OpenPremiumRoomList(home);
+		list.buttons[1].onClick.Invoke();
+		Harness.RunUntil(() => home.CurrentId == PageId.PremiumShop && (shop = Object.FindObjectOfType<FurnitureShop>()) != null && listed(shop).Length > 0, 30);
+		Assert.All(listed(shop), id => Assert.Contains(ResourceManager.ItemDatabase.GetPrmItemAll(), i => i.Id == id));
+	}
+
+	/// <summary>A furniture shop with the parts its layout holds: tabs, arrows, scroll bar, premium furniture and the list page.</summary>
+	static FurnitureShop FurnitureShopParts(FurnitureShop w)
+	{
+		w.listRoot = New<Image>(w.gameObject).transform;
+		w.shopButton = new[] { New<Button>(w.gameObject), New<Button>(w.gameObject) };
+		w.tabAnim = new[] { New<Animator>(w.gameObject), New<Animator>(w.gameObject) };
+		w.arrowButton = new[] { New<ButtonEx>(w.gameObject), New<ButtonEx>(w.gameObject) };
+		w.groupText = New<TMPro.TextMeshProUGUI>(w.gameObject);
+		w.scrollBar = New<Scrollbar>(w.gameObject);
+		w.premiunFurnitureImage = Array.ConvertAll(new int[10], i => New<Image>(w.gameObject));
+		w.premiumFurnitureFrame = Array.ConvertAll(new int[10], i => New<Image>(w.gameObject).gameObject);
+		var panel = New<ItemListPanel>(w.transform.parent.gameObject);
+		panel.trs = Array.ConvertAll(new int[15], i => New<Image>(panel.gameObject).transform);
+		panel.cateText = new TMPro.TextMeshProUGUI[0];
+		w.listAreaPrefab = panel.gameObject;
+		return w;
+	}
+
+	/// <summary>The premium room list of the scene's UI prefabs: a row per room, Back, premium shop and furniture shop.</summary>
+	static void PremiumRoomListPrefab(HomeScene home)
+	{
+		var w = UiPrefab<PremiumRoomList>(home);
+		w.bannerRoot = New<Image>(w.gameObject).transform;
+		w.bannerPrefab = New<Button>(w.transform.parent.gameObject).gameObject;
+		w.buttons = new[] { New<Button>(w.gameObject), New<Button>(w.gameObject), New<Button>(w.gameObject) };
+		w.anim = w.gameObject.AddComponent<Animator>();
+	}
+
+	static PremiumRoomList OpenPremiumRoomList(HomeScene home)
+	{
+		home.OnClicked(HomeScene.ButtonId.PremiumRoom);
+		PremiumRoomList list = null;
+		Harness.RunUntil(() => (list = Object.FindObjectOfType<PremiumRoomList>()) != null, 30);
+		return list;
+	}
+
 	/// <summary>The character window of the scene's UI prefabs, opened by its footer button and set up.</summary>
 	static CharacterChange OpenCharacterChange(HomeScene home, HomeScene.ButtonId button)
 	{
@@ -513,8 +575,19 @@ public class HomeTests
 	[Fact]
 	public void MansionLevelUpReleasesThePremiumRoomAndItsBondsEvent()	// J13
 	{
-		HomeScene home = EnterHome();
-		Assert.False(AppClient.GetPremiumRoom(1).is_release);
+		HomeScene home = EnterHome(content: h => {
+			var page = UiPrefab<PremiumRoom>(h);
+			page.images = Array.ConvertAll(new int[10], i => New<Image>(New<Image>(page.gameObject).gameObject));	// a furniture image per category
+			page.charaRoot = new Transform[0];
+			page.uiScreenshotObj = New<Animator>(page.gameObject).gameObject;
+			New<Button>(page.uiScreenshotObj);
+		});
+		PremiumRoomListPrefab(home);
+		// a new player has no premium room: its list is empty
+		PremiumRoomList list = OpenPremiumRoomList(home);
+		Assert.Empty(list.bannerRoot.GetComponentsInChildren<Button>());
+		list.buttons[0].onClick.Invoke();	// Back
+		Harness.RunUntil(() => list == null, 30);
 		// a purchase short of level 5, whose level row names premium room 1
 		Harness.Server.State.Player["mansion_level"] = 4;
 		Harness.Server.State.Player["mansion_exp"] = 3190;
@@ -523,15 +596,27 @@ public class HomeTests
 		Wait(WebApiManager.StartApiItemPurchase(new[] { 1001 }));
 
 		Assert.Equal(5, ServerInt("mansion_level"));
+		Assert.False(AppClient.GetPremiumRoom(1).is_release);
+		// its row releases it, then enters it
+		list = OpenPremiumRoomList(home);
+		Button row = list.bannerRoot.GetComponentsInChildren<Button>().Single();
+		row.onClick.Invoke();
+		Harness.RunUntil(() => AppClient.GetPremiumRoom(1).is_release, 30);
 		Assert.True((bool)Harness.Server.State.Data["u_prm_room"][0]["is_release"]);
-		Assert.True(AppClient.GetPremiumRoom(1).is_release);
+		PlayerHost.RunFrames(2);
+		row.onClick.Invoke();
+		PremiumRoom room = null;
+		Harness.RunUntil(() => list == null, 30);
+		Harness.RunUntil(() => (room = Object.FindObjectOfType<PremiumRoom>()) != null, 30);
+		Harness.RunUntil(() => room.IsReady, 30);
+		Assert.Equal(PageId.PremiumRoom, home.CurrentId);
+		Assert.Equal(1, room.prm_room_info.prm_room_no);
+		// decorated (FurnitureChange's save): the server keeps its furniture
+		New<FurnitureChange>().SavePremiumFurnitures(1, new[] { 200001 });
+		Harness.RunUntil(() => ((Newtonsoft.Json.Linq.JArray)Harness.Server.State.Data["u_prm_room_item"]).Count == 1, 30);
+		Assert.Equal(200001, (int)Harness.Server.State.Data["u_prm_room_item"][0]["prm_item_id"]);
 
-		// the leader reserved in it on the room's character window (its page current, then EnterReservation, pick, Back)
-		var page = new GameObject("PremiumRoom");
-		page.SetActive(false);
-		var room = page.AddComponent<PremiumRoom>();
-		typeof(PremiumRoom).GetProperty("prm_room_info").SetValue(room, AppClient.GetPremiumRoom(1));
-		typeof(HomeScene).GetField("currentPage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(home, room);
+		// the leader reserved in it on the room's character window (EnterReservation, pick, Back)
 		CharacterChange window = OpenCharacterChange(home, HomeScene.ButtonId.EnterReservation);
 		window.reserved[0] = ResourceManager.PlayerData.LeaderCharaID;	// what the pick leaves, beside the model it loads
 		Harness.Server.State.LoginDay = "2000-01-01";	// the next day

@@ -53,6 +53,7 @@ namespace UI.Home
 			Present,
 			TreasureBox,
 			LivingTogether,
+			PremiumRoom,
 		}
 
 		/// <summary>Frame animation of the mansion page.</summary>
@@ -139,6 +140,8 @@ namespace UI.Home
 		private GameObject purchaseWindow;
 		private CharacterChange characterChange;
 		private FurnitureChange furnitureChange;
+		private PremiumRoomList premiumRoomList;
+		private FurnitureShop furnitureShop;
 		private CommonDialog helpDialog;
 		private PresentBoxWindow presentBoxWindow;
 		private TreasureBoxOpenWindow treasureBoxWindow;
@@ -158,7 +161,7 @@ namespace UI.Home
 			{
 				return loginBonusWindow != null || infoWindow != null || menuWindow != null || webViewWindow != null
 					|| IsOpenRankingWindow || IsOpenPurchaseWindow || characterChange != null || furnitureChange != null || IsActiveHelp
-					|| presentBoxWindow != null || treasureBoxWindow != null;
+					|| presentBoxWindow != null || treasureBoxWindow != null || premiumRoomList != null || furnitureShop != null;
 			}
 		}
 
@@ -273,6 +276,9 @@ namespace UI.Home
 					Tutorial = obj.GetComponent<UITutorial>();
 				}
 			}
+
+			// the premium rooms' talk and unit caches
+			PremiumRoom.ResetTalkPattern();
 
 			GameObject mansionPrefab = GetScenePrefab("Mansion3d");
 			if (mansionPrefab != null && MansionScene.Instance == null)
@@ -632,6 +638,11 @@ namespace UI.Home
 						StartCoroutine(closeFurnitureChange());
 						return;
 					}
+					if (furnitureShop != null)
+					{
+						closeFurnitureShop();
+						return;
+					}
 					break;
 				case ButtonId.CharaChange:
 					if (characterChange == null && CurrentRoom != null)
@@ -658,6 +669,9 @@ namespace UI.Home
 					{
 						StartCoroutine(openCharacterChange(null, prmRoom));
 					}
+					break;
+				case ButtonId.PremiumRoom:
+					OpenPremiumRoomList();
 					break;
 				case ButtonId.Battle:
 					OpenStoryCard();
@@ -1450,6 +1464,69 @@ namespace UI.Home
 			yield return furnitureChange.Close();
 			furnitureChange = null;
 			IsClosingFurnitureList = false;
+		}
+
+		//--------------------------------------------------------------------
+		// premium rooms and the furniture shop
+		//--------------------------------------------------------------------
+		/// <summary>Premium room list (premium room button).</summary>
+		public void OpenPremiumRoomList()
+		{
+			if (IsSubWindow)
+			{
+				return;
+			}
+			GameObject obj = openWindow("PremiumRoomList");
+			if (obj != null)
+			{
+				PlaySound(SoundId.SE_0050_Open);
+				premiumRoomList = obj.GetComponent<PremiumRoomList>();
+				premiumRoomList.Open();
+				if (!AppClient.SpotTutorial.CheckPremiumRoom())
+				{
+					AppClient.SpotTutorial.OpenPremiumRoom(obj.transform);
+				}
+			}
+		}
+
+		/// <summary>Furniture shop for the room the player is in, else for the first released room, zoomed to in shop mode.</summary>
+		public void OpenFurnitureShop()
+		{
+			MansionRoom room = CurrentRoom;
+			if (room == null)
+			{
+				CharacterRoom chrRoom = Array.Find(AppClient.GetCharacterRooms(), c => AppClient.MansionStatus.IsOpened(c.Room));
+				room = MansionScene.Instance.FindRoom(chrRoom.Room);
+				MansionUI.Zoom(room, true);
+			}
+			GameObject obj = openWindow("FurnitureShop");
+			if (obj == null)
+			{
+				return;
+			}
+			PlaySound(SoundId.SE_0050_Open);
+			furnitureShop = obj.GetComponent<FurnitureShop>();
+			StartCoroutine(furnitureShop.Setup(room, ResourceManager.ItemDatabase.GetItemAll()));
+			if (!AppClient.SpotTutorial.CheckShop())
+			{
+				AppClient.SpotTutorial.OpenShop(obj.transform);
+			}
+		}
+
+		private void closeFurnitureShop()
+		{
+			PlaySound(SoundId.SE_0030_Cancel);
+			// the room's own furniture again, after the shop's preview
+			StartCoroutine(furnitureShop.Room.RestoreFurnitures());
+			Destroy(furnitureShop.gameObject);
+			furnitureShop = null;
+			// leave the room as the mansion page's Back does, then end shop mode
+			if (CurrentRoom != null)
+			{
+				MansionUI.Zoom(CurrentRoom);
+			}
+			shopMenuToFurnitureShop = false;
+			prmRoomListToFurnitureShop = false;
 		}
 
 		//--------------------------------------------------------------------
