@@ -56,8 +56,7 @@ public class AppSettings {
 				try {
 					using (var fs = new FileStream(tmp, FileMode.Create, FileAccess.Write)) {
 						using (var sw = new StreamWriter(fs)) {
-							if (encrypt) { text = crypt.Encrypt(text, true); }
-							sw.WriteLine(text);
+							sw.WriteLine(encrypt ? crypt.Encrypt(text, true) : text);
 							sw.Close();
 							if (File.Exists(path)) { File.Delete(path); }
 							File.Move(tmp, path);
