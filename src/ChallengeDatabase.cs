@@ -104,7 +104,7 @@ public class ChallengeInfo
     }
     public void ConvertParam()
     {
-        if (this.Param == null)
+        if (this.Param == null || this.Param.Length == 0)
         {
             Param = new long[5];
             Param[0] = this.param1;
