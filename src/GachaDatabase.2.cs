@@ -140,7 +140,7 @@ public class GachaDatabase
 		if(info.Type == GachaType.StepUp)
 		{
 			WebApiManager.ApiGashaList.Response gashaResponse = WebApiManager.GashaListResponse;
-			WebApiManager.M_GashaStep gachaStep = System.Array.Find(gashaResponse.m_gasha_step, (c) => { return c.gasha_id == info.Id && c.step == info.u_gasha.step; });
+			WebApiManager.M_GashaStep gachaStep = System.Array.Find(gashaResponse.m_gasha_step, (c) => { return c.gasha_id == info.Id && info.u_gasha != null && c.step == info.u_gasha.step; });
 			if(gachaStep != null)
 			{
 				info.Coin = 0;
@@ -270,7 +270,7 @@ public class GachaDatabase
 						this.prizeTable.info[offset + i].UnitId = m_gasha_box.unit_id;
 						this.prizeTable.info[offset + i].BoxId = m_gasha_box.gasha_box_id;
 						this.prizeTable.info[offset + i].Num	= this.prizeTable.info[offset + i].Remain = m_gasha_box.unit_count;
-						WebApiManager.U_GashaBox u_gasha_box = System.Array.Find(response.u_gasha_box, (c) => { return c.gasha_box_id == m_gasha_box.gasha_box_id; });
+						WebApiManager.U_GashaBox u_gasha_box = response.u_gasha_box != null ? System.Array.Find(response.u_gasha_box, (c) => { return c.gasha_box_id == m_gasha_box.gasha_box_id; }) : null;
 						if(u_gasha_box != null)
 						{
 							this.prizeTable.info[offset + i].Remain -= u_gasha_box.unit_count;
