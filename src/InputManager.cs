@@ -226,6 +226,9 @@ public class InputManager : EngineSingleton<InputManager>
     private float ignoreDebugMenuInputTimer = ignoreDebugMenuInputTime;
 
     private InputInfo[] inputInfo = new InputInfo[5];
+    private InputInfo[] prevInputInfo = new InputInfo[5];
+    private int[] fingerIds = new int[5];
+    private int[] prevFingerIds = new int[5];
     private const float DoubleTapTime = 0.3f;     // ダブルタップとみなす時間
 
     private int inputCount = 0;
@@ -242,12 +245,24 @@ public class InputManager : EngineSingleton<InputManager>
             return;
         }
 
+        int prevCount = inputCount;
+        System.Array.Copy(inputInfo, prevInputInfo, inputInfo.Length);
+        System.Array.Copy(fingerIds, prevFingerIds, fingerIds.Length);
         inputCount = Input.touchCount;
         for (int i = 0; i < inputCount; ++i)
         {
             if (i >= inputInfo.Length) { continue; }
 
             Touch touch = Input.GetTouch(i);
+
+            if (touch.phase != TouchPhase.Began && (i >= prevCount || prevFingerIds[i] != touch.fingerId))
+            {
+                for (int j = 0; j < prevCount && j < inputInfo.Length; ++j)
+                {
+                    if (prevFingerIds[j] == touch.fingerId) { inputInfo[i] = prevInputInfo[j]; break; }
+                }
+            }
+            fingerIds[i] = touch.fingerId;
 
             if (EventSystem.current != null && touch.phase == TouchPhase.Began)
             {
