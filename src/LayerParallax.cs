@@ -58,7 +58,7 @@ public class LayerParallax : MonoBehaviour
 		{
 			tilt[1] = getTilt();
 
-			if (tilt[1].x < tilt[0].x)
+			if (tilt[1].x > tilt[0].x)
 			{
 				tilt[0].x += speed * Time.deltaTime;
 				if (tilt[0].x > tilt[1].x)
@@ -66,7 +66,7 @@ public class LayerParallax : MonoBehaviour
 					tilt[0].x = tilt[1].x;
 				}
 			}
-			else if (tilt[1].x > tilt[0].x)
+			else if (tilt[1].x < tilt[0].x)
 			{
 				tilt[0].x -= speed * Time.deltaTime;
 				if (tilt[0].x < tilt[1].x)
@@ -75,7 +75,7 @@ public class LayerParallax : MonoBehaviour
 				}
 			}
 
-			if (tilt[1].y < tilt[0].y)
+			if (tilt[1].y > tilt[0].y)
 			{
 				tilt[0].y += speed * Time.deltaTime;
 				if (tilt[0].y > tilt[1].y)
@@ -83,7 +83,7 @@ public class LayerParallax : MonoBehaviour
 					tilt[0].y = tilt[1].y;
 				}
 			}
-			else if (tilt[1].y > tilt[0].y)
+			else if (tilt[1].y < tilt[0].y)
 			{
 				tilt[0].y -= speed * Time.deltaTime;
 				if (tilt[0].y < tilt[1].y)
