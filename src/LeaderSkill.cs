@@ -96,6 +96,7 @@ public class LeaderSkill : EngineBehaviour
 	{
 		SkillText.text = text;
 		showTime = time;
+		Root.SetActive(true);
 	}
 
 	// スコアボーナスを取得
