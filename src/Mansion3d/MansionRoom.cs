@@ -165,6 +165,7 @@ public class MansionRoom : MonoBehaviour
 	{
 		// 部屋のメイン変更
 		IsModelLoading = true;
+		destroyCharacters();
 		OwnerId = ( unit_id == OwnerId ) ? 0 : unit_id;
 		GuestId = guest_id;
 
@@ -182,6 +183,20 @@ public class MansionRoom : MonoBehaviour
 			yield return coLoad[i];
 		}
 		IsModelLoading = false;
+	}
+	void destroyCharacters()
+	{
+		if ( coAction != null ) {
+			StopCoroutine( coAction );
+			coAction = null;
+		}
+		IsAction = false;
+		for ( int i = 0; i < chr.Length; i++ ) {
+			if ( chr[i] != null ) {
+				UnityEngine.Object.Destroy( chr[i].gameObject );
+				chr[i] = null;
+			}
+		}
 	}
 	public IEnumerator ChangeOwner( ulong unit_id, ulong guest_id=0, bool save=true, Action callback=null )
 	{
@@ -490,6 +505,7 @@ public class MansionRoom : MonoBehaviour
 			UnityEngine.Object.Destroy( furnitureList[i].obj );
 		}
 		furnitureList.Clear();
+		curItems?.Clear();
 	}
 	public IEnumerator RestoreFurnitures()
 	{
@@ -497,6 +513,7 @@ public class MansionRoom : MonoBehaviour
 		yield return ResetFurnitures();
 
 		// 初期アイテム適用
+		destroyCharacters();
 		yield return setupModels();
 		yield return null;	// モデルロードされるように少し待ちを入れてから処理させる
 	}
