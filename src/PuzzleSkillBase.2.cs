@@ -650,7 +650,7 @@ public partial class PuzzleSkillBase : EngineBehaviour
             {
                 Vector2 newPos = processList[i].AssignedSpace.Position + new Vector2(1, 0); // (1,0) is the direction of the left move
                 HexSpace newSpace = puzzleStage.GetSpaceAt(newPos);
-                if(newSpace == null)
+                if(newSpace == null || processList.Contains(newSpace.AssignedPiece))
                 {
                     continue;
                 }
