@@ -893,7 +893,7 @@ public partial class PuzzleSkillBase : EngineBehaviour
             {
                 HexSpace space = puzzleStage.GetSpaceAt(processList[i].AssignedSpace.Position + new Vector2(0, 1), false);
 
-                if (space == null)
+                if (space == null || processList.Contains(space.AssignedPiece))
                     continue;
 
                 moving = true;
