@@ -615,7 +615,7 @@ public partial class PuzzleSkillBase : EngineBehaviour
                 var rowList = puzzleStage.GetRowList(hexSpace, new Vector3(0, 1));
                 var piece = rowList[1].AssignedPiece;
 
-                if (piece.PieceType.PieceData == EffectPieceType)
+                if (piece == null || piece.PieceType.PieceData == EffectPieceType)
                     continue;
                    
                 rowList[0].SetPiece(null);
