@@ -225,8 +225,6 @@ public partial class PuzzleSkillBase : EngineBehaviour
 
         yield return StartCoroutine(puzzleStage.WaitForGameTime(duration, this));
 
-        yield return new WaitForSeconds(duration);
-
         for (int i = 0; i < puzzleStage.CharaList.Length; i++)
         {
             puzzleStage.CharaList[i].RemoveAttackMultiplier(boost);

@@ -301,6 +301,25 @@ public class PuzzleTests
 	}
 
 	[Fact]
+	public void AttackUpSkillLastsItsDuration()
+	{
+		var stage = Quiet(EnterBattle().PuzzleStage);
+		var main = stage.MainCharaInfo;
+		main.Skill.SkillSet.SkillType = ESkillType.Atk_Up;
+		main.Skill.SkillData.ParamA = 100;	// for one second
+		main.Skill.SkillData.ParamB = 50;	// half again the attack
+		float normal = main.AttackMultiplier;
+
+		stage.AddSkillGauge(ECharaRank.Main, 100);
+		Touch(TouchPhase.Began, stage.Models[0].transform.position);
+		Input.FeedTouches();
+		Harness.RunUntil(() => main.AttackMultiplier > normal);
+		float start = Time.time;
+		Harness.RunUntil(() => main.AttackMultiplier == normal);
+		Assert.InRange(Time.time - start, 0.8f, 1.2f);
+	}
+
+	[Fact]
 	public void TimeOutLosesTheBattle()
 	{
 		var scene = EnterBattle();
