@@ -202,7 +202,11 @@ public partial class PuzzleStage
 	{
 		if (!InputManager.IsInputEnded(0, true))
 			return null;
-		var start = FindSpaceAt(TouchWorldPos(0) - (Vector3)InputManager.GetDeltaPosition(0));
+		Vector3 startPos = (Vector3)InputManager.GetPosition(0) - (Vector3)InputManager.GetDeltaPosition(0);
+		if (Engine.UiCamera != null)
+			startPos = Engine.UiCamera.ScreenToWorldPoint(startPos);
+		startPos.z = BoardRoot.position.z;
+		var start = FindSpaceAt(startPos);
 		if (start == null || start.AssignedPiece == null || !targets.Contains(start.AssignedPiece))
 			return null;
 		if (dir == EDragDir.None)
