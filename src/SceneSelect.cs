@@ -72,8 +72,8 @@ public class SceneSelect : MonoBehaviour
 
   public void SetActive(bool active)
   {
-    IsActive = true;
-    transform.localScale = Vector3.one;
+    IsActive = active;
+    transform.localScale = active ? Vector3.one : new Vector3(0f, 1f, 1f);
   }
 
   public void onClicked(int id)
