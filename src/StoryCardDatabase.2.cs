@@ -274,6 +274,10 @@ public partial class StoryCardDatabase
         for (int i = 0; i < count; i++)
         {
             MissionInfo mission = GetMission(card.MissionIds[i].Id);
+            if (mission == null)
+            {
+                continue;
+            }
             if (mission.progress.mission_clear)
             {
                 clear++;
