@@ -1038,6 +1038,15 @@ public partial class StoryCardDatabase
                 cardTable.info[n].RewardId1 = response.m_story_card[n].RewardId1;
                 cardTable.info[n].RewardId2 = response.m_story_card[n].RewardId2;
                 cardTable.info[n].RewardId3 = response.m_story_card[n].RewardId3;
+                cardTable.info[n].RewardId4 = response.m_story_card[n].RewardId4;
+                cardTable.info[n].RewardId5 = response.m_story_card[n].RewardId5;
+                cardTable.info[n].RewardId6 = response.m_story_card[n].RewardId6;
+                cardTable.info[n].RewardId7 = response.m_story_card[n].RewardId7;
+                cardTable.info[n].RewardId8 = response.m_story_card[n].RewardId8;
+                cardTable.info[n].RewardId9 = response.m_story_card[n].RewardId9;
+                cardTable.info[n].RewardId10 = response.m_story_card[n].RewardId10;
+                cardTable.info[n].RewardId11 = response.m_story_card[n].RewardId11;
+                cardTable.info[n].RewardId12 = response.m_story_card[n].RewardId12;
                 cardTable.info[n].BingIds = response.m_story_card[n].Bing;
                 cardTable.info[n].BingMassIds = response.m_story_card[n].BingMass;
                 cardTable.info[n].UrlScheme = response.m_story_card[n].UrlScheme;
