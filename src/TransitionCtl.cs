@@ -77,6 +77,7 @@ public class TransitionCtl {
     {
         fadeColor.a = 1f;
         fadeImage.color = fadeColor;
+        fade.gameObject.SetActive(true);
         state = State.OutCompleted;
     }
 
