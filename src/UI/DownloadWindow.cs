@@ -176,6 +176,11 @@ namespace UI
 			int index = 0;
 			float rate = 0;
 			do {
+				IsError = false;
+				index = 0;
+				rate = 0;
+				setProgress(0);
+				loadingTicker.SetActive(true);
 
 				AssetBundleManager.DownloadAssetBundle(
 					bundleNames,
