@@ -725,7 +725,7 @@ namespace UI.Home
                             }
                             else
                             {
-                                this.SetWait();
+                                this.wait = UnityEngine.Random.Range(4f, 6f);
                             }
                         }
                         break;
