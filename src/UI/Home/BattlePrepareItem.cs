@@ -164,6 +164,8 @@ namespace UI.Home
 
 			bool enable = true;
 			bool redirect = false;
+			int prevCoin = consumeCoin;
+			int prevDia = consumeDia;
 
 			if (!IsOn)
 			{
@@ -243,6 +245,19 @@ namespace UI.Home
 					}
 
 					battlePrepare.UpdateBoost(id);
+				}
+				else
+				{
+					if (consumeCoin != prevCoin)
+					{
+						data.AddCoins(consumeCoin - prevCoin);
+						consumeCoin = prevCoin;
+					}
+					if (consumeDia != prevDia)
+					{
+						data.AddDiamonds(consumeDia - prevDia);
+						consumeDia = prevDia;
+					}
 				}
 			}
 			else if (redirect)
