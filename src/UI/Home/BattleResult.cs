@@ -164,7 +164,10 @@ namespace UI.Home
 				else
 				{
 					missionProgress.text = "0";
-					this.prevHighScoreText.text = "0";
+					if (this.prevHighScoreText != null)
+					{
+						this.prevHighScoreText.text = "0";
+					}
 				}
 			}
 			else if (card.IsBingo || card.IsEventBingo)
@@ -272,7 +275,10 @@ namespace UI.Home
 				else if (card.IsBingo || card.IsEventBingo)
 				{
 					var bingResponse = WebApiManager.GetPuzzleResultBingoResponse();
-					AppClient.LoadMissionProgress(bingResponse.u_bingcard);
+					if (bingResponse != null)
+					{
+						AppClient.LoadMissionProgress(bingResponse.u_bingcard);
+					}
 
 					return;
 				}
