@@ -59,6 +59,7 @@ namespace UI.Home {
 		int dragStat = 0;    //ドラッグ状況、０：なし、１：ドラッグ中、－１：スクロール中
 		Shadow dragShadow = null;
 		Coroutine coRot = null;
+		bool isStarted = false;
 		public bool IsDragging {
 			get { return (dragStat > 0); }
 		}
@@ -127,6 +128,7 @@ namespace UI.Home {
 			ev.triggers.Add(ent);
 
 			coRot = StartCoroutine(rot());
+			isStarted = true;
 		}
 		IEnumerator rot() {
 			if (image == null) { yield break; }
@@ -238,7 +240,7 @@ namespace UI.Home {
 				yield return new WaitUntil(() => (res.IsDone));
 				Sprite spr = res.GetAsset<Sprite>();
 
-				yield return new WaitUntil(() => (coRot != null));
+				yield return new WaitUntil(() => isStarted);
 				setId(unit_id, spr);
 			}
 			this.isFolder = isFolder;
@@ -338,7 +340,7 @@ namespace UI.Home {
 				if ((chrFolder != null) || (chrTable != null)) {
 					ActivateXMark(chrSelect.CheckPairingNg(Id));
 				}
-				if (tag.Length >= 6 && tag[5] != null) {
+				if (tag.Length >= 6 && tag[5] != null && unitInfo != null) {
 					tag[5].SetActive(unitInfo.variant.Level >= unitInfo.variant.MaxLevel);
 				}
 			}
