@@ -127,6 +127,7 @@ namespace UI.Home
         private void OnDisable()
         {
             StopAllCoroutines();
+            IsReady = false;
             if (listIcons != null)
             {
                 for (int i = 0, icount = listIcons.Count; i < icount; ++i)
