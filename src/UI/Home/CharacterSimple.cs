@@ -89,6 +89,10 @@ namespace UI.Home {
 
             SetSkillIcon();
 
+            if (chrIcon != null) {
+                Destroy(chrIcon.gameObject);
+                chrIcon = null;
+            }
             GameObject iconObj  = HomeScene.Instance.GetCharacterIconObj("CharacterIconM");
             GameObject iconSelf = GameObject.Instantiate(iconObj, iconRoot, false);
             chrIcon = iconSelf.GetComponent<CharacterIcon>();
@@ -109,6 +113,7 @@ namespace UI.Home {
 
         public void SetIcon(CharacterIcon icon) {
             Id = icon.Id;
+            unitInfo = ResourceManager.CharacterDatabase.GetUnitData(Id);
             chrIcon.SetIcon(icon);
             SetSkillIcon();
         }
