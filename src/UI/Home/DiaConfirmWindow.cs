@@ -75,6 +75,8 @@ namespace UI.Home {
             var webApi = WebApiManager.StartApiPlayerStamina();
             yield return new WaitUntil(() => { return(webApi.IsDone); });
             if(webApi.StatusCode != WebApiStatus.OK) {
+                HomeScene.Instance.uiHeader.stamina.Pause = false;
+                Destroy(gameObject, 0);
                 Result = 0;
             }
             else {
