@@ -130,7 +130,7 @@ namespace UI.Home
 					listRoot.SetActive(true);
 
 					var response = (WebApiManager.ApiFriendFollowList.Response)webApi.ResponseData;
-					for (int i = 0; i < follow_count; ++i)
+					for (int i = 0; i < follow_count && i < response.u_follow.Length; ++i)
 					{
 						var obj = Instantiate(friendBannerPrefab, bannerRoot.transform, false);
 						var friendBanner = obj.GetComponent<FriendBanner>();
