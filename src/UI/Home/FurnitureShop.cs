@@ -563,7 +563,7 @@ namespace UI.Home
                                 HomeScene.Instance.MansionUI.KillParticleImmediate();
                                 HomeScene.Instance.MansionUI.gameObject.SetActive(false);
                             }
-                            else
+                            else if (HomeScene.Instance.MansionUI != null)
                                 yield return HomeScene.Instance.MansionUI.SetMansionExp(exp, coin);
                         }
                     }
