@@ -381,7 +381,7 @@ namespace UI.Home
 						unit_info = ResourceManager.CharacterDatabase.GetUnitData(enemy_data.VisualId1);
 						model_name = ResourceManager.CharacterDatabase.GetCharaModelName(enemy_data.FilePrefix);
 
-						coLoad.Add(StartCoroutine(loadModelOne(model_name, modelRootEnemy1[0], type_i * 2, bossTag.activeSelf ? 0 : -1, unit_info.UnitPanelColorType)));
+						coLoad.Add(StartCoroutine(loadModelOne(model_name, modelRootEnemy1[0], type_i * 2, bossTag.activeSelf ? 0 : -1, unit_info != null ? unit_info.UnitPanelColorType : EPanelColor.None)));
 					
 						levelText[type_i].text = enemyLevel.ToString();
 						if (enemyName != null) { enemyName.text = enemy_data.Name; }
@@ -400,7 +400,7 @@ namespace UI.Home
 						{
 							unit_info = ResourceManager.CharacterDatabase.GetUnitData(enemy_data.VisualId2);
 							model_name = ResourceManager.CharacterDatabase.GetCharaModelName(enemy_data.FilePrefix2);
-							coLoad.Add(StartCoroutine(loadModelOne(model_name, modelRootEnemy2[0], type_i * 2 + 2, bossTag.activeSelf ? 1 : -1, unit_info.UnitPanelColorType)));
+							coLoad.Add(StartCoroutine(loadModelOne(model_name, modelRootEnemy2[0], type_i * 2 + 2, bossTag.activeSelf ? 1 : -1, unit_info != null ? unit_info.UnitPanelColorType : EPanelColor.None)));
 
 							if (unit_info != null && unit_info.HasStand)
 							{
