@@ -328,9 +328,9 @@ namespace UI.Home
         public void SetPremiumItemFrame(int item_id){
 			if(prm_room != null){
 				if(item_id >= 0){
-					frameObj.SetActive(true);
-					var Selected = listIcons.FindIndex((c)=>{return c.Id == item_id;});
-					frameObj.transform.position = trs[Selected].position;
+					var Selected = listIcons.FindIndex((c)=>{return c != null && c.Id == item_id;});
+					frameObj.SetActive(Selected >= 0);
+					if(Selected >= 0) frameObj.transform.position = trs[Selected].position;
 				}else{
 					frameObj.SetActive(false);
 				}
