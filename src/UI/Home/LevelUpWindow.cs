@@ -54,7 +54,7 @@ namespace UI.Home
 			{
 				yield return null;
 				var state = anim.GetCurrentAnimatorStateInfo(0);
-				if (state.normalizedTime >= state.length)
+				if (state.normalizedTime >= 1f)
 				{
 					break;
 				}
@@ -69,7 +69,7 @@ namespace UI.Home
 			{
 				yield return null;
 				var state = anim.GetCurrentAnimatorStateInfo(0);
-				if (state.normalizedTime >= state.length)
+				if (state.normalizedTime >= 1f)
 				{
 					break;
 				}
