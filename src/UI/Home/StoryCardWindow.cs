@@ -522,21 +522,18 @@ namespace UI.Home
                             // ビンゴカードの場合は全体攻略済みならカードは選ばない
                             if (pickup_list[gidx].progress.card_clear == true && card.progress.card_clear == false)
                             {
-                                pickup_list.RemoveAt(gidx);
-                                pickup_list.Add(card);
+                                pickup_list[gidx] = card;
                             }
                         }
                         else if (card.progress.mission_clear_count >= card.GetMissionCount())
                         {
                             // 全クリアしているものを優先して表示( カードも選ぶ場合があるため )
-                            pickup_list.RemoveAt(gidx);
-                            pickup_list.Add(card);
+                            pickup_list[gidx] = card;
                         }
                         else if (pickup_list[gidx].progress.mission_clear_count >= pickup_list[gidx].GetMissionCount())
                         {
                             // 全クリアしているものより未クリアのものを優先して表示
-                            pickup_list.RemoveAt(gidx);
-                            pickup_list.Add(card);
+                            pickup_list[gidx] = card;
                         }
                     }
                 }
