@@ -181,7 +181,7 @@ namespace UI.Home
 			}
 
 			int kindCount = kinds.Count;
-			if ((kinds.Count == 1) || (btnBuy.Length == 1))
+			if ((kinds.Count == 1) || ((btnBuy.Length == 1) && (kinds.Count > 0)))
 			{
 				// 1
 				int idx = 0;
