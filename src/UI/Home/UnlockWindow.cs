@@ -211,6 +211,7 @@ namespace UI.Home
 					var info = new DialogInfo(msg, 1);
 					AppClient.Instance.OpenDialog(info, DIALOG_OZ, false);
 					yield return new WaitUntil(() => !AppClient.Instance.IsDialogActive);
+					result = -1;
 				}
 			}
 			Result = result;
