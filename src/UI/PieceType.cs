@@ -1103,6 +1103,8 @@ namespace UI
 					}
 				}
 
+				if( piece == null ) continue;
+
 				piece.SetPanel( LastValidChara, null );
 				piece.StartShow();
 				piece.SetToBombNullifier(true);
