@@ -136,15 +136,18 @@ namespace UI
 		{
 			var webApi = WebApiManager.StartApiTransferExecute(publicId, transferCode);
 			yield return new WaitUntil(() => webApi.IsDone);
-			coApi = null;
 			if (webApi.StatusCode != WebApiStatus.OK)
+			{
+				coApi = null;
 				yield break;
+			}
 
 			IsTransferred = true;
 			// the title's SetupMaster and SetupPlayer steps, for the restored player
 			ResourceManager.IsReadyToSetupMaster = true;
 			yield return new WaitUntil(() => ResourceManager.IsMasterDataReady);
 			yield return ResourceManager.Instance.CoSetupPlayerData();
+			coApi = null;
 			HideWindow();
 		}
 	}

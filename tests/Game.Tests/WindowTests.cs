@@ -221,7 +221,10 @@ public class WindowTests
 		Harness.RunUntil(() => w.ConfirmPage.activeSelf);
 		Assert.Equal("Restored", w.NameText.text);
 		w.ButtonClicked(ok);
+		Harness.RunUntil(() => w.IsTransferred);
+		w.ButtonClicked(ok);	// OK again while the restored player is being set up: no second transfer
 		Harness.RunUntil(() => !w.gameObject.activeSelf, 30);
+		Assert.Single(Harness.Server.Calls, c => c == "transfer/execute");
 		Assert.True(w.IsTransferred);
 		Assert.Equal(AppClient.AppOptions.Uuid, state.Uuid);
 		Assert.Equal(publicId, AppClient.AppOptions.PublicId);
