@@ -19,6 +19,7 @@ namespace UI {
 		CharaController charaCtrl;
 		GameObject charaSrc;
 		GameObject charaObj;
+		GameObject cutInSourceObj;
 
 		public string AnimationIndex;
 
@@ -142,6 +143,7 @@ namespace UI {
 					yield return new WaitUntil( () => { return res.IsDone; } );
 					var src = res.GetAsset<GameObject>();
 					sourceObj = GameObject.Instantiate( src, image.transform, false ) as GameObject;
+					cutInSourceObj = sourceObj;
 					charaCtrl = sourceObj.GetComponent<CharaController>();
 					charaCtrl.LoadModelForMotion( talkAnim );
 					yield return new WaitUntil( () => { return charaCtrl.GetModelData( talkAnim ) != null; } );
@@ -294,7 +296,7 @@ namespace UI {
 					var state = anim.GetCurrentAnimatorStateInfo( 0 );
 
 					wait += Time.deltaTime;
-					if ( state.normalizedTime >= state.length ) {
+					if ( state.normalizedTime >= 1f ) {
 						break;
 					}
 					if ( isSkip() ) {
@@ -344,6 +346,10 @@ namespace UI {
 			if ( charaObj != null ) {
 				GameObject.Destroy( charaObj, 0 );
 				charaObj = null;
+			}
+			if ( cutInSourceObj != null ) {
+				GameObject.Destroy( cutInSourceObj );
+				cutInSourceObj = null;
 			}
 			if ( rubyText != null ) {
 				GameObject.Destroy( rubyText );
