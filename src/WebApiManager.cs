@@ -217,6 +217,7 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
 					responseSize = 0;
 					byte[ ] buffer = new byte[ 4096 ];
 					using( GZipInputStream gzipInputStream = new GZipInputStream( new System.IO.MemoryStream( data ) ) )
+					using( System.IO.MemoryStream decompressed = new System.IO.MemoryStream() )
 					{
 						while( true )
 						{
@@ -225,9 +226,10 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
 							{
 								break;
 							}
-							responseJson += System.Text.Encoding.UTF8.GetString( buffer, 0, len );
+							decompressed.Write( buffer, 0, len );
 							responseSize += len;
 						}
+						responseJson = System.Text.Encoding.UTF8.GetString( decompressed.ToArray() );
 					}
 				}
 				else
@@ -244,6 +246,10 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
 				if( cookie != null )
 				{
 					int p = cookie.IndexOf( "ssid=" );
+					while( p > 0 && cookie[ p - 1 ] == '_' )
+					{
+						p = cookie.IndexOf( "ssid=", p + 1 );
+					}
 					if( p >= 0 )
 					{
 						Cookie = cookie.Substring( p );
@@ -386,7 +392,7 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
 				}
 				else
 				{
-					done = false;
+					done = true;
 				}
 			}
 		}
