@@ -243,7 +243,7 @@ namespace UI.Home
 			{
 				var step = System.Array.FindAll(response.m_gasha_step, c => c.gasha_id == info.Id);
 				this.maxStep = step.Length;
-				this.curStep = info.u_gasha.step - 1;
+				this.curStep = info.u_gasha != null ? info.u_gasha.step - 1 : 0;
 				this.prizeCount = new int[this.maxStep * 2];
 				for (int i = 0; i < this.maxStep; ++i)
 				{
