@@ -109,7 +109,7 @@ namespace UI.Home
 			var textDatabase = ResourceManager.TextDatabase;
 			var playerData = ResourceManager.PlayerData;
 
-			if(info.Type == GachaType.StepUp && stepText != null)
+			if(info.Type == GachaType.StepUp && stepText != null && info.u_gasha != null)
 			{
 				stepText.text = string.Format(ResourceManager.TextDatabase.GetCommonText("StepUpGashaCurrent"), info.u_gasha.step);
 				stepText.transform.parent.gameObject.SetActive(true);
