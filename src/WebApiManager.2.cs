@@ -598,7 +598,7 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
         EngineSingleton<WebApiManager>.Instance.apiGasha.gasha_ticket_id = kind.id;
         EngineSingleton<WebApiManager>.Instance.apiGasha.type = info.Type;
         EngineSingleton<WebApiManager>.Instance.apiGasha.kind = kind.kind;
-        if (info.Type == GachaType.StepUp)
+        if (info.Type == GachaType.StepUp && info.u_gasha != null)
         {
             EngineSingleton<WebApiManager>.Instance.apiGasha.step = info.u_gasha.step;
             EngineSingleton<WebApiManager>.Instance.apiGasha.count = info.u_gasha.count + 1;
