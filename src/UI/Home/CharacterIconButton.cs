@@ -26,6 +26,7 @@ namespace UI.Home
         public Button button;
 
         Coroutine coRot;
+        bool isStarted = false;
 
         private void Start()
         {
@@ -36,6 +37,7 @@ namespace UI.Home
                 rarityIcon.gameObject.SetActive(false);
 
             coRot = StartCoroutine(rot());
+            isStarted = true;
         }
 
         IEnumerator rot()
@@ -105,7 +107,7 @@ namespace UI.Home
             yield return new WaitUntil(() => res.IsDone);
 
             var spr = res.GetAsset<Sprite>();
-            yield return new WaitUntil(() => coRot != null);
+            yield return new WaitUntil(() => isStarted);
 
             setId(unit_id, spr);
         }
