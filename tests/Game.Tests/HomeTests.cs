@@ -90,7 +90,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void EntryShowsMansionAndTheDaysLoginBonus()	// home entry, J38
+	public void EntryShowsMansionAndTheDaysLoginBonus()	// home entry
 	{
 		HomeScene home = EnterHome(content: h => LoginBonusPrefab(h));
 
@@ -109,7 +109,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void SelectingBattleLeavesForThePuzzle()	// J26 (home side)
+	public void SelectingBattleLeavesForThePuzzle()
 	{
 		HomeScene home = EnterHome(content: h => New<BattlePrepare>(h.gameObject));
 		home.RegisterNextPage(PageId.BattlePrepare);
@@ -123,7 +123,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void FriendVisitSendsBeneAndCollectsTheVisitEvent()	// J41
+	public void FriendVisitSendsBeneAndCollectsTheVisitEvent()
 	{
 		HomeScene home = EnterHome();
 		// no friend has visited: the interval API reports none and nothing is collected
@@ -146,7 +146,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void DiamondPurchaseStaysUnpaid()	// J44
+	public void DiamondPurchaseStaysUnpaid()
 	{
 		HomeScene home = EnterHome();
 		int paid = ResourceManager.PlayerData.PaidDiamonds;
@@ -166,7 +166,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void TutorialStartGoesToTheFirstTutorialBattle()	// J54
+	public void TutorialStartGoesToTheFirstTutorialBattle()
 	{
 		HomeScene home = EnterHome((int)UITutorial.StepId.Start, h => New<UITutorial>(h.gameObject));
 
@@ -190,7 +190,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void SetupSavesTheChangedTeam()	// J16
+	public void SetupSavesTheChangedTeam()
 	{
 		HomeScene home = EnterHome(content: h => {
 			h.uiFooter = New<UIFooter>(h.gameObject);
@@ -220,7 +220,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void TransferCodeIsPublished()	// J48
+	public void TransferCodeIsPublished()
 	{
 		EnterHome();
 		var window = New<TransferCodeWindow>();
@@ -246,7 +246,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void PaymentLawPagesOpenInTheWebView()	// J45
+	public void PaymentLawPagesOpenInTheWebView()
 	{
 		HomeScene home = EnterHome();
 		var web = UiPrefab<WebViewWindow>(home);
@@ -273,7 +273,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void BattleEndReturnsToTheResultPage()	// J29 (home side)
+	public void BattleEndReturnsToTheResultPage()
 	{
 		HomeScene home = EnterHome();
 		home.LoadLevel("PuzzleScene");
@@ -291,7 +291,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void LevelTicketRaisesTheUnit()	// J18
+	public void LevelTicketRaisesTheUnit()
 	{
 		EnterHome();
 		UnitInfo unit = ResourceManager.CharacterDatabase.GetUnitData(ResourceManager.PlayerData.LeaderCharaID);
@@ -314,7 +314,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void BattlePrepareOpensAndChargesDiamondBoostsInDiamonds()	// J26
+	public void BattlePrepareOpensAndChargesDiamondBoostsInDiamonds()
 	{
 		BattlePrepare page = null;
 		HomeScene home = EnterHome(content: h => {
@@ -357,7 +357,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void BondsEventOfTheDayIsCollectedOnce()	// J9
+	public void BondsEventOfTheDayIsCollectedOnce()
 	{
 		EnterHome();
 		// the day's first date call has another unit visit the leader's room; the interval brings it to the client's rooms,
@@ -379,7 +379,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void FurnitureIsPaidAsTheShopPricesItAndGivesItsExp()	// J43
+	public void FurnitureIsPaidAsTheShopPricesItAndGivesItsExp()
 	{
 		EnterHome();
 		Harness.Server.State.Player["shopping_point"] = 2000;
@@ -399,7 +399,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void LevelUpUnlocksTheLevelsRoomForThePlayerToRelease()	// J10
+	public void LevelUpUnlocksTheLevelsRoomForThePlayerToRelease()
 	{
 		EnterHome();
 		Harness.Server.State.Player["mansion_exp"] = 190;
@@ -418,7 +418,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void RoomOwnerChangeReachesTheServer()	// J11
+	public void RoomOwnerChangeReachesTheServer()
 	{
 		HomeScene home = EnterHome();
 		var room = ZoomIntoRoom101(home);
@@ -436,7 +436,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void LivingTogetherSendsTheRoomsGuest()	// J11, the guest
+	public void LivingTogetherSendsTheRoomsGuest()
 	{
 		HomeScene home = EnterHome();
 		var room = ZoomIntoRoom101(home);
@@ -483,7 +483,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void PremiumRoomListOpensTheFurnitureShops()	// J43
+	public void PremiumRoomListOpensTheFurnitureShops()
 	{
 		HomeScene home = EnterHome(content: h => {
 			var page = UiPrefab<PremiumRoom>(h);
@@ -573,7 +573,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void MansionLevelUpReleasesThePremiumRoomAndItsBondsEvent()	// J13
+	public void MansionLevelUpReleasesThePremiumRoomAndItsBondsEvent()
 	{
 		HomeScene home = EnterHome(content: h => {
 			var page = UiPrefab<PremiumRoom>(h);
@@ -636,7 +636,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void SkillTicketLevelFollowsTheSkillTable()	// J19
+	public void SkillTicketLevelFollowsTheSkillTable()
 	{
 		EnterHome();
 		Harness.Server.State.Player["skill_ticket"] = 3;
@@ -663,7 +663,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void UnlockRaisesTheCapToTheNextLevelRow()	// J20
+	public void UnlockRaisesTheCapToTheNextLevelRow()
 	{
 		HomeScene home = EnterHome();
 		UnitInfo unit = ResourceManager.CharacterDatabase.GetUnitData(ResourceManager.PlayerData.LeaderCharaID);
@@ -725,7 +725,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void GachaListOffersBoxAndStepUp()	// J22
+	public void GachaListOffersBoxAndStepUp()
 	{
 		CharacterGacha page = OpenGachaPage(EnterHome(content: GachaPage));
 
@@ -739,7 +739,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void BoxEmptiesAndStepUpAdvances()	// J23
+	public void BoxEmptiesAndStepUpAdvances()
 	{
 		CharacterGacha page = OpenGachaPage(EnterHome(content: GachaPage));
 		var gachas = ResourceManager.GachaDatabase;
@@ -769,7 +769,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void TutorialGachaUnitStaysTheFavourite()	// J24
+	public void TutorialGachaUnitStaysTheFavourite()
 	{
 		OpenGachaPage(EnterHome((int)UITutorial.StepId.Gacha, h => {
 			New<UITutorial>(h.gameObject);
@@ -843,7 +843,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void BattleButtonOpensMissionSelectAndDecideGoesToPrepare()	// J25
+	public void BattleButtonOpensMissionSelectAndDecideGoesToPrepare()
 	{
 		HomeScene home = EnterHome(content: h => New<BattlePrepare>(h.gameObject));
 		var w = UiPrefab<StoryCardWindow>(home);
@@ -871,7 +871,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void FavouriteButtonMakesTheRoomOwnerFavourite()	// J21
+	public void FavouriteButtonMakesTheRoomOwnerFavourite()
 	{
 		HomeScene home = EnterHome();
 		var mansion = New<Mansion>();
@@ -887,7 +887,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void HeaderButtonsOpenPresentBoxAndTreasureBox()	// J34, J35
+	public void HeaderButtonsOpenPresentBoxAndTreasureBox()
 	{
 		HomeScene home = EnterHome();
 		var present = UiPrefab<PresentBoxWindow>(home);
@@ -914,7 +914,7 @@ public class HomeTests
 	}
 
 	[Fact]
-	public void PageSwitchOpensItsSpotTutorialInTheCommonDialog()	// J52
+	public void PageSwitchOpensItsSpotTutorialInTheCommonDialog()
 	{
 		HomeScene home = EnterHome(content: h => New<FriendList>(h.gameObject));
 		var dialog = New<CommonDialog>(UiPrefab<Canvas>(home).gameObject);

@@ -11,7 +11,7 @@ using Xunit;
 public class PlatformTests
 {
 	[Fact]
-	public void StoragePermissionIsRequestedAndAnswered()	// J2
+	public void StoragePermissionIsRequestedAndAnswered()
 	{
 		Harness.Reset();
 		string answer = "PERMISSION_DENIED";
@@ -50,7 +50,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void CuesPlayAtTheOptionsVolumes()	// J55
+	public void CuesPlayAtTheOptionsVolumes()
 	{
 		Harness.Reset();
 		string acb = Path.Combine(PlayerHost.DataPath, "acb");
@@ -106,7 +106,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void PlayGamesSignInFailsAndStopsAutoSignIn()	// J57
+	public void PlayGamesSignInFailsAndStopsAutoSignIn()
 	{
 		Harness.Reset();
 		Assert.True(AppClient.AppOptions.AutoSignIn);
@@ -120,7 +120,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void StoreStartsFromMasterAndAPurchaseStaysUnpaid()	// J44 (store side)
+	public void StoreStartsFromMasterAndAPurchaseStaysUnpaid()
 	{
 		Harness.Boot();
 		Harness.RunUntil(() => EngineSingleton<AppClient>.IsInstanced && ResourceManager.TextDatabase != null);

@@ -119,7 +119,7 @@ public class PuzzleTests
 	}
 
 	[Fact]
-	public void FlickMakesAComboThatHurtsTheEnemy()	// J27
+	public void FlickMakesAComboThatHurtsTheEnemy()
 	{
 		var scene = EnterBattle();
 		var stage = Quiet(scene.PuzzleStage);
@@ -142,7 +142,7 @@ public class PuzzleTests
 	}
 
 	[Fact]
-	public void RetireSendsTheRetireApi()	// J28
+	public void RetireSendsTheRetireApi()
 	{
 		var scene = EnterBattle();
 
@@ -154,7 +154,7 @@ public class PuzzleTests
 	}
 
 	[Fact]
-	public void WinGivesTheRewardsAndSendsTheResult()	// J29
+	public void WinGivesTheRewardsAndSendsTheResult()
 	{
 		var scene = EnterBattle();
 		var stage = Quiet(scene.PuzzleStage);
@@ -199,8 +199,8 @@ public class PuzzleTests
 	}
 
 	[Theory]
-	[InlineData(3)]	// J31: the score attack card
-	[InlineData(101)]	// J33: the bingo card
+	[InlineData(3)]	// the score attack card
+	[InlineData(101)]	// the bingo card
 	public void EventCardsSendTheirOwnResultApi(int cardId)
 	{
 		var scene = EnterBattle(cardId, cardId == 3 ? 3001 : 5001);
@@ -337,7 +337,7 @@ public class PuzzleTests
 		AssertUnitExp(stage.BattleResult);	// a loss gives a share of the exp by the damage done
 	}
 
-	[Theory]	// J30
+	[Theory]
 	[InlineData(1001, true, 1002)]	// beat Dio: cleared, with its reward
 	[InlineData(1002, false, 1003)]	// beat him with a score of 10000: not with this score, but the next mission opens
 	public void MissionClearsOnItsConditionAndTheWinOpensTheNext(int missionId, bool cleared, int nextMission)

@@ -74,7 +74,7 @@ public class ServerFlowTests
 	}
 
 	[Fact]
-	public void J1_BootReachesStartApi()
+	public void BootReachesStartApi()
 	{
 		Harness.Boot();
 		Harness.Server.Reset();
@@ -85,7 +85,7 @@ public class ServerFlowTests
 	}
 
 	[Fact]
-	public void J3_MasterFillsDatabasesAndAuthLoadsPlayer()
+	public void MasterFillsDatabasesAndAuthLoadsPlayer()
 	{
 		BootToMaster(true);
 
@@ -102,7 +102,7 @@ public class ServerFlowTests
 	}
 
 	[Fact]
-	public void J4_RegisterSavesNameOnBothSides()
+	public void RegisterSavesNameOnBothSides()
 	{
 		BootToMaster(false);
 		SetupPlayer();
@@ -127,7 +127,7 @@ public class ServerFlowTests
 	}
 
 	[Fact]
-	public void J5_DownloadKeepsBundlesByVersionThenHome()
+	public void DownloadKeepsBundlesByVersionThenHome()
 	{
 		BootToMaster(true);
 		SetupPlayer();
@@ -152,7 +152,7 @@ public class ServerFlowTests
 	}
 
 	[Fact]
-	public void J7_DateAndIntervalSyncThenVersionErrorRestarts()
+	public void DateAndIntervalSyncThenVersionErrorRestarts()
 	{
 		BootToMaster(true);
 		SetupPlayer();
@@ -169,7 +169,7 @@ public class ServerFlowTests
 	}
 
 	[Fact]
-	public void J15_PlayerLoadBringsStaminaUpToDate()
+	public void PlayerLoadBringsStaminaUpToDate()
 	{
 		BootToMaster(true);
 		// 2 stamina stored 2000 s ago, the next point then 1800 s away: one point has come since, the next in 1600 s

@@ -103,7 +103,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void TermsThenNameEntryRegisters()	// J4
+	public void TermsThenNameEntryRegisters()
 	{
 		Boot();
 		var terms = New<TermsOfServiceWindow>();
@@ -137,7 +137,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void ContactCopiesIdAndWebViewClosesByBack()	// J6
+	public void ContactCopiesIdAndWebViewClosesByBack()
 	{
 		SignIn();
 		var contact = New<ContactUsWindow>();
@@ -169,7 +169,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void TakeOverRestoresAccountWithTransferCode()	// J50
+	public void TakeOverRestoresAccountWithTransferCode()
 	{
 		// a fresh install's title; the server holds another device's player with a published code
 		Boot();
@@ -234,7 +234,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void PresentBoxListsReceivesAndShowsHistory()	// J34
+	public void PresentBoxListsReceivesAndShowsHistory()
 	{
 		SignIn();
 		Home();
@@ -260,7 +260,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void TreasureBoxOpensAndShowsContents()	// J35
+	public void TreasureBoxOpensAndShowsContents()
 	{
 		SignIn();
 		Home();
@@ -277,7 +277,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void RankingRowsShowScoreAttackRanking()	// J32
+	public void RankingRowsShowScoreAttackRanking()
 	{
 		SignIn();
 		var home = Home();
@@ -300,7 +300,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void FriendSearchFindsPlayerById()	// J42
+	public void FriendSearchFindsPlayerById()
 	{
 		SignIn();
 		Home();
@@ -327,7 +327,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void FriendRoomOpensProfileAndVisitsRoom()	// J41
+	public void FriendRoomOpensProfileAndVisitsRoom()
 	{
 		SignIn();
 		var home = Home();
@@ -348,7 +348,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void StoryCardRewardWindowShowsRewardUntilClosed()	// J30
+	public void StoryCardRewardWindowShowsRewardUntilClosed()
 	{
 		SignIn();
 		Home();
@@ -371,7 +371,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void BingoRewardWindowListsLineRewards()	// J33
+	public void BingoRewardWindowListsLineRewards()
 	{
 		SignIn();
 		Home();
@@ -389,7 +389,7 @@ public class WindowTests
 	}
 
 	[Fact]
-	public void BattleResultUnitCountsUpExp()	// J29
+	public void BattleResultUnitCountsUpExp()
 	{
 		SignIn();
 		Home();
