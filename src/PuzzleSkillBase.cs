@@ -761,17 +761,17 @@ public partial class PuzzleSkillBase : EngineBehaviour
 		{
 			return;
 		}
-		float num = this.puzzleStage.MaxBattleTime * this.ParamA;
-		float num2 = this.puzzleStage.MaxBattleTime - this.puzzleStage.RemainingTime;
-		int num3 = Mathf.FloorToInt(this.puzzleStage.MaxBattleTime / num);
-		int num4 = Mathf.Min(Mathf.FloorToInt(num2 / num) + 1, num3);
-		if (num4 == num3)
+		float levelTime = this.puzzleStage.MaxBattleTime * this.ParamA;
+		float elapsed = this.puzzleStage.MaxBattleTime - this.puzzleStage.RemainingTime;
+		int maxLevel = Mathf.FloorToInt(this.puzzleStage.MaxBattleTime / levelTime);
+		int level = Mathf.Min(Mathf.FloorToInt(elapsed / levelTime) + 1, maxLevel);
+		if (level == maxLevel)
 		{
 			this.SkillLevel.SetMaxLevel();
 		}
 		else
 		{
-			this.SkillLevel.SetLevel(num4);
+			this.SkillLevel.SetLevel(level);
 		}
 	}
 
@@ -781,14 +781,14 @@ public partial class PuzzleSkillBase : EngineBehaviour
 		{
 			return;
 		}
-		int num = (int)Mathf.Min((float)(this.SkillUseCount + 1), this.ParamC);
-		if ((float)num == this.ParamC)
+		int level = (int)Mathf.Min(this.SkillUseCount + 1, this.ParamC);
+		if (level == this.ParamC)
 		{
 			this.SkillLevel.SetMaxLevel();
 		}
 		else
 		{
-			this.SkillLevel.SetLevel(num);
+			this.SkillLevel.SetLevel(level);
 		}
 	}
 

@@ -43,16 +43,16 @@ namespace UI.Home {
 		}
 
 		public int UpdateCount( ulong[] reserved ) {
-			var num = 0;
-			for ( int num2 = reserved.Length, i = 0; i < num2; i++ ) {
+			var count = 0;
+			for ( int len = reserved.Length, i = 0; i < len; i++ ) {
 				if ( reserved[i] > 0ul ) {
-					num++;
+					count++;
 				}
 			}
-			if ( reservedCount[1] != num ) {
-				reservedCount[1] = num;
+			if ( reservedCount[1] != count ) {
+				reservedCount[1] = count;
 			}
-			return num;
+			return count;
 		}
 		IEnumerator setupText() {
 			yield return new WaitUntil( () => ResourceManager.IsMasterDataReady );
