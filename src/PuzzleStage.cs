@@ -906,7 +906,7 @@ public partial class PuzzleStage : EngineBehaviour
 		{
 			var space = combo.BlockList[i];
 			var piece = space.AssignedPiece;
-			if (piece == null)
+			if (piece == null || !piece.IsVisible)	// a skill that hid its pieces before the pulse ended keeps them
 				continue;
 			if (makeBomb && piece.IsBombReserved)
 			{

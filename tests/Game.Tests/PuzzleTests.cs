@@ -300,6 +300,24 @@ public class PuzzleTests
 		Assert.True(stage.BossPortrait.Life < life);
 	}
 
+	[Theory]
+	[InlineData(ESkillType.Erase_And_Blank_Left)]	// the shape's rows hold three pieces each
+	[InlineData(ESkillType.Erase_And_Blank_Up)]	// and so do its columns
+	public void PackingSkillEndsWithItsPiecesSideBySide(ESkillType type)
+	{
+		var stage = Quiet(EnterBattle().PuzzleStage);
+		var skill = stage.MainCharaInfo.Skill;
+		skill.SkillSet.SkillType = type;
+		skill.SkillData.ParamA = 100;
+		skill.SkillData.ParamB = 100;
+
+		stage.AddSkillGauge(ECharaRank.Main, 100);
+		Touch(TouchPhase.Began, stage.Models[0].transform.position);
+		Input.FeedTouches();
+		Assert.False(skill.IsInactive);
+		Harness.RunUntil(() => skill.IsInactive, 30);
+	}
+
 	[Fact]
 	public void AttackUpSkillLastsItsDuration()
 	{
