@@ -202,18 +202,7 @@ public class MansionRoom : MonoBehaviour
 	{
 		IsModelLoading = true;
 		StopAllCoroutines();
-		coAction = null;
-
-		if ( IsAction ) {
-			IsAction = false;
-		}
-
-		for ( int i = 0; i < chr.Length; i++ ) {
-			if ( chr[i] != null ) {
-				UnityEngine.Object.Destroy( chr[i].gameObject );
-				chr[i] = null;
-			}
-		}
+		destroyCharacters();
 		// 部屋のメイン変更
 		OwnerId = ( unit_id == OwnerId ) ? 0 : unit_id;
 		GuestId = guest_id;
