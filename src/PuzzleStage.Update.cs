@@ -165,7 +165,11 @@ public partial class PuzzleStage
 
 	private Vector3 TouchWorldPos(int index)
 	{
-		Vector3 pos = InputManager.GetPosition(index);
+		return ScreenToBoard(InputManager.GetPosition(index));
+	}
+
+	private Vector3 ScreenToBoard(Vector3 pos)
+	{
 		var cam = Engine.UiCamera;
 		if (cam != null)
 			pos = cam.ScreenToWorldPoint(pos);
@@ -202,11 +206,7 @@ public partial class PuzzleStage
 	{
 		if (!InputManager.IsInputEnded(0, true))
 			return null;
-		Vector3 startPos = (Vector3)InputManager.GetPosition(0) - (Vector3)InputManager.GetDeltaPosition(0);
-		if (Engine.UiCamera != null)
-			startPos = Engine.UiCamera.ScreenToWorldPoint(startPos);
-		startPos.z = BoardRoot.position.z;
-		var start = FindSpaceAt(startPos);
+		var start = FindSpaceAt(ScreenToBoard(InputManager.GetPosition(0) - InputManager.GetDeltaPosition(0)));
 		if (start == null || start.AssignedPiece == null || !targets.Contains(start.AssignedPiece))
 			return null;
 		if (dir == EDragDir.None)
