@@ -118,6 +118,14 @@ public class PuzzleTests
 		PlayerHost.RunFrames(2);
 	}
 
+	// a full gauge and a tap on the leader's model fire the leader's skill
+	static void FireMainSkill(PuzzleStage stage)
+	{
+		stage.AddSkillGauge(ECharaRank.Main, 100);
+		Touch(TouchPhase.Began, stage.Models[0].transform.position);
+		Input.FeedTouches();
+	}
+
 	[Fact]
 	public void FlickMakesAComboThatHurtsTheEnemy()
 	{
@@ -289,10 +297,7 @@ public class PuzzleTests
 		skill.SkillData.ParamA = 100;	// one erase (params are hundredths)
 		skill.SkillData.ParamB = 100;	// at full damage
 
-		// a full gauge and a tap on the leader's model fire the erase skill on the 3x3 around the centre
-		stage.AddSkillGauge(ECharaRank.Main, 100);
-		Touch(TouchPhase.Began, stage.Models[0].transform.position);
-		Input.FeedTouches();
+		FireMainSkill(stage);	// the erase skill on the 3x3 around the centre
 		Assert.Equal(1, stage.BattleResult.MainSkillCount);
 		Harness.RunUntil(() => skill.IsSkillDone && stage.GetAllActiveCombos().Count == 0, 30);
 
@@ -311,9 +316,7 @@ public class PuzzleTests
 		skill.SkillData.ParamA = 100;
 		skill.SkillData.ParamB = 100;
 
-		stage.AddSkillGauge(ECharaRank.Main, 100);
-		Touch(TouchPhase.Began, stage.Models[0].transform.position);
-		Input.FeedTouches();
+		FireMainSkill(stage);
 		Assert.False(skill.IsInactive);
 		Harness.RunUntil(() => skill.IsInactive, 30);
 	}
@@ -328,9 +331,7 @@ public class PuzzleTests
 		main.Skill.SkillData.ParamB = 50;	// half again the attack
 		float normal = main.AttackMultiplier;
 
-		stage.AddSkillGauge(ECharaRank.Main, 100);
-		Touch(TouchPhase.Began, stage.Models[0].transform.position);
-		Input.FeedTouches();
+		FireMainSkill(stage);
 		Harness.RunUntil(() => main.AttackMultiplier > normal);
 		float start = Time.time;
 		Harness.RunUntil(() => main.AttackMultiplier == normal);
