@@ -71,6 +71,7 @@ public partial class WebApiManager
                     ChallengeClearCount = this.challenge_count;
                     AppClient.LoadPlayer(this.u_player, false);
                     AppClient.LoadPlayerUnits(this.u_unit);
+                    AppClient.LoadPlayerUnitSkillTickets(this.u_unit_skill_ticket);
                     AppClient.LoadPlayerItems(this.u_item);
                     AppClient.LoadPlayerPrmItems(this.u_prm_item);
                     AppClient.LoadPlayerTickets(this.u_gasha_ticket);

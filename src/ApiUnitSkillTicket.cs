@@ -60,6 +60,7 @@ public partial class WebApiManager
                     ChallengeClearCount = this.challenge_count;
                     AppClient.LoadPlayer(this.u_player);
                     AppClient.LoadPlayerUnits(this.u_unit);
+                    AppClient.LoadPlayerUnitSkillTickets(this.u_unit_skill_ticket);
                     AppClient.LoadPlayerData(ResourceManager.PlayerData);
                     report();
                 }

@@ -780,6 +780,7 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
 					ChallengeClearCount = challenge_count;
 					AppClient.LoadPlayer(u_player, true);
 					AppClient.LoadPlayerUnits(u_unit, true);
+					AppClient.LoadPlayerUnitSkillTickets(u_unit_skill_ticket, true);
 					AppClient.LoadPlayerItems(u_item, true);
 					AppClient.LoadPlayerPrmItems(u_prm_item, true);
 					AppClient.LoadPlayerTickets(u_gasha_ticket, true);

@@ -33,6 +33,7 @@ public partial class WebApiManager
 
 					AppClient.LoadPlayer( this.u_player );
 					AppClient.LoadPlayerUnits( this.u_unit );
+					AppClient.LoadPlayerUnitSkillTickets( this.u_unit_skill_ticket );
 					AppClient.LoadPlayerItems( this.u_item );
 					AppClient.LoadPlayerPrmItems( this.u_prm_item );
 					AppClient.LoadPlayerTickets( this.u_gasha_ticket );

@@ -70,6 +70,18 @@ public static class Harness
 		}
 	}
 
+	/// <summary>Sets the server's unit skill tickets to one ticket (id 1) of the given number, for the next reply that carries them.</summary>
+	public static void ServeUnitSkillTickets(int num)
+	{
+		server.State.Data["u_unit_skill_ticket"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["unit_skill_ticket_id"] = 1, ["unit_skill_ticket_num"] = num });
+	}
+
+	/// <summary>The unit skill ticket count (id 1) the client holds.</summary>
+	public static int UnitSkillTickets()
+	{
+		return AppClient.AppSettings.player.FindTicket(1UL)?.num ?? 0;
+	}
+
 	/// <summary>The HTTP status of a page, as a browser or web view would fetch it.</summary>
 	public static int Status(string url)
 	{

@@ -366,8 +366,10 @@ public class HomeTests
 		Harness.RunUntil(() => (room = AppClient.GetCharacterRoom(101)) != null && room.Event > 0, 30);
 		Assert.Equal(ResourceManager.PlayerData.SubCharaID, room.Guest);
 
+		Harness.ServeUnitSkillTickets(2);
 		var api = WebApiManager.StartApiBondsEvent(room.Room);
 		Wait(api);
+		Assert.Equal(2, Harness.UnitSkillTickets());
 		MansionExp level = ResourceManager.MansionDatabase.GetMansionExpDataByLevel(1);
 		Assert.Equal((int)level.TalkExp, api.ResponseData.mansion_exp);
 		Assert.Equal(level.TalkCoin, api.ResponseData.coin);
@@ -652,6 +654,7 @@ public class HomeTests
 		up.levelupAnim = New<Animator>(up.gameObject);
 		PlayerHost.Step();
 
+		Harness.ServeUnitSkillTickets(4);
 		// 300 exp: level 3 of m_skill_level (100, 200, 400, 800)
 		up.Open(window.GetComponent<SkillTicketWindow>(), unit, 3);
 
@@ -660,6 +663,7 @@ public class HomeTests
 		Assert.Equal(300, (int)served["skill_exp"]);
 		Assert.Equal(3, ResourceManager.CharacterDatabase.GetUnitData(unit.Id).variant.SkillLevel);
 		Assert.Equal(3, (int)served["skill_level"]);
+		Assert.Equal(4, Harness.UnitSkillTickets());
 	}
 
 	[Fact]

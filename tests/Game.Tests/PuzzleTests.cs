@@ -168,12 +168,14 @@ public class PuzzleTests
 		var stage = Quiet(scene.PuzzleStage);
 		int coins = (int)Harness.Server.State.Player["coin"];
 		stage.BossPortrait.SetLife(1);
+		Harness.ServeUnitSkillTickets(2);
 		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0); Paint(stage, 3, 0, 0);
 
 		Harness.RunUntil(() => State(scene) == PuzzleScene.State.EndResult, 30);
 		var result = stage.BattleResult;
 		Assert.True(result.IsVictory && result.EnteredRush);
 		WaitResult(WebApiManager.CreateApiPuzzleResult());
+		Assert.Equal(2, Harness.UnitSkillTickets());
 
 		var global = ResourceManager.GlobalDatabase.GetGlobalSettings();
 		var card = ResourceManager.StoryCardDatabase.GetCurrentCard();
@@ -217,6 +219,7 @@ public class PuzzleTests
 		Paint(stage, 0, 0, 0); Paint(stage, 1, 0, 0); Paint(stage, 2, 0, 0); Paint(stage, 3, 0, 0);
 		Harness.RunUntil(() => stage.ComboCount == 1);
 
+		Harness.ServeUnitSkillTickets(2);
 		stage.SetBattleTime(0);
 		var card = ResourceManager.StoryCardDatabase.GetCurrentCard();
 		Assert.False(stage.BattleResult.IsVictory);
@@ -240,6 +243,7 @@ public class PuzzleTests
 			Assert.Equal(1, card.BingoProgress);	// the first row: one play with Jonathan and Speedwagon
 			Assert.Equal(card.BingoProgress.ToString(), response.u_bingcard_clear.achieve_bing_count);
 		}
+		Assert.Equal(2, Harness.UnitSkillTickets());
 	}
 
 	[Fact]
