@@ -740,6 +740,15 @@ public class HomeTests
 		Assert.Equal("12月31日 23:59まで", step.dateText.text);	// its end date, 2099-12-31 23:59:59
 		Assert.Equal(1, ResourceManager.GachaDatabase.GetGacha(5).u_gasha.step);
 		Assert.Equal(2, ResourceManager.GachaDatabase.GetPrizeAll(3).Sum(p => p.Remain));
+
+		// the result screen closes after its fade out, then the fade is made ready for the page again
+		var result = New<CharacterGachaResult>(page.gameObject);
+		result.gameObject.AddComponent<Canvas>();
+		PlayerHost.Step();
+		result.Close();
+		Harness.RunUntil(() => result == null, 30);
+		PlayerHost.Step();
+		Assert.True(HomeScene.TransitionCtl.IsNone);
 	}
 
 	[Fact]

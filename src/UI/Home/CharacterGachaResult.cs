@@ -102,7 +102,7 @@ namespace UI.Home
 			if (step < 2) {
 				step = 2;
 
-				StartCoroutine(close());
+				HomeScene.Instance.StartCoroutine(close());
 			}
 		}
 
