@@ -638,6 +638,31 @@ public class HomeTests
 	}
 
 	[Fact]
+	public void SettingsPageTogglesPowerSaving()
+	{
+		EnterHome();
+		// the settings page with a button outside its list, then an ON and an OFF button in each row
+		var page = new GameObject("MenuSetting");
+		page.SetActive(false);
+		page.AddComponent<MenuSetting>().labels = new TMPro.TextMeshProUGUI[0];
+		var buttons = new[] { "Header.Close", "Game.ON", "Game.OFF", "Notification.ON", "Notification.OFF" }.Select(name => {
+			var row = new GameObject(name.Split('.')[0]);
+			row.transform.SetParent(page.transform, false);
+			var button = New<Button>(row);
+			button.name = name.Split('.')[1];
+			button.gameObject.AddComponent<Animator>();
+			return button;
+		}).ToArray();
+		page.SetActive(true);
+		PlayerHost.Step();
+
+		bool saving = AppClient.AppOptions.PowerSaving;
+		buttons[1].onClick.Invoke();
+		Assert.Equal(!saving, AppClient.AppOptions.PowerSaving);
+		Assert.Equal(saving ? 60 : 30, AppClient.AppOptions.FrameRate);
+	}
+
+	[Fact]
 	public void SkillTicketLevelFollowsTheSkillTable()
 	{
 		EnterHome();

@@ -61,12 +61,12 @@ namespace UI.Home
                     if (id >= 0)
                     {
                         buttons[i].onClick.AddListener(() => { onClicked(id); });
-                    }
 
-                    anim[(int)id] = buttons[i].gameObject.GetComponent<Animator>();
-                    if (anim[(int)id] != null)
-                    {
-                        anim[(int)id].SetLayerWeight(1, 1.0f);
+                        anim[(int)id] = buttons[i].gameObject.GetComponent<Animator>();
+                        if (anim[(int)id] != null)
+                        {
+                            anim[(int)id].SetLayerWeight(1, 1.0f);
+                        }
                     }
                 }
             }
