@@ -120,8 +120,8 @@ public partial class WebApiManager : EngineSingleton<WebApiManager>
 		}
 		private void setPlatformVersion()
 		{
-#if UNITY_ANDROID
 		PlatformVersion = "4.1";
+#if UNITY_ANDROID
 		AndroidJavaClass ver = new AndroidJavaClass ("android.os.Build$VERSION");
 		var sdkNumber = ver.GetStatic<int>("SDK_INT");
 		PlatformVersion = sdkNumber.ToString();
